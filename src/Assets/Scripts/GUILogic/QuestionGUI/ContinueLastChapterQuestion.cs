@@ -1,0 +1,16 @@
+public class ContinueLastChapterQuestion : IGUIEvent
+{
+    public ContinueLastChapterQuestion() { }
+
+    public void ProcessOK()
+    {
+        Control.playerManager.LoadEquipmentRecord(false);
+        Control.chapterManager.ContinueLastChapter();
+    }
+
+    public void ProcessCancel()
+    {
+        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        Control.guiManager.OpenGUI(new QuestionGUI(S._("上次进度将会丢失，确定不继续？"), new CancelLastChapterQuestion()));
+    }
+}

@@ -1,0 +1,14 @@
+public class ExistGameQuestion : IGUIEvent
+{
+    public ExistGameQuestion() { }
+
+    public void ProcessOK()
+    {
+        Control.QuitGame();
+    }
+
+    public void ProcessCancel()
+    {
+        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+    }
+}

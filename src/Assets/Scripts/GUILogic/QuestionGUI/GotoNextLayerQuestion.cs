@@ -1,0 +1,23 @@
+using ComponentEngine;
+
+public class GotoNextLayerQuestion : IGUIEvent
+{
+    private DomeUnitCore unit;
+
+    public GotoNextLayerQuestion(DomeUnitCore unit)
+    {
+        this.unit = unit;
+        unit.Draw.IsShowName = false;
+    }
+
+    public void ProcessOK()
+    {
+        Control.chapterManager.GotoNextLayer();
+    }
+
+    public void ProcessCancel()
+    {
+        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        unit.Draw.IsShowName = true;
+    }
+}

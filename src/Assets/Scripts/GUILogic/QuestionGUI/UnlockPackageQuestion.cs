@@ -1,0 +1,37 @@
+public class UnlockPackageQuestion : IGUIEvent
+{
+    private int Type;
+    private int iValue;
+    private bool playerVideo;
+
+    public UnlockPackageQuestion(int type, int value, bool video)
+    {
+        this.Type = type;
+        this.iValue = value;
+        this.playerVideo = video;
+    }
+
+    public void ProcessOK()
+    {
+        if (!PropsManager.CheckHadEnoughProps(Type, iValue))
+        {
+            return;
+        }
+
+        PropsManager.HandleUsePropsByTemplateId(Type, iValue, S._("开启背包"), false);
+        PropsManager.HanleUnlockPackage();
+    }
+
+    public void ProcessCancel()
+    {
+        if (playerVideo)
+        {
+            Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+            GpDeviceInterface.PlayVideoAD(EGUIID.ADUNLOCKPACKAGE);
+        }
+        else
+        {
+            Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace ComponentEngine
+{
+	public class BlockManager
+	{
+		public BlockManager()
+		{
+		}
+	}
+	
+}

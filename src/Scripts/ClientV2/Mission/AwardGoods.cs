@@ -1,0 +1,6 @@
+public class AwardGoods
+{
+    public int iGoods;
+    public int iCount;
+    public int iWeight;
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace ComponentEngine
+{
+    public class Colobj
+    {
+        public Colobj()
+        {
+        }
+    }
+}

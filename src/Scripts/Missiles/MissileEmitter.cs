@@ -1,0 +1,21 @@
+using UnityEngine;
+
+namespace ComponentEngine
+{
+    public class MissileEmitter
+    {
+        public MissileEmitter() {
+
+        }
+
+        void Start()
+        {
+
+        }
+
+        void Update()
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+using AssetEngine;
+
+public class SkillRequest : IAssetEvent
+{
+    public SkillRequest(string assetName, EAssetReleaseOpportunity type = EAssetReleaseOpportunity.EResetScene)
+        : base(assetName, assetName)
+    {
+        file_level = type;
+        file_type = EAssetType.ESkill;
+    }
+
+    public override bool OnAssetLoad(AssetInfo asset)
+    {
+        if(asset.error != null)
+        {
+            return false;
+        }
+
+        int skillId = int.Parse(AssetName);
+        Control.skillManager.FinishLoadSkillResData(skillId, (Skill)(object)asset.assetObject, file_level);
+        return true;
+    }
+}
