@@ -1,0 +1,44 @@
+// Stand-in for the TalkingData analytics plug-in (TalkingDataGA, TDGA*): headless there is no analytics
+// service, so every call does nothing; GetDeviceId answers this machine's id.
+using System;
+using System.Collections.Generic;
+
+public enum AccountType { ANONYMOUS = 0, REGISTERED = 1 }
+
+public static class TalkingDataGA
+{
+	public static void OnStart(string appId, string channelId) { }
+	public static void OnEnd() { }
+	public static void OnKill() { }
+	public static string GetDeviceId() { return "pc-" + Environment.MachineName; }
+	public static void OnEvent(string actionId, Dictionary<string, object> parameters) { }
+}
+
+public class TDGAAccount
+{
+	public static TDGAAccount SetAccount(string accountId) { return new TDGAAccount(); }
+	public void SetGameServer(string gameServer) { }
+	public void SetAccountType(AccountType type) { }
+	public void SetAccountName(string accountName) { }
+	public void SetLevel(int level) { }
+}
+
+public static class TDGAVirtualCurrency
+{
+	public static void OnChargeRequest(string orderId, string iapId, double currencyAmount, string currencyType, double virtualCurrencyAmount, string paymentType) { }
+	public static void OnChargeSuccess(string orderId) { }
+	public static void OnReward(double virtualCurrencyAmount, string reason) { }
+}
+
+public static class TDGAItem
+{
+	public static void OnPurchase(string item, int itemNumber, double priceInVirtualCurrency) { }
+	public static void OnUse(string item, int itemNumber) { }
+}
+
+public static class TDGAMission
+{
+	public static void OnBegin(string missionId) { }
+	public static void OnCompleted(string missionId) { }
+	public static void OnFailed(string missionId, string cause) { }
+}
