@@ -1612,16 +1612,6 @@ public class ChapterManager
 
 #region 数据结构
 /// <summary>
-/// 章节出现范围结构
-/// </summary>
-public class DistriRange
-{
-	public int iId;  //怪物或物品的id
-	public int iMin; //最小数量
-	public int iMax; //最大数量
-}
-
-/// <summary>
 /// 物资概率
 /// </summary>
 public class ResourceDrop
@@ -1629,35 +1619,6 @@ public class ResourceDrop
 	public int iMin;
 	public int iMax;
 	public int iProability;
-}
-
-public class DungeonBoss
-{
-	public int iLayoutId;   //关卡布置表
-	public int iId;         //boss分布id
-	public int iMonster;    //特殊处理精灵模式怪物id
-
-	public int[] treasureChestsIds;   //箱子id列表
-	public int[] treasureChestsNumbers;  //箱子产出总次数
-
-	public int iCeramicsCount;   //可输出陶器碎片总次数
-
-	public int[] iCeramicsProps;        //二级万能碎片
-}
-
-/// <summary>
-/// 地牢信息
-/// </summary>
-public class Dungeon
-{
-	public int iId;
-
-	public int[] treasureChestsIds;   //箱子id列表
-	public int[] treasureChestsNumbers;  //箱子产出总次数
-
-	public int iCeramicsCount;   //可输出陶器碎片总次数
-
-	public int[] iCeramicsProps;        //二级万能碎片
 }
 
 #endregion

@@ -117,7 +117,7 @@ public class UIHarvestItem : UIBaseItem
 
     }
 
-    void OnDsProp(ComponentEngine.Props prop)
+    void OnDsProp(Props prop)
     {
         if (harvestList == null)
         {

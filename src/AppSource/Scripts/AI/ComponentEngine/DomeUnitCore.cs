@@ -971,7 +971,7 @@ namespace ComponentEngine
                         {
                             foreach (DomeComponent comp in lst)
                             {
-                                ((DomeUnitDiedEvent)comp).UnitDied(this, scene);
+                                ((DomeSceneUnitDiedEvent)comp).UnitDied(this, scene);
                             }
                         }
 
@@ -1329,7 +1329,7 @@ namespace ComponentEngine
             {
                 foreach (DomeComponent comp in lst)
                 {
-                    ((DomeUnitReliveEvent)comp).UnitRelive(this, DomeSceneCore.Instance);
+                    ((DomeSceneUnitReliveEvent)comp).UnitRelive(this, DomeSceneCore.Instance);
                 }
             }
         }
