@@ -39,18 +39,18 @@ public class OpenUIGuideStep : BaseGuideStep
         switch(uiGuideType)
         {
             case EUIGuideType.EA:
-                iGUI = (int)ComponentID.touchMoveGUI;
+                iGUI = GUIDef.GUI_TouchMoveGUI;
                 Control.guiManager.OpenGUI(new TouchMoveGUI());
                 break;
             default:
-                iGUI = (int)ComponentID.guideGUI;
+                iGUI = GUIDef.GUI_GuildGUI;
                 IGUI nowTriggerGUI = null;
                 if(guide.Trigger != null && guide.Trigger.Type == MyGuide.ETrigger.EOpenGUI)
                 {
                     try
                     {
                         int igui = int.Parse(guide.Trigger.Fir_parm);
-                        if (igui == (int)ComponentID.topGUI)
+                        if (igui == GUIDef.GUI_MainGUI)
                             nowTriggerGUI = Control.mainGUI;
                         nowTriggerGUI = Control.guiManager.FindGUI(igui);
                     }

@@ -309,7 +309,7 @@ public class PlayerManager
 	public void AddStatpont(StatPoint statpoint)
 	{
 		statpoint.CurrLevel ++;
-		currRecord.HandleUseStatpoint(statpoint.affectSkillType);
+		currRecord.HandleUseStatpoint(statpoint.affectSkillType, 1);
 		CalcPlayersAttr(ref currPlayer, true);
 		CopyAttrToFightAttr();
 	}
@@ -441,6 +441,7 @@ public class PlayerManager
 			pl.SoilDefense = data.iSoilDefense;
 
 			pl.WeaknessRate = 2000;
+			pl.AttackInterval = 0;
 		}
 	}
 

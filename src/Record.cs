@@ -156,11 +156,11 @@ public class Record
             //处理首冲奖励
             if (store.firChargeAward != null) for (int i = 0; i < store.firChargeAward.Length; i++)
                 {
-                    if (store.firChargeAward[i].iPropsId != 1)
+                    if (store.firChargeAward[i].iGoods != 1)
                     {
                         continue;
                     }
-                    Props firAward = PropsManager.CreateProps(store.firChargeAward[i].iPropsId, store.firChargeAward[i].iCount, false);
+                    Props firAward = PropsManager.CreateProps(store.firChargeAward[i].iGoods, store.firChargeAward[i].iCount, false);
                     PropsManager.HandleGetProps(firAward, true, S._("首充奖励"));
                 }
         }
@@ -172,11 +172,11 @@ public class Record
             //处理首冲奖励
             if (store.dailyFirChargeAward != null) for (int i = 0; i < store.dailyFirChargeAward.Length; i++)
                 {
-                    if (store.dailyFirChargeAward[i].iPropsId != 1)
+                    if (store.dailyFirChargeAward[i].iGoods != 1)
                     {
                         continue;
                     }
-                    Props firAward = PropsManager.CreateProps(store.dailyFirChargeAward[i].iPropsId, store.dailyFirChargeAward[i].iCount, false);
+                    Props firAward = PropsManager.CreateProps(store.dailyFirChargeAward[i].iGoods, store.dailyFirChargeAward[i].iCount, false);
                     PropsManager.HandleGetProps(firAward, true, S._("每日首充奖励"));
                 }
         }

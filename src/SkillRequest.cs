@@ -1,5 +1,6 @@
 using UnityEngine;
 using AssetEngine;
+using ComponentEngine;
 
 public class SkillRequest : IAssetEvent
 {
@@ -18,7 +19,7 @@ public class SkillRequest : IAssetEvent
         }
 
         int skillId = int.Parse(AssetName);
-        Control.skillManager.FinishLoadSkillResData(skillId, (Skill)(object)asset.assetObject, file_level);
+        Control.skillManager.FinishLoadSkillResData(skillId, (object)asset.assetObject as Skill, file_level);
         return true;
     }
 }

@@ -153,21 +153,10 @@ public class DomeComponentManager
 		
 		List<DomeComponent> listenComponents = DomeComponentMeta.GetListenComponent(dInterface, subtype);
 
-		if (subtype <= 0)
+		foreach (DomeComponent com in listenComponents)
 		{
-			foreach (DomeComponent com in listenComponents)
-			{
-				if(currComponents.ContainsKey(com.GetType()))
-					components.Add(com);
-			}
-		}
-		else
-		{
-			foreach (DomeComponent com in listenComponents)
-			{
-				if(currComponents.ContainsKey(com.GetType()) && currComponents[com.GetType()].Entity.iSubType == subtype)
-					components.Add(com);
-			}
+			if(com.Entity == this)
+				components.Add(com);
 		}
 			
 		return components;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ActionSystem;
 using ComponentEngine;
 using UnityEngine;
 
@@ -68,6 +67,11 @@ public class ChapterBox
     {
         box_e_layer = new List<int>[10];
 
+        for( int i = 0; i < 10; ++i )
+        {
+            box_e_layer[i] = new List<int>();
+        }
+
         if( box_range == null || box_range.Count < 1 )
         {
             return;
@@ -105,11 +109,6 @@ public class ChapterBox
         if( temp_list.Count <= 0 )
         {
             return;
-        }
-
-        for( int i = 0; i < 10; ++i )
-        {
-            box_e_layer[i] = new List<int>();
         }
 
         for( int i = 0; i < layer_count_list.Count; ++i )

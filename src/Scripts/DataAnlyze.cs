@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 using AssetEngine;
 using ComponentEngine;
-using ActionSystem;
 
 //数值范围
 public class DistriRange

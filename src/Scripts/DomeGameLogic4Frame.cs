@@ -2,12 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using ExtendEngine;
-using AssetLibrary;
-using AssetPipeline;
-using IceCream;
-using Debugger;
-using WitGame;
 using AssetEngine;
 
 namespace ComponentEngine
@@ -73,7 +67,7 @@ namespace ComponentEngine
             List<Action> actions = skillData.actions;
             for (int k = 0; k < actions.Count; k++)
             {
-                if (k == 0 || actions[k].triger_mode == ActionTriggerMode.Click)
+                if (k == 0 || actions[k].triger_mode == EnumTriggerMode.TM_CLICK)
                 {
                     if (iActionBaseId > action_base_id)
                     {

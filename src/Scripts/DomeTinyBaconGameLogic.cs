@@ -1,8 +1,4 @@
 using UnityEngine;
-using Corndog;
-using ExtendEngine;
-using IceCream;
-using Debugger;
 
 namespace ComponentEngine
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ExtendEngine;
 using AssetEngine;
 
 namespace ComponentEngine

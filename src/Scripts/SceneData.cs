@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using AssetEngine;
 using ComponentEngine;
-using ActionSystem;
 
 // 场景信息定义
 public class SceneData
@@ -162,6 +161,7 @@ public sealed class SceneEventAsset : IAssetEvent
     public SceneEventAsset( SceneEvent data ) :
         base( data.strModel, data.strModel )
     {
+        this.data = data;
     }
 
     public override bool OnAssetLoad( AssetInfo asset )

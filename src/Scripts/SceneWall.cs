@@ -1,9 +1,5 @@
 using UnityEngine;
-using AssetPipeline;
-using ExtendEngine;
-using AssetLibrary;
 using AssetEngine;
-using Debugger;
 
 namespace ComponentEngine
 {

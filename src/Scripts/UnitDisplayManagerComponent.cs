@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ExtendEngine;
-using AssetEngine;
-using IceCream;
-using Corndog;
 
 namespace ComponentEngine
 {
@@ -165,10 +161,10 @@ namespace ComponentEngine
 
             base.Deactivated();
 
-            Destroy(unitPlayerBodyDisplayChecker.gameObject);
-            Destroy(unitOtherBodyDisplayChecker.gameObject);
-            Destroy(unitLeaveChecker.gameObject);
-            Destroy(unitUiDisplayChecker.gameObject);
+            UnityEngine.Object.Destroy(unitPlayerBodyDisplayChecker.gameObject);
+            UnityEngine.Object.Destroy(unitOtherBodyDisplayChecker.gameObject);
+            UnityEngine.Object.Destroy(unitLeaveChecker.gameObject);
+            UnityEngine.Object.Destroy(unitUiDisplayChecker.gameObject);
             DomeComponentMeta.UnRegistryObject(this);
         }
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using AssetEngine;
-using ExtendEngine;
 
 namespace ComponentEngine
 {

@@ -25,7 +25,7 @@ public static class GameTools
     /// <summary>
     /// 查找Component
     /// </summary>
-    public static T GetComponent<T>(Transform trans, string name)
+    public static T GetComponent<T>(this Transform trans, string name)
     {
         temp = trans.FindChild(name);
         if (temp == null)

@@ -149,6 +149,7 @@ namespace UnityEngine
 	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 	public class Texture2D : Texture
 	{
+		internal Texture2D() { }
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { this.format = format; }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear) : this(width, height) { this.format = format; }
@@ -157,8 +158,10 @@ namespace UnityEngine
 		public Color[] GetPixels() { return new Color[width * height]; }
 		public void SetPixels(Color[] colors) { }
 		public Color GetPixelBilinear(float u, float v) { return Color.clear; }
+		public Color GetPixel(int x, int y) { return Color.clear; }
 		public void SetPixel(int x, int y, Color color) { }
 		public void Apply() { }
+		public void Apply(bool updateMipmaps) { }
 	}
 	public enum RenderTextureFormat { ARGB32, Depth, RGB565, Default = 7 }
 	public class RenderTexture : Texture
@@ -264,6 +267,13 @@ namespace UnityEngine
 		public static Color fogColor { get; set; }
 	}
 	public class DetailPrototype { public Texture2D prototypeTexture { get; set; } }
+	public class Terrain : Behaviour { public TerrainData terrainData { get; set; } = new TerrainData(); }
+	public class TerrainData : Object
+	{
+		public SplatPrototype[] splatPrototypes { get; set; } = new SplatPrototype[0];
+		public DetailPrototype[] detailPrototypes { get; set; } = new DetailPrototype[0];
+		public void SetAlphamaps(int x, int y, float[,,] map) { }
+	}
 	public class SplatPrototype
 	{
 		public Texture2D texture { get; set; }

@@ -106,7 +106,7 @@ public class Resource : MonoBehaviour {
 
     }
 
-    public static Texture2D GetIcon(string id, int w, int h, bool minmip = false, bool istexture = false) {
+    public static Texture2D GetIcon(string id, int w = 60, int h = 60, bool minmip = false, bool istexture = false) {
         if (id == null || id == string.Empty) {
             return null;
         }

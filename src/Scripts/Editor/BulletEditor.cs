@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Ui;
+using ComponentEngine;
 
 [Serializable]
 public class BulletSuit

@@ -97,7 +97,7 @@ public class NetManager
                 break;
         }
 
-        ExchangeGUI gt = (ExchangeGUI)Control.guiManager.FindGUI((int)EGUIWindow.eExchange);
+        ExchangeGUI gt = (ExchangeGUI)Control.guiManager.FindGUI(GUIDef.GUI_ExchangeGUI);
         if (gt != null)
             gt.ResetExchange();
 

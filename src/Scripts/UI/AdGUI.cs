@@ -79,7 +79,7 @@ public class AdGUI : IGUI
 
     public override void Init()
     {
-        iUiId = (int)EGUI.EAD;
+        iUiId = GUIDef.GUI_AdGUI;
 
         propItem = new UIPackagePropItem(this, trans.GetComponent<Transform>("Award"));
         propItem.Nonuse();
@@ -102,7 +102,7 @@ public class AdGUI : IGUI
         propItem.SetIsLock(false);
         propItem.SetIsNew(false);
         propItem.SetIcon(Resource.GetIcon(props.strIcon, 60, 60));
-        propItem.SetNumber(props.iCurrStack);
+        propItem.SetNumber(props.iCurrStack, false);
         propItem.SetQualityIcon(CommonTexture.QualityIcon[(int)(props.Quality)]);
 
 
@@ -124,7 +124,7 @@ public class AdGUI : IGUI
     
     public static void HandleGetAward()
     {
-        Control.guiManager.CloseGUI((int)EGUI.EAD);
+        Control.guiManager.CloseGUI(GUIDef.GUI_AdGUI);
         toGetAward = true;
         List<UIPropTipsItem.PropTip> proptips = new List<UIPropTipsItem.PropTip>();
         proptips.Add(new UIPropTipsItem.PropTip(PropsManager.CreateProps(iTemplateId, iAwardCount)));
@@ -139,7 +139,7 @@ public class AdGUI : IGUI
     }
     public static void GetAward()
     {
-        PropsManager.HandleGetProps(iTemplateId, iAwardCount);
+        PropsManager.HandleGetProps(iTemplateId, iAwardCount, true);
         iUseCount = 0;
         toGetAward = false;
     }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GP;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -28,7 +27,7 @@ public class ArchiveGUI : IGUI
 
     public override void Init()
     {
-        iUiId = (int)EGUI.EChapter;
+        iUiId = GUIDef.GUI_ArchiveGUI;
 
         chapterItemList = new Dictionary<int, UIChapterItem>();
 

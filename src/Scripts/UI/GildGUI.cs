@@ -34,7 +34,7 @@ public class GildGUI : IGUI
         gildMoudle = trans.FindChild("GildMoudle");
         propsInfoItem = new UIPropsInfoItem(this, trans.FindChild("PropsInfoItem"));
         packageItem = new UIPackageItem(this, trans.FindChild("PackageItem"), propsInfoItem,true);
-        packageItem.InitAttr(true);
+        packageItem.InitAttr(true, false);
 
         dragDropController = trans.GetComponent<DragDropController>();
         dragDropController.ModifyArea();

@@ -104,7 +104,7 @@ public class RewardManager
 		{
 			try{
 				ushort i = 0;
-				ushort count = file_io.GetShort();
+				ushort count = (ushort)file_io.GetShort();
 				int big_type = 0;
 				bool finded = false;
 				Debuger.Log("ti_renwu count = "+count);
@@ -151,7 +151,7 @@ public class RewardManager
 		{
 			try{
 				ushort i = 0;
-				ushort count = file_io.GetShort();
+				ushort count = (ushort)file_io.GetShort();
 				Debuger.Log("ti_chengjiu count = "+count);
 
 				for(i=0; i<count; ++i)

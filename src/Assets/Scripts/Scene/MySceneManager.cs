@@ -363,7 +363,7 @@ public class MySceneManager : MonoBehaviour
         }
         if (currSceneLayout != null)
             currSceneLayout.UpdatePlayerPos();
-        if (mainCamera != null && !isInBattle)
+        if (mainCamera != null && !isInBattle && currSceneLayout != null)
         {
             if (Control.guiManager.IsHaveOpenGUI())
             {
@@ -426,7 +426,7 @@ public class MySceneManager : MonoBehaviour
     public void HandleScreenPointToRay(Vector3 pos)
     {
         ray = mainCamera.ScreenPointToRay(pos);
-        if (Physics.Raycast(ray, out hit, float.PositiveInfinity, touch_hit_layer))
+        if (currSceneLayout != null && Physics.Raycast(ray, out hit, float.PositiveInfinity, touch_hit_layer))
         {
             currSceneLayout.WayToPoint(PlayerManager.currPlayerPos.CurrPosition, hit.point, Vector3.zero);
         }

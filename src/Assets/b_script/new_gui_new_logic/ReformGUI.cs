@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using CnControls;
 
 
 [System.Serializable]
@@ -366,7 +365,7 @@ public class ReformGUI : IGUI
                 //先把之前的装备放到背包
                 if (needAdd)
                 {
-                    PropsManager.HandleGetProps(this.mainProp);
+                    PropsManager.HandleGetProps(this.mainProp, false);
                 }
 
                 this.mainProp = this.dragProps;
@@ -407,7 +406,7 @@ public class ReformGUI : IGUI
             //先把之前的装备放到背包
             if (needAdd)
             {
-                PropsManager.HandleGetProps(this.mainProp);
+                PropsManager.HandleGetProps(this.mainProp, false);
             }
             else
             {
@@ -467,7 +466,7 @@ public class ReformGUI : IGUI
     {
         if (this.mainProp != null && !this.mainProp.hadEquipment)
         {
-            PropsManager.HandleGetProps(this.mainProp);
+            PropsManager.HandleGetProps(this.mainProp, false);
         }
     }
 }

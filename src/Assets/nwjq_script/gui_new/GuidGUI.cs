@@ -1,4 +1,3 @@
-using CnControls;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

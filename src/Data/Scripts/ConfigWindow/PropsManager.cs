@@ -253,22 +253,22 @@ public class PropsManager
     /// </summary>
     public static void SaveHadProp(bool temp = false)
     {
-        EnchantGUI enchant = (EnchantGUI)Control.guiManager.FindGUI((int)GUINumber.Enchant);
+        EnchantGUI enchant = (EnchantGUI)Control.guiManager.FindGUI(GUIDef.GUI_EnchantGUI);
         if (enchant != null)
         {
             enchant.HandleTempProp();
         }
-        StrengthenGUI strength = (StrengthenGUI)Control.guiManager.FindGUI((int)GUINumber.Strengthen);
+        StrengthenGUI strength = (StrengthenGUI)Control.guiManager.FindGUI(GUIDef.GUI_StrengthenGUI);
         if (strength != null)
         {
             strength.HandleTempProp();
         }
-        GildGUI gild = (GildGUI)Control.guiManager.FindGUI((int)GUINumber.Gild);
+        GildGUI gild = (GildGUI)Control.guiManager.FindGUI(GUIDef.GUI_GildGUI);
         if (gild != null)
         {
             gild.HandleTempProp();
         }
-        ReformGUI reform = (ReformGUI)Control.guiManager.FindGUI((int)GUINumber.Reform);
+        ReformGUI reform = (ReformGUI)Control.guiManager.FindGUI(GUIDef.GUI_ReformGUI);
         if (reform != null)
         {
             reform.HandleTempProp();

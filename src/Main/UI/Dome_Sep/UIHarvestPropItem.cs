@@ -4,7 +4,6 @@ using UnityEngine.Events;
 
 using ComponentEngine;
 
-using EventHandler=ComponentEngine.EventHandler;
 
 public class UIHarvestPropItem : UIBaseItem
 {

@@ -225,7 +225,7 @@ public class UIEquipPropItem : UIBaseItem
 				break;
                 case ESundriesType.EResetStation:
                     {
-                        Control.playerManager.BuySpecialMedicine(PropsManager.CreateProps(bagItem.currConsumbale.iTemplate), bagItem.iTemplate);
+                        Control.playerManager.BuySpecialMedicine(PropsManager.CreateProps(bagItem.currConsumbale.iTemplate), bagItem.iTemplate, 1);
                     }
                     break;
                 case ESundriesType.EExtraExp:
@@ -233,7 +233,7 @@ public class UIEquipPropItem : UIBaseItem
                     {
                         if (!Control.playerManager.ExistSpecialMedicine(bagItem.Type))
                         {
-                            Control.playerManager.BuySpecialMedicine(PropsManager.CreateProps(bagItem.currConsumbale.iTemplate), bagItem.iTemplate);
+                            Control.playerManager.BuySpecialMedicine(PropsManager.CreateProps(bagItem.currConsumbale.iTemplate), bagItem.iTemplate, 1);
                         }
                     }
                     break;

@@ -1,4 +1,3 @@
-using ComponentAccess;
 using ComponentEngine;
 using System.Collections.Generic;
 using UnityEngine;
@@ -323,7 +322,7 @@ public class EnchantGUI : IGUI
                 {
                     if(!mainProp.hadEquipment)
                     {
-                        PropsManager.HandleGetProps(mainProp);
+                        PropsManager.HandleGetProps(mainProp, false);
                     }
                 }
                 mainProp = dragProps;
@@ -380,7 +379,7 @@ public class EnchantGUI : IGUI
                 mainItem.Nonuse();
                 if(!mainProp.hadEquipment)
                 {
-                    PropsManager.HandleGetProps(mainProp);
+                    PropsManager.HandleGetProps(mainProp, false);
                 }
                 else
                 {
@@ -391,7 +390,7 @@ public class EnchantGUI : IGUI
             }
             else
             {
-                PropsManager.HandleGetProps(enchantPropList[iDragIndex - 1]);
+                PropsManager.HandleGetProps(enchantPropList[iDragIndex - 1], false);
                 enchantPropList[iDragIndex - 1] = null;
                 additionItem[iDragIndex - 1].Nonuse();
             }
@@ -463,7 +462,7 @@ public class EnchantGUI : IGUI
 			}
 		}
         if (mainProp != null && !mainProp.hadEquipment)
-            PropsManager.HandleGetProps(mainProp);
+            PropsManager.HandleGetProps(mainProp, false);
     }
 
     public override void Open()

@@ -655,7 +655,7 @@ public class UIPackagePropItem : UIBaseItem {
 		}
 	}
 
-	public static void ModifyGameItemAttr(int gui_id, UIPackagePropItem item, Props prop, UnityEngine.Events.UnityAction action, bool show_flag, UnityEngine.Events.UnityAction double_action = null) {
+	public static void ModifyGameItemAttr(int gui_id, UIPackagePropItem item, Props prop, UnityEngine.Events.UnityAction action, bool show_flag = false, UnityEngine.Events.UnityAction double_action = null) {
 		item.Active();
 		item.SetQualityIcon(CommonTexture.QualityIcon[prop.Quality]);
 		item.SetIcon(prop.icon);

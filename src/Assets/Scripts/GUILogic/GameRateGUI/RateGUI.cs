@@ -1,5 +1,4 @@
 using UnityEngine;
-using XGameComm;
 using UnityEngine.UI;
 
 
@@ -21,7 +20,7 @@ public class RateGUI : IGUI
 
     public override void Init()
     {
-        iGuid = EGUIID.RATEGUI;
+        iUiId = GUIDef.GUI_RateGUI;
         txt_tip = GameTools.GetComponent<Text>(trans, "Txt_youximingcheng");
         txt_tip.text = S._("喜欢地宫勇士 吗？");
         txt_des = GameTools.GetComponent<Text>(trans, "Txt_pingjiayuyan");

@@ -18,12 +18,12 @@ public class BackToTownQuestion : IGUIEvent
         }
         else
         {
-            Control.mySceneManager.BackToTown(false);
+            Control.mySceneManager.BackToTown(false, false);
         }
     }
 
     public void ProcessCancel()
     {
-        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
     }
 }

@@ -5,7 +5,7 @@ public class CancelLastChapterQuestion : IGUIEvent
     public void ProcessOK()
     {
         Control.mySceneManager.HandleCurrChapterToGet(false);
-        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
         Control.myGuideManager.TriggerGuide(MyGuide.ETrigger.EEnterScene, MySceneManager.sceneCore.iBaseId.ToString());
     }
 

@@ -10,7 +10,7 @@ public class ContinueLastChapterQuestion : IGUIEvent
 
     public void ProcessCancel()
     {
-        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
         Control.guiManager.OpenGUI(new QuestionGUI(S._("上次进度将会丢失，确定不继续？"), new CancelLastChapterQuestion()));
     }
 }

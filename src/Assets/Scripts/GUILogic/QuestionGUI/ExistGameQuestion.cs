@@ -9,6 +9,6 @@ public class ExistGameQuestion : IGUIEvent
 
     public void ProcessCancel()
     {
-        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
     }
 }

@@ -12,7 +12,7 @@ public class FinishFasterChapterQuestion : IGUIEvent
     {
         BackToTownQuestion.iTemplate = -1;
         Control.guiManager.OpenGUI(new PackageGUI(true));
-        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
     }
 
     public void ProcessCancel()

@@ -10,11 +10,11 @@ public class GoToStoreQuestion : IGUIEvent
     public void ProcessOK()
     {
         Control.guiManager.OpenGUI(new StoreGUI(ui_event));
-        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
     }
 
     public void ProcessCancel()
     {
-        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
     }
 }

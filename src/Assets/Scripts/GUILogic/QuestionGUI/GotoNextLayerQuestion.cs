@@ -17,7 +17,7 @@ public class GotoNextLayerQuestion : IGUIEvent
 
     public void ProcessCancel()
     {
-        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
         unit.Draw.IsShowName = true;
     }
 }

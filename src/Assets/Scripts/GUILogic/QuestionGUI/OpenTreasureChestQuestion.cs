@@ -1,5 +1,4 @@
 using ComponentEngine;
-using XGameComm;
 
 public class OpenTreasureChestQuestion : IGUIEvent
 {
@@ -24,11 +23,11 @@ public class OpenTreasureChestQuestion : IGUIEvent
         //开过的不能再开
         chest.hadTrigger = true;
         SceneLayout.TriggerUnit(unit);
-        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
     }
 
     public void ProcessCancel()
     {
-        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
     }
 }

@@ -51,7 +51,7 @@ public class QuestionGUI : IGUI
     //信息提示界面初始化
     public override void Init()
     {
-        iGuid = EGUIID.QuestionGUI;
+        iUiId = GUIDef.GUI_QuestionGUI;
         txt_no_tex = GameTools.GetComponent<Text>(trans, "Txt_maizuanshitishi");
         txt_had_tex = GameTools.GetComponent<Text>(trans, "Txt_querenwenzi");
         txt_money = GameTools.GetComponent<Text>(trans, "Txt_huodejinbishu");

@@ -19,7 +19,7 @@ public class RefreshEquipmentQuestion : IGUIEvent
         {
             return;
         }
-        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
         PropsManager.HandleUsePropsByTemplateId(comsumType, price, S._("装备商店刷新"));
         gui.RefreshEquipments();
     }
@@ -28,12 +28,12 @@ public class RefreshEquipmentQuestion : IGUIEvent
     {
         if (playerVideo)
         {
-            Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+            Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
             GpDeviceInterface.PlayVideoAD(gui.iUiId);
         }
         else
         {
-            Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+            Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
         }
     }
 }

@@ -10,13 +10,13 @@ public class ResetStatpointQuestion : IGUIEvent
     }
     public void ProcessOK()
     {
-        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
         Control.playerManager.ResetStatpointData();
         PropsManager.HandleUsePropsByTemplateId(comsumType, price, S._("重置技能药水"));
     }
 
     public void ProcessCancel()
     {
-        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
     }
 }

@@ -13,12 +13,12 @@ public class ToDelPropsQuestion : IGUIEvent
     public void ProcessOK()
     {
         Control.guiManager.OpenGUI(new PackageGUI(false, OnPackageGUIClose));
-        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
     }
 
     public void ProcessCancel()
     {
-        Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+        Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
     }
 
     public void OnPackageGUIClose()

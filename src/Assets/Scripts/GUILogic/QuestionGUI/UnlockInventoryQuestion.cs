@@ -30,12 +30,12 @@ public class UnlockInventoryQuestion : IGUIEvent
     {
         if (playerVideo)
         {
-            Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
-            GpDeviceInterface.PlayVideoAD(EGUIID.INVENTORY);
+            Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
+            GpDeviceInterface.PlayVideoAD(GUIDef.GUI_InventoryGUI);
         }
         else
         {
-            Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+            Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
         }
     }
 }

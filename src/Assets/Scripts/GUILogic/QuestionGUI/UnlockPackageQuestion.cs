@@ -26,12 +26,12 @@ public class UnlockPackageQuestion : IGUIEvent
     {
         if (playerVideo)
         {
-            Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
-            GpDeviceInterface.PlayVideoAD(EGUIID.ADUNLOCKPACKAGE);
+            Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
+            GpDeviceInterface.PlayVideoAD(GUIDef.GUI_PackageGUI);
         }
         else
         {
-            Control.guiManager.CloseGUI(EGUIID.QuestionGUI);
+            Control.guiManager.CloseGUI(GUIDef.GUI_QuestionGUI);
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using S = Translate;
 
 public class Chapter
 {
@@ -241,6 +240,9 @@ public class Chapter
             //判断是否存在
             if (currSceneLayout == null || currSceneLayout.Count < 1)
             {
+                //章节先于场景布局读入时, 非限定布局此时才取得布局列表
+                if (limitSceneLayout.Count < 1)
+                    limitSceneLayout = new List<int>(Control.mySceneManager.CurrLayoutList);
                 currSceneLayout = new List<int>(limitSceneLayout);
             }
             int layout_id = 0;

@@ -105,6 +105,10 @@ namespace ComponentEngine
 		{
 			get
 			{
+				if (instance == null)
+				{
+					new VisualManager();
+				}
 				return instance;
 			}
 		}

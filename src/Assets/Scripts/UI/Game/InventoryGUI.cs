@@ -332,7 +332,7 @@ public class InventoryGUI : IGUI
                 return;
             }
             allInventoryProps.Remove(dragProps);
-            PropsManager.HandleGetProps(dragProps);
+            PropsManager.HandleGetProps(dragProps, false);
         }
         else
         {//背包拖拽至仓库(存入仓库)

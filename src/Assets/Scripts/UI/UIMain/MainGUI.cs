@@ -313,7 +313,7 @@ public class MainGUI : IGUI
 
             case EVENT_OPEN_ArchiveGUI:
                 
-                Control.guiManager.OpenGUI(new ArchiveGUI());
+                Control.guiManager.OpenGUI(new ArchiveGUI(0));
                 break;
 
             case EVENT_FLEE:
@@ -436,7 +436,7 @@ public class MainGUI : IGUI
                         Control.guiManager.OpenGUI(new EnchantGUI());//附魔
                         break;
                     case 109:
-                        Control.guiManager.OpenGUI(new GildGUI());//镶宝
+                        Control.guiManager.OpenGUI(new GildGUI(null));//镶宝
                         break;
                     case 117:
                         Control.guiManager.OpenGUI(new ReformGUI());//改装

@@ -62,7 +62,7 @@ public class UIMissionListItem : UIBaseItem
         {
             AddItem(uiLayoutGroup.AddItem().transform,MAX_COUNT - 1);
         }
-        RewardGUI rewardGui = (RewardGUI)Control.guiManager.FindGUI((int)E_GUI.UI_REWARD);
+        RewardGUI rewardGui = (RewardGUI)Control.guiManager.FindGUI(GUIDef.GUI_RewardGUI);
         if(rewardGui != null)
         {
             rewardGui.MoidfyAwardState();

@@ -117,6 +117,7 @@ public class UIBattlePromptItem : UIBaseItem
        
         txt_content.gameObject.SetActive(true);
         txt_content.text = msg.needTranslate ? S._(msg.strContent) : msg.strContent;
+        txt_content.color = msg.color;
 
         trans.SetParent(parent, false);
         fStartTime = Time.time;
@@ -200,7 +201,7 @@ public class UIBattlePromptItem : UIBaseItem
                 {
                     case EMsgType.ECombat:
                         fCurrX = fStartX + Tween.Quint.EaseOut(per, 0, fChangeX, CURVE_TIME);
-                        fCurrY = fStartY + fChangeY - Tween.Back.EaseInOut(per, 0, fChangeY, CURVE_TIME);
+                        fCurrY = fStartY + fChangeY - Tween.Back.EaseInOut(per, 0, fChangeY, CURVE_TIME, 1.70158f);
                         break;
                     case EMsgType.ENormal:
                     case EMsgType.EMoney:

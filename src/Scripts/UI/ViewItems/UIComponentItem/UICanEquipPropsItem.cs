@@ -32,7 +32,7 @@ public class UICanEquipPropsItem : UIBaseItem
             strName = prop.strName;
             Value = prop.iFirParm;
             strDes = prop.strDes;
-            icon = Resource.GetIcon(strIcon);
+            icon = Resource.GetIcon(strIcon, 60, 60);
         }
 
         public Consumable(SkillItem prop)
@@ -44,7 +44,7 @@ public class UICanEquipPropsItem : UIBaseItem
             strName = prop.strName;
             Value = prop.bEffect;
             strDes = prop.strDes;
-            icon = Resource.GetIcon(strIcon);
+            icon = Resource.GetIcon(strIcon, 60, 60);
         }
 
         public int Count

@@ -506,7 +506,7 @@ public class Control : MonoBehaviour
 	/// <summary>
 	/// 加载通用数据,所有角色共用的基础数据
 	/// </summary>
-	private void LoadAllStaticDataFromDat(bool sameDay = false)
+	private void LoadAllStaticDataFromDat()
 	{
 		if(hadAllStaticData)
 		{

@@ -174,7 +174,7 @@ public class MysteryStoreGUI : IGUI
         {
             for (int i = 0; i < wareList.Count; i++)
             {
-                wareList[i].prop.icon = Resource.GetIcon(wareList[i].prop.strIcon);
+                wareList[i].prop.icon = Resource.GetIcon(wareList[i].prop.strIcon, 60, 60);
             }
         }
     }

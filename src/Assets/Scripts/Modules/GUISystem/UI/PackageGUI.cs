@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using RuntimeMap;
 
 public class PackageGUI : IGUI
 {

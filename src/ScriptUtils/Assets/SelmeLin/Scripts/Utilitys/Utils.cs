@@ -5,7 +5,6 @@ using ComponentEngine;
 using UnityEngine;
 using System.Security.Cryptography;
 using System.Text;
-using Converter;
 using Object = UnityEngine.Object;
 
 public class Utils
@@ -381,7 +380,7 @@ public class Utils
     /// <param name="unitType"></param>
     /// <param name="sameCamp">是否同阵营</param>
     /// <returns></returns>
-    public static Color GetNameColor(bool local, EUnitType unitType, EMonsterType monsterType, bool sameCamp, short bCamp = 0)
+    public static Color GetNameColor(bool local, EUnitType unitType, EMonsterType monsterType, bool sameCamp, int bCamp = 0)
     {
         if (local)
         {
@@ -811,7 +810,7 @@ public class Utils
         {
             return null;
         }
-        Color[] pixels = tex.GetPixels(0, 0, tex.width, tex.height);
+        Color[] pixels = tex.GetPixels();
         for (int i = 0; i < pixels.Length; i++)
         {
             float gray = (pixels[i].r + pixels[i].g + pixels[i].b) / 3f;
