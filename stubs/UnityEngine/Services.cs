@@ -38,6 +38,9 @@ namespace UnityEngine
 			set { s_Persistent = value; PlayerPrefs.Load(); }
 		}
 		public static void Quit() { PlayerPrefs.Save(); Loop.Quit(); }
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+		public static event LogCallback logMessageReceived;
+		internal static void Logged(object message, LogType type) { if (logMessageReceived != null) logMessageReceived(message + "", "", type); }
 	}
 
 	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
@@ -49,14 +52,16 @@ namespace UnityEngine
 		public static int sleepTimeout { get; set; }
 	}
 
+	public enum LogType { Error, Assert, Warning, Log, Exception }
 	public static class Debug
 	{
 		/// <summary>Where the log goes; the player program sets it, the tests leave it quiet.</summary>
 		public static TextWriter writer;
-		public static void Log(object message) { if (writer != null) writer.WriteLine(message); }
-		public static void LogWarning(object message) { Log(message); }
-		public static void LogError(object message) { Log(message); }
-		public static void LogException(Exception e) { Log(e); }
+		static void Write(object message, LogType type) { if (writer != null) writer.WriteLine(message); Application.Logged(message, type); }
+		public static void Log(object message) { Write(message, LogType.Log); }
+		public static void LogWarning(object message) { Write(message, LogType.Warning); }
+		public static void LogError(object message) { Write(message, LogType.Error); }
+		public static void LogException(Exception e) { Write(e, LogType.Exception); }
 	}
 
 	public class UnityException : Exception { public UnityException(string message) : base(message) { } }
@@ -212,15 +217,17 @@ namespace UnityEngine
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
 	}
 
-	/// <summary>A bundle holds every asset asked of it, each a blank placeholder named after it.</summary>
+	/// <summary>A shipped bundle holds one serialized asset (JSON); any other holds every asset asked of it,
+	/// each a blank placeholder named after it.</summary>
 	public class AssetBundle : Object
 	{
+		byte[] m_Json;
 		public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return new AssetBundleCreateRequest { assetBundle = new AssetBundle { name = Path.GetFileName(path) } }; }
-		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { return new AssetBundleCreateRequest { assetBundle = new AssetBundle() }; }
+		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { return new AssetBundleCreateRequest { assetBundle = new AssetBundle { m_Json = binary.Length > 0 ? binary : null } }; }
 		public bool Contains(string name) { return true; }
 		public string[] GetAllAssetNames() { return new string[0]; }
 		public T LoadAsset<T>(string name) where T : Object { return (T)Resources.Blank(name, typeof(T)); }
-		public AssetBundleRequest LoadAssetAsync(string name) { return new AssetBundleRequest { asset = Resources.Blank(name, typeof(GameObject)) }; }
+		public AssetBundleRequest LoadAssetAsync(string name) { return new AssetBundleRequest { asset = m_Json != null ? SerializedAsset.Read(m_Json, name) : Resources.Blank(name, typeof(GameObject)) }; }
 		public void Unload(bool unloadAllLoadedObjects) { }
 	}
 	public class AssetBundleManifest : Object

@@ -53,6 +53,7 @@ namespace ComponentEngine
 			isLocalFuben = is_local_fuben;
 			eSceneType = is_local_fuben ? ESceneType.ECheckpoint : ESceneType.EScene;
 			unitDisplayManager = new UnitDisplayManagerComponent();
+			new VisualManager();
 		}
 
 		public bool IsLocalFuben
@@ -177,6 +178,7 @@ namespace ComponentEngine
 			{
 				return;
 			}
+			VisualManager.Instance.Update();
 			foreach (DomeComponent com in DomeComponentMeta.GetListenComponent(typeof(DomeSceneUpdateEvent)))
 			{
 				((DomeSceneUpdateEvent)com).Updated(this);
@@ -198,6 +200,7 @@ namespace ComponentEngine
 		// 帧末: 移除本帧待移除的单位
 		public void LateUpdate()
 		{
+			VisualManager.Instance.LateUpdate();
 			while (toRemove.Count > 0)
 			{
 				RemoveUnitImmediate(toRemove[0]);
@@ -399,6 +402,7 @@ namespace ComponentEngine
 		// 离开场景: 销毁所有单位与场景事件
 		public void FreeData()
 		{
+			VisualManager.Instance.Free();
 			if (unitDisplayManager != null)
 			{
 				unitDisplayManager.Deactivated();

@@ -11,7 +11,7 @@ public class BaseSkill
 namespace ComponentEngine
 {
 	// 技能: 一串动作, 第 0 个和每个点击触发的动作开始一段 (FrameAttackSync.iActionBaseId 从 1 数)
-	public class Skill
+	public class Skill : ScriptableObject
 	{
 		public int id;
 		public float min_range;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using UnityEngine;
 
 // 显示FPS 组件
@@ -35,33 +34,23 @@ public class UnityGuiConsole : MonoBehaviour
 {
 	private const int MAX_LINES = 50;
 
-	private class ConsoleWriter : TextWriter
-	{
-		public UnityGuiConsole console;
-		public TextWriter next;
-		public override Encoding Encoding { get { return Encoding.UTF8; } }
-		public override void WriteLine(string value)
-		{
-			console.lines.Enqueue(value);
-			while(console.lines.Count > MAX_LINES)
-				console.lines.Dequeue();
-			if(next != null)
-				next.WriteLine(value);
-		}
-	}
-
 	private Queue<string> lines = new Queue<string>();
-	private TextWriter oldWriter;
 
 	void Awake()
 	{
-		oldWriter = Debug.writer;
-		Debug.writer = new ConsoleWriter { console = this, next = oldWriter };
+		Application.logMessageReceived += OnLog;
 	}
 
 	void OnDestroy()
 	{
-		Debug.writer = oldWriter;
+		Application.logMessageReceived -= OnLog;
+	}
+
+	private void OnLog(string condition, string stackTrace, LogType type)
+	{
+		lines.Enqueue(condition);
+		while(lines.Count > MAX_LINES)
+			lines.Dequeue();
 	}
 
 	void OnGUI()

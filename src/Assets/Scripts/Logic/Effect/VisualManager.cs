@@ -105,10 +105,6 @@ namespace ComponentEngine
 		{
 			get
 			{
-				if (instance == null)
-				{
-					new VisualManager();
-				}
 				return instance;
 			}
 		}

@@ -1,0 +1,70 @@
+// Unity engine stand-in (headless, written for this project): serialized assets. A shipped asset is a
+// JSON file: an object's fields by name, "$type" naming the class where it is not the declared one
+// (a ScriptableObject, or a subclass in a list), lists as arrays, vectors as {x, y, z}, enums by number.
+using System;
+using System.Collections;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+	public class ScriptableObject : Object { }
+
+	internal static class SerializedAsset
+	{
+		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+		public static Object Read(byte[] json, string name)
+		{
+			using (JsonDocument doc = JsonDocument.Parse(json))
+			{
+				Object o = (Object)Read(doc.RootElement, typeof(Object));
+				o.name = name;
+				return o;
+			}
+		}
+
+		static Type Find(string fullName)
+		{
+			foreach (Assembly a in AssemblyLoadContext.GetLoadContext(typeof(SerializedAsset).Assembly).Assemblies)
+			{
+				Type t = a.GetType(fullName);
+				if (t != null) return t;
+			}
+			throw new UnityException("no class " + fullName);
+		}
+
+		static object Read(JsonElement e, Type type)
+		{
+			switch (e.ValueKind)
+			{
+				case JsonValueKind.Null: return null;
+				case JsonValueKind.String: return type.IsEnum ? Enum.Parse(type, e.GetString()) : e.GetString();
+				case JsonValueKind.True:
+				case JsonValueKind.False: return e.GetBoolean();
+				case JsonValueKind.Number: return type.IsEnum ? Enum.ToObject(type, e.GetInt64()) : Convert.ChangeType(e.GetDouble(), type);
+				case JsonValueKind.Array:
+					Type item = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+					IList list = (IList)Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(item));
+					foreach (JsonElement i in e.EnumerateArray()) list.Add(Read(i, item));
+					if (!type.IsArray) return list;
+					Array array = Array.CreateInstance(item, list.Count);
+					list.CopyTo(array, 0);
+					return array;
+			}
+			JsonElement t;
+			if (e.TryGetProperty("$type", out t)) type = Find(t.GetString());
+			object o = Activator.CreateInstance(type, true);
+			foreach (JsonProperty p in e.EnumerateObject())
+			{
+				if (p.Name == "$type") continue;
+				FieldInfo f = null;
+				for (Type b = type; b != null && f == null; b = b.BaseType) f = b.GetField(p.Name, Fields);
+				if (f == null) throw new UnityException(type.Name + " has no field " + p.Name);
+				f.SetValue(o, Read(p.Value, f.FieldType));
+			}
+			return o;
+		}
+	}
+}
