@@ -1,6 +1,8 @@
 // Unity engine stand-in (headless, written for this project): serialized assets. A shipped asset is a
 // JSON file: an object's fields by name, "$type" naming the class where it is not the declared one
 // (a ScriptableObject, or a subclass in a list), lists as arrays, vectors as {x, y, z}, enums by number.
+// A GameObject (a view: the part of a prefab its screen's code counts on) is {"name", "active",
+// "components": [{"$type", fields...}], "children": [...]}; it stays a placeholder for all it leaves out.
 using System;
 using System.Collections;
 using System.Reflection;
@@ -55,7 +57,27 @@ namespace UnityEngine
 			}
 			JsonElement t;
 			if (e.TryGetProperty("$type", out t)) type = Find(t.GetString());
-			object o = Activator.CreateInstance(type, true);
+			if (type == typeof(GameObject)) return ReadGameObject(e, null);
+			return Fill(Activator.CreateInstance(type, true), e);
+		}
+
+		static GameObject ReadGameObject(JsonElement e, Transform parent)
+		{
+			JsonElement v;
+			string name = e.TryGetProperty("name", out v) ? v.GetString() : "GameObject";
+			GameObject go = parent == null ? GameObject.Placeholder(name) : new GameObject(name);
+			if (parent != null) go.transform.SetParent(parent, false);
+			if (e.TryGetProperty("active", out v)) go.SetActive(v.GetBoolean());
+			if (e.TryGetProperty("components", out v))
+				foreach (JsonElement c in v.EnumerateArray()) Fill(go.AddComponent(Find(c.GetProperty("$type").GetString())), c);
+			if (e.TryGetProperty("children", out v))
+				foreach (JsonElement c in v.EnumerateArray()) ReadGameObject(c, go.transform);
+			return go;
+		}
+
+		static object Fill(object o, JsonElement e)
+		{
+			Type type = o.GetType();
 			foreach (JsonProperty p in e.EnumerateObject())
 			{
 				if (p.Name == "$type") continue;

@@ -138,8 +138,11 @@ namespace UnityEngine
 		public Component GetComponent(Type type)
 		{
 			foreach (Component c in m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) return c;
-			if (IsPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface) return AddComponent(type);
-			return null;
+			if (!IsPlaceholder || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface) return null;
+			Component added = AddComponent(type);
+			foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
+				if (f.FieldType == typeof(GameObject) && f.GetValue(added) == null) f.SetValue(added, Placeholder(f.Name));
+			return added;
 		}
 		public Component GetComponent(string type)
 		{
