@@ -725,6 +725,7 @@ public class PlayerManager
 			MyGuideManager.SaveGuideState();
 			RewardManager.SaveData();
 			EquipStoreGUI.SaveData();
+			StoreManager.SaveHadStore();
 			UIFubenInfoItem.SaveData();
 		#endregion
 		PlayerPrefs.Save();

@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -95,10 +94,9 @@ public class Session
 				PointerEventData e = Pointer(go);
 				foreach (IPointerDownHandler h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(e);
 				foreach (IPointerUpHandler h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(e);
-				Button button = go.GetComponent<Button>();
-				if (button != null && button.enabled && button.interactable) button.onClick.Invoke();
-				Toggle toggle = go.GetComponent<Toggle>();
-				if (toggle != null && toggle.interactable && (toggle.group == null || toggle.group.allowSwitchOff || !toggle.isOn)) toggle.isOn = !toggle.isOn;
+				foreach (Button button in go.GetComponents<Button>()) if (button.enabled && button.interactable) button.onClick.Invoke();
+				foreach (Toggle toggle in go.GetComponents<Toggle>())
+					if (toggle.interactable && (toggle.group == null || toggle.group.allowSwitchOff || !toggle.isOn)) toggle.isOn = !toggle.isOn;
 				foreach (IPointerClickHandler h in go.GetComponents<IPointerClickHandler>()) h.OnPointerClick(e);
 				Frames(1);
 				break;
@@ -119,7 +117,7 @@ public class Session
 			case "type":
 				string[] t = arg.Split(' ', 2);
 				if ((go = Target(t[0])) == null) break;
-				InputField field = go.GetComponent<InputField>();
+				InputField field = go.GetComponents<InputField>()[0];
 				field.text = t.Length > 1 ? t[1] : "";
 				field.onEndEdit.Invoke(field.text);
 				Frames(1);
@@ -136,12 +134,9 @@ public class Session
 				break;
 			case "joystick":
 				string[] j = arg.Split(' ');
-				Type joystick = Type.GetType("Joystick, Game");
-				Component stick = joystick == null ? null : (Component)UnityEngine.Object.FindObjectOfType(joystick);
+				Component stick = (Component)Type.GetType("InputManager, Game").GetField("moveJoystick").GetValue(null);
 				if (stick == null) { output.WriteLine("no joystick"); break; }
-				MemberInfo pos = (MemberInfo)joystick.GetField("position") ?? joystick.GetProperty("position");
-				Vector2 v = new Vector2(float.Parse(j[0]), float.Parse(j[1]));
-				if (pos is FieldInfo) ((FieldInfo)pos).SetValue(stick, v); else ((PropertyInfo)pos).SetValue(stick, v);
+				stick.GetType().GetProperty("position").SetValue(stick, new Vector2(float.Parse(j[0]), float.Parse(j[1])));
 				Frames(1);
 				break;
 			case "key":
@@ -186,7 +181,8 @@ public class Session
 	{
 		List<string> names = new List<string>();
 		foreach (Component c in t.GetComponents<Component>()) if (!(c is Transform)) names.Add(c.GetType().Name);
-		output.WriteLine(new string(' ', depth * 2) + t.name + (t.gameObject.activeSelf ? "" : " [inactive]") + (names.Count > 0 ? " (" + string.Join(", ", names) + ")" : ""));
+		string at = t.parent == null && t.position != Vector3.zero ? " at " + t.position : "";
+		output.WriteLine(new string(' ', depth * 2) + t.name + (t.gameObject.activeSelf ? "" : " [inactive]") + (names.Count > 0 ? " (" + string.Join(", ", names) + ")" : "") + at);
 		for (int i = 0; i < t.childCount; i++) Tree(t.GetChild(i), depth + 1);
 	}
 

@@ -1,8 +1,9 @@
 // Unity engine stand-in (headless, written for this project): serialized assets. A shipped asset is a
 // JSON file: an object's fields by name, "$type" naming the class where it is not the declared one
 // (a ScriptableObject, or a subclass in a list), lists as arrays, vectors as {x, y, z}, enums by number.
-// A GameObject (a view: the part of a prefab its screen's code counts on) is {"name", "active",
+// A GameObject (a view: the part of a prefab its screen's code counts on) is {"name", "active", "position",
 // "components": [{"$type", fields...}], "children": [...]}; it stays a placeholder for all it leaves out.
+// A scene bundle is {"scene": name, "objects": [GameObject...]}: what a scene holds that its code needs.
 using System;
 using System.Collections;
 using System.Reflection;
@@ -25,6 +26,24 @@ namespace UnityEngine
 				o.name = name;
 				return o;
 			}
+		}
+
+		/// <summary>The scene a bundle holds, or null for an asset.</summary>
+		public static string SceneName(byte[] json)
+		{
+			using (JsonDocument doc = JsonDocument.Parse(json))
+			{
+				JsonElement v;
+				return doc.RootElement.TryGetProperty("scene", out v) ? v.GetString() : null;
+			}
+		}
+
+		/// <summary>Makes a scene's objects, active in the scene.</summary>
+		public static void LoadScene(byte[] json)
+		{
+			using (JsonDocument doc = JsonDocument.Parse(json))
+				foreach (JsonElement e in doc.RootElement.GetProperty("objects").EnumerateArray())
+					Object.Instantiate(ReadGameObject(e, null)).name = e.GetProperty("name").GetString();
 		}
 
 		static Type Find(string fullName)
@@ -68,6 +87,7 @@ namespace UnityEngine
 			GameObject go = parent == null ? GameObject.Placeholder(name) : new GameObject(name);
 			if (parent != null) go.transform.SetParent(parent, false);
 			if (e.TryGetProperty("active", out v)) go.SetActive(v.GetBoolean());
+			if (e.TryGetProperty("position", out v)) go.transform.localPosition = (Vector3)Read(v, typeof(Vector3));
 			if (e.TryGetProperty("components", out v))
 				foreach (JsonElement c in v.EnumerateArray()) Fill(go.AddComponent(Find(c.GetProperty("$type").GetString())), c);
 			if (e.TryGetProperty("children", out v))

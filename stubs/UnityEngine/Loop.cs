@@ -186,7 +186,9 @@ namespace UnityEngine
 			while (s_FixedTime + Time.fixedDeltaTime <= Time.time)
 			{
 				s_FixedTime += Time.fixedDeltaTime;
+				Time.Fixed(true);
 				Each("FixedUpdate");
+				Time.Fixed(false);
 			}
 			foreach (MonoBehaviour b in s_Behaviours.ToArray())
 				if (!b.m_Destroyed && b.isActiveAndEnabled && s_Started.Add(b)) Call(b, "Start");

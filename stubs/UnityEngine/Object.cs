@@ -78,7 +78,7 @@ namespace UnityEngine
 		public static Object FindObjectOfType(Type type)
 		{
 			foreach (GameObject go in GameObject.s_All)
-				if (go.activeInHierarchy) { Component c = go.GetComponent(type); if (c != null) return c; }
+				if (go.activeInHierarchy) foreach (Component c in go.m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) return c;
 			return null;
 		}
 	}
@@ -284,10 +284,11 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
+		/// <summary>On a placeholder with no T below, T is added to the object itself, as GetComponent does.</summary>
 		public T GetComponentInChildren<T>(bool includeInactive)
 		{
 			T[] all = GetComponentsInChildren<T>(includeInactive);
-			return all.Length > 0 ? all[0] : default(T);
+			return all.Length > 0 ? all[0] : gameObject.IsPlaceholder ? GetComponent<T>() : default(T);
 		}
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive)

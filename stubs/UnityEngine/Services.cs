@@ -17,7 +17,10 @@ namespace UnityEngine
 		public static float realtimeSinceStartup { get { return time; } }
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; private set; }
-		internal static void Advance(float dt) { deltaTime = dt * timeScale; time += deltaTime; frameCount++; }
+		static float s_FrameDelta;
+		internal static void Advance(float dt) { deltaTime = s_FrameDelta = dt * timeScale; time += deltaTime; frameCount++; }
+		/// <summary>Inside FixedUpdate deltaTime is the fixed step, as in Unity.</summary>
+		internal static void Fixed(bool inside) { deltaTime = inside ? fixedDeltaTime : s_FrameDelta; }
 		internal static void Reset() { time = 0f; deltaTime = 0f; frameCount = 0; timeScale = 1f; }
 	}
 
@@ -223,7 +226,12 @@ namespace UnityEngine
 	{
 		byte[] m_Json;
 		public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return new AssetBundleCreateRequest { assetBundle = new AssetBundle { name = Path.GetFileName(path) } }; }
-		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { return new AssetBundleCreateRequest { assetBundle = new AssetBundle { m_Json = binary.Length > 0 ? binary : null } }; }
+		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary)
+		{
+			string scene = binary.Length > 0 ? SerializedAsset.SceneName(binary) : null;
+			if (scene != null) SceneManager.s_Shipped[scene] = binary;
+			return new AssetBundleCreateRequest { assetBundle = new AssetBundle { m_Json = binary.Length > 0 && scene == null ? binary : null } };
+		}
 		public bool Contains(string name) { return true; }
 		public string[] GetAllAssetNames() { return new string[0]; }
 		public T LoadAsset<T>(string name) where T : Object { return (T)Resources.Blank(name, typeof(T)); }
@@ -252,18 +260,22 @@ namespace UnityEngine.SceneManagement
 	public static class SceneManager
 	{
 		static Scene s_Active;
+		internal static readonly Dictionary<string, byte[]> s_Shipped = new Dictionary<string, byte[]>();
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 		public static Scene GetActiveScene() { return s_Active; }
 		public static AsyncOperation LoadSceneAsync(string sceneName) { return Loop.LoadScene(sceneName); }
 		public static void LoadScene(string sceneName) { Loop.LoadScene(sceneName); }
 
-		/// <summary>A Single load: what is not kept goes; the scene's root holds a camera tagged MainCamera.</summary>
+		/// <summary>A Single load: what is not kept goes; the scene's root holds a camera tagged MainCamera, and
+		/// the objects of a shipped scene bundle loaded before ({"scene": name, "objects": [...]}).</summary>
 		internal static void Load(string sceneName)
 		{
 			Loop.UnloadScene();
 			GameObject camera = new GameObject("Main Camera");
 			camera.tag = "MainCamera";
 			camera.AddComponent<Camera>();
+			byte[] shipped;
+			if (s_Shipped.TryGetValue(sceneName, out shipped)) SerializedAsset.LoadScene(shipped);
 			s_Active = new Scene { name = sceneName };
 			if (sceneLoaded != null) sceneLoaded(s_Active, LoadSceneMode.Single);
 		}

@@ -79,7 +79,8 @@ namespace UnityEngine.UI
 	{
 		public Color color { get; set; } = Color.white;
 		public bool raycastTarget { get; set; } = true;
-		public Material material { get; set; }
+		Material m_Material;
+		public Material material { get { return m_Material ?? (m_Material = new Material((Shader)null)); } set { m_Material = value; } }
 		public RectTransform rectTransform { get { return (RectTransform)transform; } }
 		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 		public void SetNativeSize() { }

@@ -38,11 +38,42 @@ public sealed class Game : IDisposable
 		return Run("frames " + frames);
 	}
 
+	/// <summary>False once the game has quit.</summary>
+	public bool Running = true;
+
 	/// <summary>Plays commands; what they print is in Output.</summary>
 	public Game Run(params string[] commands)
 	{
-		foreach (string c in commands) execute.Invoke(session, new object[] { c });
+		foreach (string c in commands) Running = (bool)execute.Invoke(session, new object[] { c });
 		return this;
+	}
+
+	/// <summary>What `show PATH` prints.</summary>
+	public string Show(string path)
+	{
+		Output();
+		Run("show " + path);
+		return Output();
+	}
+
+	/// <summary>What `tree PATH` prints.</summary>
+	public string Tree(string path = "")
+	{
+		Output();
+		Run("tree " + path);
+		return Output();
+	}
+
+	/// <summary>A new game from the start: the login screen, the story, the town and its two first guides.</summary>
+	public Game NewGame()
+	{
+		return Start().Run("click LoginGUI(Clone)", "frames 20", "tap 360 640", "frames 20", "tap 700 1200", "frames 10", "tap 700 1200", "frames 10");
+	}
+
+	/// <summary>Walks with the joystick for some frames, then lets go.</summary>
+	public Game Walk(float x, float y, int frames)
+	{
+		return Run("joystick " + x + " " + y, "frames " + frames, "joystick 0 0", "frames 3");
 	}
 
 	/// <summary>What the commands printed since the last call.</summary>

@@ -236,10 +236,30 @@ public class OpenUITrigger : ITrigger
 	}
 }
 
-// 城镇建筑的触发: 场景里的建筑在玩家走近/走开时调用, MainGUI 在此挂上显示/隐藏按钮的处理
-public static class BuildTrigger
+// 城镇建筑: 玩家走进半径时显示该建筑的功能按钮(iUI), 走出时隐藏; MainGUI 挂上 buildTrigger
+public class BuildTrigger : MonoBehaviour
 {
 	public static Action<object[]> buildTrigger;
+
+	public int iUI;
+	public float fRadius = 3f;
+	private bool isInside;
+
+	void Update()
+	{
+		if (buildTrigger == null || PlayerManager.currPlayerPos == null)
+		{
+			return;
+		}
+		Vector3 diff = PlayerManager.currPlayerPos.CurrPosition - transform.position;
+		diff.y = 0;
+		bool inside = diff.sqrMagnitude <= fRadius * fRadius;
+		if (inside != isInside)
+		{
+			isInside = inside;
+			buildTrigger(new object[] { iUI, inside });
+		}
+	}
 }
 
 // 挂在符文, 金币袋, Boss触发器上: 玩家进入半径时触发一次

@@ -259,6 +259,7 @@ public class MySceneManager : MonoBehaviour
             PlayerManager.currPlayerPos.CurrPosition = BornPos;
             FadeInOut(true);
             hadFinishLoadScene = true;
+            Control.inputManager.SetJoystickObject(true);
 
             Debuger.Log("FinishLoadScene  time=  " + (Utils.GetSystemMillisecond() - startLoadTime));
             Control.audioManager.SetSceneMusics(strBgMusic.Split('|'), null, (EMUSIC_PLAY_MODE)sceneCore.bMusicMode, sceneCore.fMusicInterval);
