@@ -59,7 +59,7 @@ public class FlowTests
 	/// <summary>Through the portal of this layer to the next one.</summary>
 	static Game NextLayer(Game game)
 	{
-		return WalkTo(game, "传送门_").Run("click QuestionGUI(Clone)/Btn_queren", "frames 200");
+		return WalkTo(game, "传送门_", 400).Run("click QuestionGUI(Clone)/Btn_queren", "frames 200");
 	}
 
 	static string Gold(Game game)
@@ -107,6 +107,98 @@ public class FlowTests
 			// 200 paid, 400 given (luck 0-49)
 			Assert.Contains(": 1403", Gold(game));
 			Assert.DoesNotContain("QuestionGUI(Clone)", game.Tree("UIManager"));
+		}
+	}
+
+	/// <summary>Layer 2 of chapter 101 with its gold chest opened: 1403 gold where 1000 was brought in.</summary>
+	static Game LayerTwoWithTheChestOpened(Game game)
+	{
+		NextLayer(NextLayer(EnterChapter(game)));
+		return WalkTo(game, "box::bx_tongxiang").Run("click QuestionGUI(Clone)/Btn_queren", "frames 20");
+	}
+
+	/// <summary>Double-clicks the back-to-town scroll (third of the consumables) and answers yes: the harvest panel.</summary>
+	static Game UseTheScroll(Game game)
+	{
+		float[] me = Find(game, Player)[0];
+		TapGround(game, me[0], me[1]).Run("frames 3");
+		game.Run("click MainGUI(Clone)/FubenInfo/Tg_gjl_zankai", "frames 30");
+		Assert.Contains("Props_List/Scroll_02/Txt_number: 2", game.Show("MainGUI(Clone)/FubenInfo/Props_module"));
+		game.Run("click Props_List/Scroll_02/Btn_click", "click Props_List/Scroll_02/Btn_click", "frames 5");
+		Assert.Contains("确认返回小镇？", game.Show("QuestionGUI(Clone)"));
+		return game.Run("click QuestionGUI(Clone)/Btn_queren", "frames 20");
+	}
+
+	[Fact]
+	public void TheScrollTakesTheRuneAndTheGoldHomeThroughTheHarvestPanel()
+	{
+		using (Game game = new Game())
+		{
+			NextLayer(NextLayer(NextLayer(EnterChapter(game))));
+			Assert.Contains("地宫3层", game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng"));
+			WalkTo(game, "rune::");
+			Assert.Empty(Find(game, "rune::"));
+			UseTheScroll(game);
+			string harvest = game.Show("PackageGUI(Clone)/HarvestItem");
+			Assert.Contains("Rune_List/item(Clone)/Txt_number: X 1", harvest);
+			Assert.Contains("Txt_huangjinshuzhi: 425", harvest);
+			game.Run("click HarvestItem/Btn_fanhui", "frames 100");
+			Assert.Contains("Txt_jinbishuliang: 1425", game.Show("MainGUI(Clone)/SceneInfo"));
+			game.Run("quit");
+			Assert.Equal("3,1", game.Record()["rune_state"]);
+			Assert.Equal("0", game.Record()["exist_continue_chapter"]);
+		}
+	}
+
+	[Fact]
+	public void QuittingInAChapterContinuesItsLayerAtTheNextStart()
+	{
+		using (Game game = new Game())
+		{
+			LayerTwoWithTheChestOpened(game);
+			string hp = game.Show("MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_xueliangshuzhi");
+			game.Run("quit");
+			Assert.Equal("1", game.Record()["exist_continue_chapter"]);
+			game.Start().Run("click LoginGUI(Clone)", "frames 40");
+			Assert.Contains("检测到有中断存档,是否继续?", game.Show("QuestionGUI(Clone)"));
+			game.Run("click QuestionGUI(Clone)/Btn_queren", "frames 200");
+			Assert.Contains("地宫2层", game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng"));
+			Assert.Equal(hp, game.Show("MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_xueliangshuzhi"));
+			Assert.Contains(": 1403", Gold(game));
+			Assert.NotEmpty(Find(game, "box::bx_tongxiang"));
+			// the opened chest stays open: walking to it asks nothing
+			WalkTo(game, "box::bx_tongxiang");
+			Assert.DoesNotContain("QuestionGUI(Clone)", game.Tree("UIManager"));
+		}
+	}
+
+	[Fact]
+	public void DroppingTheInterruptedChapterRollsTheRecordBack()
+	{
+		using (Game game = new Game())
+		{
+			LayerTwoWithTheChestOpened(game).Run("quit");
+			game.Start().Run("click LoginGUI(Clone)", "frames 40", "click QuestionGUI(Clone)/Btn_quxiao", "frames 5");
+			Assert.Contains("上次进度将会丢失，确定不继续？", game.Show("QuestionGUI(Clone)"));
+			game.Run("click QuestionGUI(Clone)/Btn_queren", "frames 20", "quit");
+			Assert.Equal("0", game.Record()["exist_continue_chapter"]);
+			game.Start().Run("click LoginGUI(Clone)", "frames 40");
+			Assert.DoesNotContain("QuestionGUI(Clone)", game.Tree("UIManager"));
+			Assert.Contains("Txt_jinbishuliang: 1000", game.Show("MainGUI(Clone)/SceneInfo"));
+		}
+	}
+
+	[Fact]
+	public void TheMiniMapOpensTheMapWhichZoomsAndClosesOnATapOutside()
+	{
+		using (Game game = new Game())
+		{
+			EnterChapter(game).Run("click MainGUI(Clone)/FubenInfo/MiniMap", "frames 5");
+			Assert.Contains("MapGUI(Clone)", game.Tree("UIManager"));
+			game.Run("click MapGUI(Clone)/Tog_fangda", "frames 5");
+			Assert.Contains("MapGUI(Clone)", game.Tree("UIManager"));
+			game.Run("tap 700 1200", "frames 5");
+			Assert.DoesNotContain("MapGUI(Clone)", game.Tree("UIManager"));
 		}
 	}
 }
