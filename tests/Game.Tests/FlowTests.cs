@@ -201,4 +201,71 @@ public class FlowTests
 			Assert.DoesNotContain("MapGUI(Clone)", game.Tree("UIManager"));
 		}
 	}
+
+	/// <summary>Through the ten layers to the boss layer, then to the trigger that wakes the boss, who kills the player.</summary>
+	static Game KilledByTheBoss(Game game)
+	{
+		NextLayer(EnterChapter(game));
+		for (int i = 0; i < 10; i++)
+		{
+			string layer = game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng");
+			if (NextLayer(game).Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng") == layer)
+				NextLayer(game);
+		}
+		Assert.Contains("恐怖的密室", game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng"));
+		WalkTo(game, "BossBornTrigger::", 100);
+		WalkTo(game, "BossBornTrigger::", 100);
+		return Die(game);
+	}
+
+	static Game Die(Game game)
+	{
+		for (int i = 0; i < 20 && !game.Tree("UIManager").Contains("ReliveGUI(Clone)"); i++)
+			game.Run("frames 50");
+		return game;
+	}
+
+	[Fact]
+	public void DeathOffersReliveForDiamondsByReliveCountOrLeavingWhichDropsTheChapter()
+	{
+		using (Game game = new Game())
+		{
+			KilledByTheBoss(game);
+			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 10", game.Show("ReliveGUI(Clone)"));
+			game.Run("click Fuhuo_List/Btn_fuhuo", "frames 10");
+			Assert.DoesNotContain("ReliveGUI(Clone)", game.Tree("UIManager"));
+			Assert.Contains("585/585", game.Show("MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_xueliangshuzhi"));
+			Die(game);
+			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 20", game.Show("ReliveGUI(Clone)"));
+			// leaving: the countdown's end, then a tap on the back-to-town line
+			game.Run("click Fuhuo_List/Btn_bufuhuo", "frames 40", "tap 10 10", "frames 60");
+			string town = game.Show("MainGUI(Clone)/SceneInfo");
+			Assert.Contains("Txt_jinbishuliang: 1000", town);
+			Assert.Contains("Txt_zuanshishuliang: 90", town);
+		}
+	}
+
+	[Fact]
+	public void ReliveCostsDoubleEachTimeAndIsRefusedWhenTheDiamondsFallShort()
+	{
+		using (Game game = new Game())
+		{
+			KilledByTheBoss(game);
+			foreach (int cost in new[] { 10, 20, 40 })
+			{
+				Assert.Contains("Btn_fuhuo/Txt_xiaohao: " + cost, game.Show("ReliveGUI(Clone)"));
+				Die(game.Run("click Fuhuo_List/Btn_fuhuo", "frames 10"));
+			}
+			// 30 diamonds left, 80 asked
+			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 80", game.Show("ReliveGUI(Clone)"));
+			game.Run("click Fuhuo_List/Btn_fuhuo", "frames 10");
+			Assert.Contains("水晶不足,是否前往购买?", game.Show("QuestionGUI(Clone)"));
+			game.Run("click QuestionGUI(Clone)/Btn_quxiao", "frames 5");
+			Assert.Contains("ReliveGUI(Clone)", game.Tree("UIManager"));
+			game.Run("quit");
+			Assert.Equal("1", game.Record()["exist_continue_chapter"]);
+			game.Start().Run("click LoginGUI(Clone)", "frames 40", "click QuestionGUI(Clone)/Btn_quxiao", "frames 5", "click QuestionGUI(Clone)/Btn_queren", "frames 20");
+			Assert.Contains("Txt_zuanshishuliang: 30", game.Show("MainGUI(Clone)/SceneInfo"));
+		}
+	}
 }
