@@ -202,16 +202,23 @@ public class FlowTests
 		}
 	}
 
-	/// <summary>Through the ten layers to the boss layer, then to the trigger that wakes the boss, who kills the player.</summary>
-	static Game KilledByTheBoss(Game game)
+	/// <summary>Enters the chapter and goes down to layer n (11: the boss layer), walking again to a portal not reached.</summary>
+	static Game ToLayer(Game game, int n)
 	{
 		NextLayer(EnterChapter(game));
-		for (int i = 0; i < 10; i++)
+		for (int i = 1; i < n; i++)
 		{
 			string layer = game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng");
 			if (NextLayer(game).Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng") == layer)
 				NextLayer(game);
 		}
+		return game;
+	}
+
+	/// <summary>Through the ten layers to the boss layer, then to the trigger that wakes the boss, who kills the player.</summary>
+	static Game KilledByTheBoss(Game game)
+	{
+		ToLayer(game, 11);
 		Assert.Contains("恐怖的密室", game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng"));
 		WalkTo(game, "BossBornTrigger::", 100);
 		WalkTo(game, "BossBornTrigger::", 100);
@@ -266,6 +273,22 @@ public class FlowTests
 			Assert.Equal("1", game.Record()["exist_continue_chapter"]);
 			game.Start().Run("click LoginGUI(Clone)", "frames 40", "click QuestionGUI(Clone)/Btn_quxiao", "frames 5", "click QuestionGUI(Clone)/Btn_queren", "frames 20");
 			Assert.Contains("Txt_zuanshishuliang: 30", game.Show("MainGUI(Clone)/SceneInfo"));
+		}
+	}
+
+	[Fact]
+	public void WalkingOverAGoldBagPicksItsGoldUp()
+	{
+		using (Game game = new Game())
+		{
+			ToLayer(game, 7);
+			Assert.Contains("地宫7层", game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng"));
+			Assert.NotEmpty(Find(game, "ColliectionTrigger::jinbidai"));
+			Assert.Contains(": 1681", Gold(game));
+			WalkTo(game, "ColliectionTrigger::jinbidai", 400);
+			Assert.Empty(Find(game, "ColliectionTrigger::jinbidai"));
+			// a bag of chapter 101 holds 100-300 gold
+			Assert.Contains(": 1885", Gold(game));
 		}
 	}
 }
