@@ -130,12 +130,17 @@ public class FlowTests
 	}
 
 	[Fact]
-	public void TheScrollTakesTheRuneAndTheGoldHomeThroughTheHarvestPanel()
+	public void LayersCountForMissionsAndTheScrollTakesTheRuneAndTheGoldHome()
 	{
 		using (Game game = new Game())
 		{
-			NextLayer(NextLayer(NextLayer(EnterChapter(game))));
+			Assert.Contains("到达第一章第3层", EnterChapter(game).Show("Mission_List"));
+			NextLayer(NextLayer(NextLayer(game)));
 			Assert.Contains("地宫3层", game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng"));
+			// the mission that counts layers is done and the next one drawn
+			string missions = game.Run("click MainGUI(Clone)/FubenInfo/Tg_gjl_renwusuohui", "frames 30").Show("Mission_List");
+			Assert.DoesNotContain("到达第一章第3层", missions);
+			Assert.Contains("镀金装备 1次", missions);
 			WalkTo(game, "rune::");
 			Assert.Empty(Find(game, "rune::"));
 			UseTheScroll(game);
