@@ -296,4 +296,18 @@ public class FlowTests
 			Assert.Contains(": 1885", Gold(game));
 		}
 	}
+
+	[Fact]
+	public void AChapterQuitDeadContinuesDeadOnItsLayerWithItsReliveCount()
+	{
+		using (Game game = new Game())
+		{
+			Die(KilledByTheBoss(game).Run("click Fuhuo_List/Btn_fuhuo", "frames 10"));
+			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 20", game.Show("ReliveGUI(Clone)"));
+			game.Run("quit");
+			game.Start().Run("click LoginGUI(Clone)", "frames 40", "click QuestionGUI(Clone)/Btn_queren", "frames 200");
+			Assert.NotEmpty(Find(game, "BossBornTrigger::"));
+			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 20", game.Show("ReliveGUI(Clone)"));
+		}
+	}
 }
