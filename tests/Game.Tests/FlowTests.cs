@@ -143,6 +143,8 @@ public class FlowTests
 			Assert.Contains("镀金装备 1次", missions);
 			WalkTo(game, "rune::");
 			Assert.Empty(Find(game, "rune::"));
+			// 生命符印: max HP +200
+			Assert.Contains("576/785", game.Show("MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_xueliangshuzhi"));
 			UseTheScroll(game);
 			string harvest = game.Show("PackageGUI(Clone)/HarvestItem");
 			Assert.Contains("Rune_List/item(Clone)/Txt_number: X 1", harvest);
