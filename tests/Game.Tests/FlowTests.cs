@@ -130,12 +130,15 @@ public class FlowTests
 	}
 
 	[Fact]
-	public void LayersCountForMissionsAndTheScrollTakesTheRuneAndTheGoldHome()
+	public void LayersCountForMissionsAndTheScrollKeepsRunesGoldAndOnlyGoldQualityItems()
 	{
 		using (Game game = new Game())
 		{
 			Assert.Contains("到达第一章第3层", EnterChapter(game).Show("Mission_List"));
-			NextLayer(NextLayer(NextLayer(game)));
+			NextLayer(NextLayer(game));
+			// the gold chest of layer 2 gives two 魔法药水 and a 力量附魔石, not of gold quality
+			WalkTo(game, "box::bx_tongxiang").Run("click QuestionGUI(Clone)/Btn_queren", "frames 20");
+			NextLayer(game);
 			Assert.Contains("地宫3层", game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng"));
 			// the mission that counts layers is done and the next one drawn
 			string missions = game.Run("click MainGUI(Clone)/FubenInfo/Tg_gjl_renwusuohui", "frames 30").Show("Mission_List");
@@ -144,15 +147,18 @@ public class FlowTests
 			WalkTo(game, "rune::");
 			Assert.Empty(Find(game, "rune::"));
 			// 生命符印: max HP +200
-			Assert.Contains("576/785", game.Show("MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_xueliangshuzhi"));
+			Assert.Contains("/785", game.Show("MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_xueliangshuzhi"));
 			UseTheScroll(game);
 			string harvest = game.Show("PackageGUI(Clone)/HarvestItem");
 			Assert.Contains("Rune_List/item(Clone)/Txt_number: X 1", harvest);
-			Assert.Contains("Txt_huangjinshuzhi: 425", harvest);
+			Assert.Contains("Txt_huangjinshuzhi: 603", harvest);
 			game.Run("click HarvestItem/Btn_fanhui", "frames 100");
-			Assert.Contains("Txt_jinbishuliang: 1425", game.Show("MainGUI(Clone)/SceneInfo"));
+			// 1000 brought in, 603 found, 200 paid for the chest
+			Assert.Contains("Txt_jinbishuliang: 1403", game.Show("MainGUI(Clone)/SceneInfo"));
 			game.Run("quit");
 			Assert.Equal("3,1", game.Record()["rune_state"]);
+			// the chest's potions and stone are not of gold quality and stay behind; one scroll is spent
+			Assert.Equal("1010,5,0|1012,3,0|1013,1,1", game.Record()["props_state"]);
 			Assert.Equal("0", game.Record()["exist_continue_chapter"]);
 		}
 	}
