@@ -80,7 +80,7 @@ public class FlowTests
 	}
 
 	[Fact]
-	public void ThePortalAsksThenLoadsTheNextLayer()
+	public void ThePortalAsksThenLoadsTheNextLayerWhoseTableOpensItsScreen()
 	{
 		using (Game game = new Game())
 		{
@@ -90,6 +90,9 @@ public class FlowTests
 			game.Run("click QuestionGUI(Clone)/Btn_queren", "frames 200");
 			Assert.Contains("地宫1层", game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng"));
 			Assert.NotEmpty(Find(game, "box::"));
+			// the enchant table of this layer opens its screen as the npc does
+			WalkTo(game, "OpenUITrigger::fumotai");
+			Assert.Contains("EnchantGUI(Clone)", game.Tree("UIManager"));
 		}
 	}
 
