@@ -321,4 +321,17 @@ public class FlowTests
 			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 20", game.Show("ReliveGUI(Clone)"));
 		}
 	}
+
+	[Fact]
+	public void SteppingOnATrapHurts()
+	{
+		using (Game game = new Game())
+		{
+			NextLayer(NextLayer(EnterChapter(game)));
+			string hp = "MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_xueliangshuzhi";
+			Assert.Contains("581/585", game.Show(hp));
+			WalkTo(game, "trap::xj_dici");
+			Assert.Contains("580/585", game.Show(hp));
+		}
+	}
 }
