@@ -319,6 +319,11 @@ public class FlowTests
 			game.Start().Run("click LoginGUI(Clone)", "frames 40", "click QuestionGUI(Clone)/Btn_queren", "frames 200");
 			Assert.NotEmpty(Find(game, "BossBornTrigger::"));
 			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 20", game.Show("ReliveGUI(Clone)"));
+			// the countdown runs out: no more relive, only the way back to town
+			game.Run("frames 300");
+			Assert.Contains("Btn_fuhuo [inactive]", game.Tree("ReliveGUI(Clone)"));
+			game.Run("tap 10 10", "frames 60");
+			Assert.Contains("Txt_jinbishuliang: 1000", game.Show("MainGUI(Clone)/SceneInfo"));
 		}
 	}
 
