@@ -4,7 +4,8 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Jobs 38-43: chests, runes, npcs, next layer, back to town, continue, map.</summary>
+/// <summary>Jobs 38-43: chests, runes, traps, npcs, gold bags, next layer, death and relive, back to town, continue, map.
+/// The harvest panel needs the PackageGUI view (the bag's slots and tabs) that the items work ships.</summary>
 public class FlowTests
 {
 	const string Player = "勇者_900000";
@@ -16,7 +17,7 @@ public class FlowTests
 		return game.Run("click Btn_digongdown", "frames 3", "click Scroll_00", "frames 100");
 	}
 
-	/// <summary>Where the scene's root objects whose name starts so stand (x, z).</summary>
+	/// <summary>Where the scene's root objects whose name starts so stand: x, z and the id after the last '_'.</summary>
 	static List<float[]> Find(Game game, string prefix)
 	{
 		List<float[]> list = new List<float[]>();
