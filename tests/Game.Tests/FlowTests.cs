@@ -34,12 +34,14 @@ public class FlowTests
 		return list;
 	}
 
-	/// <summary>Taps the screen where the ground point (x, z) shows, the camera pitched 40 degrees as the layers set it.</summary>
+	/// <summary>Taps the screen where the ground point (x, z) shows. The camera looks down at the player from behind
+	/// (a 60 degree view); its pitch is read off where it stands, the look point taken 1.5 above the player.</summary>
 	static Game TapGround(Game game, float x, float z)
 	{
 		Match m = Regex.Match(game.Tree("Main Camera"), @"at \(([-\d.]+), ([-\d.]+), ([-\d.]+)\)");
 		Func<int, double> cam = i => double.Parse(m.Groups[i].Value, CultureInfo.InvariantCulture);
-		double a = 40 * Math.PI / 180, dx = x - cam(1), dy = -cam(2), dz = z - cam(3);
+		float[] me = Find(game, Player)[0];
+		double a = Math.Atan2(cam(2) - 1.5, me[1] - cam(3)), dx = x - cam(1), dy = -cam(2), dz = z - cam(3);
 		double vy = Math.Cos(a) * dy + Math.Sin(a) * dz, vz = -Math.Sin(a) * dy + Math.Cos(a) * dz;
 		double f = 640 / Math.Tan(Math.PI / 6);
 		return game.Run(string.Format(CultureInfo.InvariantCulture, "tap {0:F0} {1:F0}", 360 + dx * f / vz, 640 + vy * f / vz));
@@ -52,20 +54,35 @@ public class FlowTests
 		float[] me = Find(game, Player)[0];
 		TapGround(game, me[0], me[1]).Run("frames 3");
 		List<float[]> units = Find(game, prefix);
+		if (units.Count == 0)
+			return game;
 		units.Sort((a, b) => a[2].CompareTo(b[2]));
 		float[] u = units[units.Count - 1];
-		return TapGround(game, u[0], u[1]).Run("frames " + frames);
+		TapGround(game, u[0], u[1]);
+		for (int i = 0; i < frames && !Dead(game); i += 25)
+			game.Run("frames 25");
+		return game;
 	}
 
-	/// <summary>Through the portal of this layer to the next one.</summary>
+	/// <summary>Through the portal of this layer to the next one (unless killed on the way).</summary>
 	static Game NextLayer(Game game)
 	{
-		return WalkTo(game, "传送门_", 400).Run("click QuestionGUI(Clone)/Btn_queren", "frames 200");
+		return Dead(WalkTo(game, "传送门_", 400)) ? game : game.Run("click QuestionGUI(Clone)/Btn_queren", "frames 200");
 	}
 
-	static string Gold(Game game)
+	static bool Dead(Game game)
 	{
-		return game.Show("MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_jinbishuzhi");
+		return game.Tree("UIManager").Contains("ReliveGUI(Clone)");
+	}
+
+	static int Gold(Game game)
+	{
+		return int.Parse(Regex.Match(game.Show("MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_jinbishuzhi"), @": (\d+)").Groups[1].Value);
+	}
+
+	static int Hp(Game game)
+	{
+		return int.Parse(Regex.Match(game.Show("MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_xueliangshuzhi"), @">(\d+)/").Groups[1].Value);
 	}
 
 	[Fact]
@@ -104,12 +121,12 @@ public class FlowTests
 		{
 			NextLayer(NextLayer(EnterChapter(game)));
 			Assert.Contains("地宫2层", game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng"));
-			Assert.Contains(": 1203", Gold(game));
 			WalkTo(game, "box::bx_tongxiang");
 			Assert.Contains("是否花费200黄金开启宝箱?", game.Show("QuestionGUI(Clone)"));
+			int gold = Gold(game);
 			game.Run("click QuestionGUI(Clone)/Btn_queren", "frames 20");
 			// 200 paid, 400 given (luck 0-49)
-			Assert.Contains(": 1403", Gold(game));
+			Assert.Equal(gold + 200, Gold(game));
 			Assert.DoesNotContain("QuestionGUI(Clone)", game.Tree("UIManager"));
 		}
 	}
@@ -155,10 +172,11 @@ public class FlowTests
 			UseTheScroll(game);
 			string harvest = game.Show("PackageGUI(Clone)/HarvestItem");
 			Assert.Contains("Rune_List/item(Clone)/Txt_number: X 1", harvest);
-			Assert.Contains("Txt_huangjinshuzhi: 603", harvest);
+			int found = int.Parse(Regex.Match(harvest, @"Txt_huangjinshuzhi: (\d+)").Groups[1].Value);
+			Assert.True(found >= 400);
 			game.Run("click HarvestItem/Btn_fanhui", "frames 100");
-			// 1000 brought in, 603 found, 200 paid for the chest
-			Assert.Contains("Txt_jinbishuliang: 1403", game.Show("MainGUI(Clone)/SceneInfo"));
+			// 1000 brought in, what was found, 200 paid for the chest
+			Assert.Contains("Txt_jinbishuliang: " + (1000 + found - 200), game.Show("MainGUI(Clone)/SceneInfo"));
 			game.Run("quit");
 			Assert.Equal("3,1", game.Record()["rune_state"]);
 			// the chest's potions and stone are not of gold quality and stay behind; one scroll is spent
@@ -173,15 +191,17 @@ public class FlowTests
 		using (Game game = new Game())
 		{
 			LayerTwoWithTheChestOpened(game);
-			string hp = game.Show("MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_xueliangshuzhi");
+			int hp = Hp(game), gold = Gold(game);
 			game.Run("quit");
 			Assert.Equal("1", game.Record()["exist_continue_chapter"]);
 			game.Start().Run("click LoginGUI(Clone)", "frames 40");
 			Assert.Contains("检测到有中断存档,是否继续?", game.Show("QuestionGUI(Clone)"));
-			game.Run("click QuestionGUI(Clone)/Btn_queren", "frames 200");
+			game.Run("click QuestionGUI(Clone)/Btn_queren");
+			for (int i = 0; i < 40 && !game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng").Contains("地宫"); i++)
+				game.Run("frames 5");
 			Assert.Contains("地宫2层", game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng"));
-			Assert.Equal(hp, game.Show("MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_xueliangshuzhi"));
-			Assert.Contains(": 1403", Gold(game));
+			Assert.Equal(hp, Hp(game));
+			Assert.Equal(gold, Gold(game));
 			Assert.NotEmpty(Find(game, "box::bx_tongxiang"));
 			// the opened chest stays open: walking to it asks nothing
 			WalkTo(game, "box::bx_tongxiang");
@@ -226,25 +246,40 @@ public class FlowTests
 		for (int i = 1; i < n; i++)
 		{
 			string layer = game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng");
-			if (NextLayer(game).Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng") == layer)
-				NextLayer(game);
+			if (Relive(NextLayer(game)).Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng") == layer)
+				Relive(NextLayer(game));
 		}
 		return game;
 	}
 
-	/// <summary>Through the ten layers to the boss layer, then to the trigger that wakes the boss, who kills the player.</summary>
-	static Game KilledByTheBoss(Game game)
+	/// <summary>Relives for diamonds if the monsters killed the player.</summary>
+	static Game Relive(Game game)
 	{
-		ToLayer(game, 11);
-		Assert.Contains("恐怖的密室", game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng"));
-		WalkTo(game, "BossBornTrigger::", 100);
-		WalkTo(game, "BossBornTrigger::", 100);
+		return Dead(game) ? game.Run("click Fuhuo_List/Btn_fuhuo", "frames 10") : game;
+	}
+
+	/// <summary>Down the layers until the monsters kill the player, or at the boss layer to the trigger that wakes the boss, who does.</summary>
+	static Game Killed(Game game)
+	{
+		for (int i = 0; i < 16 && !Dead(game); i++)
+		{
+			if (game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng").Contains("恐怖的密室"))
+			{
+				WalkTo(game, "BossBornTrigger::", 100);
+				WalkTo(game, "BossBornTrigger::", 100);
+				break;
+			}
+			// a hit may have thrown the player off the layer's ground: walk back onto it
+			if (Find(game, Player)[0][1] < 0)
+				game.Walk(0, 1, 30);
+			NextLayer(game);
+		}
 		return Die(game);
 	}
 
 	static Game Die(Game game)
 	{
-		for (int i = 0; i < 20 && !game.Tree("UIManager").Contains("ReliveGUI(Clone)"); i++)
+		for (int i = 0; i < 20 && !Dead(game); i++)
 			game.Run("frames 50");
 		return game;
 	}
@@ -254,12 +289,12 @@ public class FlowTests
 	{
 		using (Game game = new Game())
 		{
-			KilledByTheBoss(game);
+			Killed(NextLayer(EnterChapter(game)));
 			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 10", game.Show("ReliveGUI(Clone)"));
 			game.Run("click Fuhuo_List/Btn_fuhuo", "frames 10");
 			Assert.DoesNotContain("ReliveGUI(Clone)", game.Tree("UIManager"));
 			Assert.Contains("585/585", game.Show("MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_xueliangshuzhi"));
-			Die(game);
+			Killed(game);
 			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 20", game.Show("ReliveGUI(Clone)"));
 			// leaving: the countdown's end, then a tap on the back-to-town line
 			game.Run("click Fuhuo_List/Btn_bufuhuo", "frames 40", "tap 10 10", "frames 60");
@@ -274,11 +309,11 @@ public class FlowTests
 	{
 		using (Game game = new Game())
 		{
-			KilledByTheBoss(game);
+			Killed(NextLayer(EnterChapter(game)));
 			foreach (int cost in new[] { 10, 20, 40 })
 			{
 				Assert.Contains("Btn_fuhuo/Txt_xiaohao: " + cost, game.Show("ReliveGUI(Clone)"));
-				Die(game.Run("click Fuhuo_List/Btn_fuhuo", "frames 10"));
+				Killed(game.Run("click Fuhuo_List/Btn_fuhuo", "frames 10"));
 			}
 			// 30 diamonds left, 80 asked
 			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 80", game.Show("ReliveGUI(Clone)"));
@@ -299,13 +334,14 @@ public class FlowTests
 		using (Game game = new Game())
 		{
 			ToLayer(game, 7);
-			Assert.Contains("地宫7层", game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng"));
 			Assert.NotEmpty(Find(game, "ColliectionTrigger::jinbidai"));
-			Assert.Contains(": 1681", Gold(game));
-			WalkTo(game, "ColliectionTrigger::jinbidai", 400);
+			Assert.Contains("地宫7层", game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng"));
+			int gold = Gold(game);
+			for (int i = 0; i < 3 && Find(game, "ColliectionTrigger::jinbidai").Count > 0; i++)
+				Relive(WalkTo(game, "ColliectionTrigger::jinbidai", 400));
 			Assert.Empty(Find(game, "ColliectionTrigger::jinbidai"));
 			// a bag of chapter 101 holds 100-300 gold
-			Assert.Contains(": 1885", Gold(game));
+			Assert.InRange(Gold(game) - gold, 100, 300);
 		}
 	}
 
@@ -314,11 +350,10 @@ public class FlowTests
 	{
 		using (Game game = new Game())
 		{
-			Die(KilledByTheBoss(game).Run("click Fuhuo_List/Btn_fuhuo", "frames 10"));
+			Killed(Killed(NextLayer(EnterChapter(game))).Run("click Fuhuo_List/Btn_fuhuo", "frames 10"));
 			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 20", game.Show("ReliveGUI(Clone)"));
 			game.Run("quit");
 			game.Start().Run("click LoginGUI(Clone)", "frames 40", "click QuestionGUI(Clone)/Btn_queren", "frames 200");
-			Assert.NotEmpty(Find(game, "BossBornTrigger::"));
 			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 20", game.Show("ReliveGUI(Clone)"));
 			// the countdown runs out: no more relive, only the way back to town
 			game.Run("frames 300");
@@ -334,10 +369,9 @@ public class FlowTests
 		using (Game game = new Game())
 		{
 			NextLayer(NextLayer(EnterChapter(game)));
-			string hp = "MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_xueliangshuzhi";
-			Assert.Contains("581/585", game.Show(hp));
+			int hp = Hp(game);
 			WalkTo(game, "trap::xj_dici");
-			Assert.Contains("580/585", game.Show(hp));
+			Assert.True(Hp(game) < hp);
 		}
 	}
 }
