@@ -180,7 +180,8 @@ public class Session
 	void Tree(Transform t, int depth)
 	{
 		List<string> names = new List<string>();
-		foreach (Component c in t.GetComponents<Component>()) if (!(c is Transform)) names.Add(c.GetType().Name);
+		foreach (Component c in t.GetComponents<Component>())
+			if (!(c is Transform)) names.Add(c.GetType().Name + (c is Behaviour && !((Behaviour)c).enabled ? " off" : ""));
 		string at = t.parent == null && t.position != Vector3.zero ? " at " + t.position : "";
 		output.WriteLine(new string(' ', depth * 2) + t.name + (t.gameObject.activeSelf ? "" : " [inactive]") + (names.Count > 0 ? " (" + string.Join(", ", names) + ")" : "") + at);
 		for (int i = 0; i < t.childCount; i++) Tree(t.GetChild(i), depth + 1);

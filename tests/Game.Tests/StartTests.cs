@@ -83,4 +83,16 @@ public class StartTests
 			Assert.Contains("ArchiveGUI(Clone)", game.Tree("UIManager"));
 		}
 	}
+
+	[Fact]
+	public void ATipShowsItsTextThenClosesByItself()
+	{
+		using (Game game = new Game())
+		{
+			game.NewGame().Run("message Control DeviceCallback_GP pay#-1#diamond_60");
+			Assert.Contains("购买失败！", game.Show("TipsInfoGUI(Clone)"));
+			game.Run("frames 90");
+			Assert.DoesNotContain("TipsInfoGUI", game.Tree());
+		}
+	}
 }
