@@ -29,8 +29,6 @@ namespace UnityEngine
 		internal bool m_Done = true;
 		public bool isDone { get { return m_Done; } }
 		public float progress { get { return m_Done ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 	}
 
 	public static class Loop

@@ -227,7 +227,6 @@ namespace UnityEngine
 	{
 		public Mesh sharedMesh { get; set; }
 		public Transform[] bones { get; set; } = new Transform[0];
-		public Transform rootBone { get; set; }
 	}
 	public class MeshFilter : Component { public Mesh mesh { get; set; } public Mesh sharedMesh { get; set; } }
 	public class Collider : Component { public bool enabled { get; set; } = true; }
@@ -292,7 +291,6 @@ namespace UnityEngine
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = clip != null; }
 		public void Stop() { isPlaying = false; }
-		public void PlayOneShot(AudioClip clip) { }
 	}
 
 	public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
@@ -330,7 +328,6 @@ namespace UnityEngine
 		public AnimationState this[string name] { get { AnimationState s; if (!m_States.TryGetValue(name, out s)) AddClip(new AnimationClip { name = name }, name); return m_States[name]; } }
 		public void AddClip(AnimationClip c, string newName) { m_States[newName] = new AnimationState { name = newName, clip = c, wrapMode = c.wrapMode }; }
 		public AnimationClip GetClip(string name) { AnimationState s; return m_States.TryGetValue(name, out s) ? s.clip : null; }
-		public int GetClipCount() { return m_States.Count; }
 		public bool Play() { return clip != null && Play(clip.name); }
 		public bool Play(string name)
 		{
@@ -351,7 +348,6 @@ namespace UnityEngine
 		readonly Dictionary<string, object> m_Params = new Dictionary<string, object>();
 		public float speed { get; set; } = 1f;
 		public void SetBool(string name, bool value) { m_Params[name] = value; }
-		public bool GetBool(string name) { object v; return m_Params.TryGetValue(name, out v) && (bool)v; }
 		public void SetTrigger(string name) { m_Params[name] = true; }
 		public void SetFloat(string name, float value) { m_Params[name] = value; }
 		public void Play(string stateName) { m_Params["state"] = stateName; }

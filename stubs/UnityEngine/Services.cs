@@ -106,7 +106,6 @@ namespace UnityEngine
 		}
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 		public static void DeleteKey(string key) { Values.Remove(key); }
-		public static void DeleteAll() { Values.Clear(); }
 		public static void SetString(string key, string value) { Values[key] = value; }
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue) { string v; return Values.TryGetValue(key, out v) ? v : defaultValue; }
@@ -254,7 +253,6 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		public string name { get; internal set; }
-		public bool isLoaded { get { return name != null; } }
 	}
 
 	public static class SceneManager
@@ -262,7 +260,6 @@ namespace UnityEngine.SceneManagement
 		static Scene s_Active;
 		internal static readonly Dictionary<string, byte[]> s_Shipped = new Dictionary<string, byte[]>();
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-		public static Scene GetActiveScene() { return s_Active; }
 		public static AsyncOperation LoadSceneAsync(string sceneName) { return Loop.LoadScene(sceneName); }
 		public static void LoadScene(string sceneName) { Loop.LoadScene(sceneName); }
 

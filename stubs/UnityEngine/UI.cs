@@ -66,7 +66,6 @@ namespace UnityEngine.EventSystems
 	{
 		public static EventSystem current { get; set; }
 		void Awake() { current = this; }
-		public GameObject currentSelectedGameObject { get; set; }
 		public bool IsPointerOverGameObject() { return false; }
 		public bool IsPointerOverGameObject(int pointerId) { return false; }
 	}
@@ -109,7 +108,6 @@ namespace UnityEngine.UI
 	public class RawImage : MaskableGraphic
 	{
 		public Texture texture { get; set; }
-		public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 	}
 
 	public class Selectable : UIBehaviour
@@ -153,7 +151,6 @@ namespace UnityEngine.UI
 		public class OnChangeEvent : UnityEvent<string> { }
 		string m_Text = "";
 		public Graphic placeholder { get; set; }
-		public Text textComponent { get; set; }
 		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 		public string text { get { return m_Text; } set { m_Text = value ?? ""; onValueChanged.Invoke(m_Text); } }
@@ -161,14 +158,10 @@ namespace UnityEngine.UI
 	public class ScrollRect : UIBehaviour
 	{
 		public RectTransform content { get; set; }
-		public Vector2 normalizedPosition { get; set; }
-		public float verticalNormalizedPosition { get; set; }
-		public float horizontalNormalizedPosition { get; set; }
 	}
 	public class Slider : Selectable
 	{
 		public float value { get; set; }
-		public float minValue { get; set; }
 		public float maxValue { get; set; } = 1f;
 	}
 
@@ -183,7 +176,6 @@ namespace UnityEngine.UI
 		public float minHeight { get; set; } = -1f;
 		public float preferredWidth { get; set; } = -1f;
 		public float preferredHeight { get; set; } = -1f;
-		public bool ignoreLayout { get; set; }
 	}
 	public class ContentSizeFitter : UIBehaviour { }
 	public class Shadow : UIBehaviour { public Color effectColor { get; set; } }
