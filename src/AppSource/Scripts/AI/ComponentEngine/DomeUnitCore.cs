@@ -441,7 +441,7 @@ namespace ComponentEngine
 
             Vector3 diff = action.goalPos - Position.CurrPosition;
             diff.y = 0;
-            float travel_time = diff.sqrMagnitude / (action.fSpeed * action.fSpeed);
+            float travel_time = diff.magnitude / action.fSpeed;
 
             action.iExpectedFrameno = (uint)((long)action.iBeginFrameno + Mathf.CeilToInt(travel_time * 10f));
             if (AttachAction(action, action.iBeginFrameno, action.iExpectedFrameno))
