@@ -83,6 +83,25 @@ public class GuideTests
 	}
 
 	[Fact]
+	public void AGuideStartsOnlyAloneAndWithItsConditionsMet()
+	{
+		using (Game game = new Game())
+		{
+			// level 2 reached while the first guide runs: the level-up guide does not start over it
+			WithAssist(game).Start().Run("click LoginGUI(Clone)", "frames 20", "tap 360 640", "frames 20");
+			game.Run("type MainGUI(Clone)/InputField 3,200", "click Btn_GetProps", "frames 10");
+			Assert.DoesNotContain("GuideGUI", game.Tree("UIManager"));
+			Assert.Contains("TouchMoveGUI(Clone)", game.Tree("UIManager"));
+			game.Run("quit");
+			Assert.Equal("", game.Record()["guide_state"]);
+			// the next start enters town at level 2: the first guide asks for level 1, so none shows
+			game.Start().Run("click LoginGUI(Clone)", "frames 20");
+			Assert.DoesNotContain("TouchMoveGUI", game.Tree("UIManager"));
+			Assert.DoesNotContain("GuideGUI", game.Tree("UIManager"));
+		}
+	}
+
+	[Fact]
 	public void RatePromptAsksOnceAtTheSecondSavedReturnAndRatingIsKept()
 	{
 		using (Game game = new Game())
