@@ -152,7 +152,9 @@ namespace UnityEngine.UI
 		public class SubmitEvent : UnityEvent<string> { }
 		public class OnChangeEvent : UnityEvent<string> { }
 		string m_Text = "";
-		public Graphic placeholder { get; set; }
+		Graphic m_Placeholder;
+		/// <summary>On a placeholder layout, a blank "Placeholder" Text child, as Unity's default InputField has.</summary>
+		public Graphic placeholder { get { if (m_Placeholder == null && gameObject.IsPlaceholder) m_Placeholder = transform.Find("Placeholder").GetComponent<Text>(); return m_Placeholder; } set { m_Placeholder = value; } }
 		public Text textComponent { get; set; }
 		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
