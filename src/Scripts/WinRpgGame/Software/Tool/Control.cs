@@ -695,6 +695,7 @@ public class Control : MonoBehaviour
 			{
 			case 0:
 				existAd = true;
+				GpDeviceInterface.existVideoAd = true;
 				break;
 			case -1:
 				Debuger.Log(string.Format("init_ad : {0}",infoArr[2]));
