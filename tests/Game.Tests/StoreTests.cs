@@ -135,6 +135,22 @@ public class StoreTests
 	}
 
 	[Fact]
+	public void MysteryStoreAtTheChaptersStoreLayerSellsByDrag()
+	{
+		using (Game game = new Game())
+		{
+			// chapter 101 begins at its store layer; a tap on the merchant walks there and opens the store
+			game.NewGame().Walk(0, -1, 25).Run("click Btn_digongdown", "frames 3", "click ArchiveGUI(Clone)/ChapterList/Scroll_00", "frames 60");
+			Assert.Contains("Txt_xaoiditumingcheng: 地宫秘市", game.Show("MainGUI(Clone)/FubenInfo"));
+			game.Run("tap 360 950", "frames 120");
+			Assert.Contains("Scroll_00/Txt_number: 5", game.Show("MysteryStoreGUI(Clone)/SteryMoudle"));
+			game.Run("drag MysteryStoreGUI(Clone)/SteryMoudle/StorePropList/Scroll_00 MysteryStoreGUI(Clone)/PackageItem/Props/Item(Clone)", "frames 3");
+			Assert.Contains("Scroll_00/Txt_number: 4", game.Show("MysteryStoreGUI(Clone)/SteryMoudle"));
+			Assert.Contains("Txt_jinbishuliang: 970", game.Show("MysteryStoreGUI(Clone)/PackageItem"));
+		}
+	}
+
+	[Fact]
 	public void ExchangeCodeGivesItsItemsOnceAndShowsTheServersErrors()
 	{
 		AwardServer server = new AwardServer(Path.Combine(AppContext.BaseDirectory, "codes.txt"), 8765);
