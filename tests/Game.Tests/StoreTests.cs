@@ -266,6 +266,20 @@ public class StoreTests
 		}
 	}
 
+	[Fact]
+	public void FreeDiamondsVideoAtAChaptersFirstLayerPaysAndWaitsForItsTimer()
+	{
+		using (Game game = new Game())
+		{
+			game.NewGame().Run("message Control DeviceCallback_GP init_ad#0#").Walk(0, -1, 25)
+				.Run("click Btn_digongdown", "frames 3", "click ArchiveGUI(Clone)/ChapterList/Scroll_00", "frames 3", "click AdGUI(Clone)/Btn_NO", "frames 60");
+			game.Run("click FubenInfo/Btn_mianfei_zhuanshi", "frames 3", "message Control DeviceCallback_GP playVideoAD#1#", "frames 3");
+			Assert.Contains("Txt_number: 10", game.Show("GainPropsGUI(Clone)"));
+			Assert.Contains("Img_mianfei_zhuanshi/Txt_shuaxindaojishi: 00:04:59", game.Show("MainGUI(Clone)/FubenInfo"));
+			Assert.Contains("Btn_mianfei_zhuanshi [inactive]", game.Tree("MainGUI(Clone)/FubenInfo"));
+		}
+	}
+
 	// the list row (Scroll_NN) whose line ends with text
 	static string Row(string shown, string text)
 	{
