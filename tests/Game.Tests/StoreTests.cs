@@ -108,7 +108,7 @@ public class StoreTests
 			game.Run("click QuestionGUI(Clone)/Btn_queren", "frames 3");
 			Assert.Contains("Txt_zuanshishuliang: 90", game.Show("EquipStoreGUI(Clone)/PackageItem"));
 			string wares = Save(game)["equipstore_wares"];
-			Assert.True(float.Parse(game.Record()["refresh_equip_time"]) > 590);
+			Assert.True(float.Parse(game.Record()["refresh_equip_time"], System.Globalization.CultureInfo.InvariantCulture) > 590);
 			// wares and timer read back at the next start
 			game.Start().Run("click LoginGUI(Clone)", "frames 20");
 			OpenEquipmentStore(game);
