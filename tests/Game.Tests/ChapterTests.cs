@@ -23,10 +23,11 @@ public class ChapterTests
 		return OpenChapterSelect(game).Run("click ArchiveGUI(Clone)/ChapterList/Scroll_00", "frames 30");
 	}
 
-	// 秘市层走到传送门, 确认进入第 1 层
+	// 秘市层走到传送门, 确认进入第 1 层, 点过第 1 层的两页引导
 	static Game GoToFirstLayer(Game game)
 	{
-		return game.Run("tap 360 1000", "frames 120", "tap 360 740", "frames 90", "click QuestionGUI(Clone)/Btn_queren", "frames 60");
+		return game.Run("tap 360 1000", "frames 120", "tap 360 740", "frames 90", "click QuestionGUI(Clone)/Btn_queren", "frames 60",
+			"tap 700 1200", "frames 10", "tap 700 1200", "frames 10");
 	}
 
 	static float[] Position(Game game, string name)

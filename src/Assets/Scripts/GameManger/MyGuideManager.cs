@@ -128,6 +128,7 @@ public class MyGuideManager
 				switch(trigger)
 				{
 					case MyGuide.ETrigger.EEnterScene:
+					case MyGuide.ETrigger.EPlayerDie:
 						if( guide.Trigger.Fir_parm != "-1" && guide.Trigger.Fir_parm != parm)
 							continue;
 						break;
