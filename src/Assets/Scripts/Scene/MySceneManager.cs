@@ -816,12 +816,16 @@ public class MySceneManager : MonoBehaviour
                 RewardManager.CheckMissionCondition(TaskType.EKillMonster, unit.iBaseId.ToString(), 1);
                 break;
             case EUnitType.EPlayer:
-                if (Control.myGuideManager.TriggerGuide(MyGuide.ETrigger.EPlayerDie, null, null))
+                MyGuideManager.FinishGuide relive = delegate()
+                {
+                    Control.eventTimerManager.Add(new OpenReliveGUITimer(3, true, isInBattle));
+                    ExitBattle();
+                };
+                if (Control.myGuideManager.TriggerGuide(MyGuide.ETrigger.EPlayerDie, null, relive))
                 {
                     return;
                 }
-                Control.eventTimerManager.Add(new OpenReliveGUITimer(3, true, isInBattle));
-                ExitBattle();
+                relive();
                 break;
         }
     }
