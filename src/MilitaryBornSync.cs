@@ -392,6 +392,7 @@ public class MilitaryBornSync : BornSync
                 skillData.iBaseSkillId = data.skills[i];
                 skillData.iRealSkillId = data.skills[i];
                 skillData.skillType = skillBase.smallType;
+                skillData.fColdTime = skillBase.fColdTime;
                 FightManager.Instance.GetSkillRange(skillData.iBaseSkillId, ref skillData.fMinAttackRange, ref skillData.fMaxAttackRange);
                 unit.AddSkillData(skillData);
             }

@@ -131,6 +131,10 @@ namespace ComponentEngine
 			{
 				float cold = unit.CombatPart ? unit.CombatPart.CalcFinalSkillCold(data.fColdTime) : data.fColdTime;
 				readyTime[data.iBaseSkillId] = Time.time + cold;
+				if (unit.iRealId == DomeSceneCore.Instance.LocalPlayerId && DomeSceneCore.Instance.localPlayAttackDelegate != null)
+				{
+					DomeSceneCore.Instance.localPlayAttackDelegate(data.iPos, 1, (int)(cold * 1000));
+				}
 			}
 		}
 

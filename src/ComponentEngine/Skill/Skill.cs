@@ -6,6 +6,7 @@ public class BaseSkill
 {
 	public int iId;
 	public int smallType;
+	public float fColdTime;
 }
 
 namespace ComponentEngine

@@ -121,7 +121,9 @@ namespace ComponentEngine
 
 		public bool IsEnemy(DomeUnitCore unit)
 		{
-			return unit && unit != master && !unit.IsDead && unit.CombatPart && unit.bCamp != master.bCamp && unit.BaseGameObject && unit.BaseGameObject.activeSelf;
+			return unit && unit != master && !unit.IsDead && unit.CombatPart && unit.bCamp != master.bCamp
+				&& (unit.uType == EUnitType.EPlayer || unit.uType == EUnitType.EVirtualPlayer || unit.uType == EUnitType.EMonster || unit.uType == EUnitType.EPet)
+				&& unit.BaseGameObject && unit.BaseGameObject.activeSelf;
 		}
 
 		// 一次命中: 伤害, 受击特效, 效果, 位移

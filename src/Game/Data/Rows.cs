@@ -242,7 +242,8 @@ public class BaseMonster
 	public bool isHaveSlowMotion;
 	public int iCamp, iDropId, iGold, iExp;
 	public int iMaxHp, iMaxEnergy, iMinAttack, iMaxAttack, iDefense, iPenetrate, iDodge, iCrit, iMitigationRating, iWeakness;
-	public int fRecoveryHp, fRecoveryEnergy, fAttackInterval, fMoveSpeed, fCritHurtRate;
+	public int fRecoveryHp, fRecoveryEnergy, fAttackInterval, fCritHurtRate;
+	public int fMoveSpeed = 3000;	// ti_guaiwu 没有移动速度: 怪物都按此速度追击 (千分之一单位/秒)
 	public int iMetallicityAttack, iWoodAttack, iAirresAttack, iFireAttack, iSoilAttack;
 	public int iMetallicityDefense, iWoodDefense, iAirresDefense, iFireDefense, iSoilDefense;
 	public float fVisualScale, fScale;

@@ -126,6 +126,7 @@ public class SkillManager
 		BaseSkill skill = new BaseSkill();
 		skill.iId = id;
 		skill.smallType = (byte)row.smallType;
+		skill.fColdTime = row.fColdTime;
 		return skill;
 	}
 

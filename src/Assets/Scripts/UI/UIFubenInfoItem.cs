@@ -56,6 +56,8 @@ public class UIFubenInfoItem : UIBaseItem
     UILayoutGroup equipPropsLayout;
     UILayoutGroup skillElemLayout;
     List<UISkillElemItem> skillElemList;
+    UILayoutGroup skillDataLayout;
+    List<UISkillDataItem> skillDataList;
     Transform mapContent;
 
     static Button btn_cancel_special_skill;
@@ -127,6 +129,8 @@ public class UIFubenInfoItem : UIBaseItem
         });
         skillElemLayout = GameTools.GetComponent<UILayoutGroup>(playerAttrList, "Elem_List");
         skillElemList = new List<UISkillElemItem>();
+        skillDataLayout = GameTools.GetComponent<UILayoutGroup>(trans, "Skill_List");
+        skillDataList = new List<UISkillDataItem>();
 
         refresh_diamond = GameTools.GetComponent<Transform>(trans, "Img_mianfei_zhuanshi");
         txt_shuaxindaojishi = GameTools.GetComponent<Text>(refresh_diamond,"Txt_shuaxindaojishi");
@@ -340,6 +344,20 @@ public class UIFubenInfoItem : UIBaseItem
         }
         canEquipPropsItem.Enable = false;
         togPropsFlag.isOn = false;
+
+        // 技能栏: 已学的主动技能 (普攻在第 0 位), 消耗型技能在道具栏
+        List<SkillItem> skills = PlayerManager.CurrSkillList;
+        for (int i = 0; i < skills.Count; i++)
+        {
+            if (skills[i].iState < 0 || skills[i].bigType != ESkillCategory.Primary || skills[i].smallType == ESkillCategory.Consumable)
+            {
+                continue;
+            }
+            UISkillDataItem skillItem = new UISkillDataItem(uiLayout, skillDataLayout.AddItem().transform, skills[i]);
+            skillItem.Index = i;
+            skillDataList.Add(skillItem);
+        }
+        MySceneManager.sceneCore.localPlayAttackDelegate = OnLocalPlayAttack;
         
         missionInfoItem.Init(RewardManager.allMission);
         missionAutoClose = true;
@@ -468,6 +486,11 @@ public class UIFubenInfoItem : UIBaseItem
                 skillElemList[i].Free();
             }
         }
+        for (int i = 0; i < skillDataList.Count; i++)
+        {
+            skillDataList[i].Free();
+        }
+        skillDataList.Clear();
         canEquipPropsItem.Free();
         playerMainAttrItem.Free();
         missionInfoItem.Free();
@@ -645,9 +668,24 @@ public class UIFubenInfoItem : UIBaseItem
         }
     }
 
+    void OnLocalPlayAttack(int skill_pos, int state, int cold)
+    {
+        for (int i = 0; i < skillDataList.Count; i++)
+        {
+            if (skillDataList[i].Index == skill_pos && cold > 0)
+            {
+                skillDataList[i].SetCold(cold * 0.001f, state);
+            }
+        }
+    }
+
     public override void Action()
     {
         UpdateMissionStatus();
+        for (int i = 0; i < skillDataList.Count; i++)
+        {
+            skillDataList[i].Action();
+        }
         UpdateEquipPropStatus();
         if (SurplusRefreshTime != -1)
         {
