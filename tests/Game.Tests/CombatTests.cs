@@ -67,17 +67,23 @@ public class CombatTests
 	}
 
 	[Fact]
-	public void TheSkillBarKillsMonstersForTheirGoldAndExp()
+	public void TheSkillBarKillsMonstersForTheirGoldExpAndLayerDrop()
 	{
 		using (Game game = new Game())
 		{
 			EnterMonsterLayer(game);
 			Assert.Contains("Txt_jinbishuzhi: 1000", game.Show("FubenInfo/PlayerAttrList"));
+			Assert.Equal(new[] { 1010, -1, -1 }, Static(game, "ChapterManager", "currChapter").CurrLayerDetails.drop_props_list.ToArray());
+			int props = Static(game, "PropsManager", "AllProps").Count;
 			for (int i = 0; i < 8; i++) game.Run("click FubenInfo/Skill_List/item(Clone)/Btn_click", "frames 15");
 			string attrs = game.Show("FubenInfo/PlayerAttrList");
 			Assert.Contains("Txt_jingyanshuzhi: 30/100", attrs);		// two bats, 15 exp each
 			Assert.Contains("Txt_jinbishuzhi: 1016", attrs);		// and 8 gold each
 			Assert.Null(Unit(game, "地宫蝙蝠"));
+			game.Run("click Tg_gjl_renwusuohui", "frames 40");		// the mission panel, folded away meanwhile
+			Assert.Contains("Txt_name: 击杀地宫蝙蝠 5只\nUIManager/MainGUI(Clone)/FubenInfo/Mission_Module/Mission_List/item(Clone)/Txt_progress: <color=red>2</color>/5", game.Show("FubenInfo/Mission_Module").Replace("\r", ""));
+			Assert.Equal(props + 1, (int)Static(game, "PropsManager", "AllProps").Count);	// the layer's one drop, 1010
+			Assert.Equal(new[] { -1 }, Static(game, "ChapterManager", "currChapter").CurrLayerDetails.drop_props_list.ToArray());
 		}
 	}
 
