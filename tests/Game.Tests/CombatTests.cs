@@ -190,6 +190,29 @@ public class CombatTests
 		}
 	}
 
+	/// <summary>The elite's shield bash (skill 202) freezes for 1.5 s and cools 6 s: between two bashes it swings plainly.</summary>
+	[Fact]
+	public void EliteWaitsOutItsShieldBashCoolDown()
+	{
+		using (Game game = new Game())
+		{
+			EnterMonsterLayer(game);
+			dynamic pos = Activator.CreateInstance(GameType(game, "UnityEngine.Vector3", "UnityEngine"), 11f, 0f, 4f);
+			Static(game, "Control", "monsterManager").LoadMonster(2101, Static(game, "MySceneManager", "currSceneLayout").GetNavNodeInPos(pos), -1);
+			dynamic scene = Static(game, "MySceneManager", "sceneCore");
+			dynamic player = Static(game, "PlayerManager", "currPlayerUnit");
+			string frozen = "";
+			for (int i = 0; i < 300; i++)
+			{
+				game.Run("frames 1");
+				frozen += (player.GetAffairState(scene.iCurrSelfFrameNumber) & 2u) != 0 ? "F" : ".";
+			}
+			int first = frozen.IndexOf("F"), second = frozen.IndexOf(".F", first) + 1;
+			Assert.Equal(2, frozen.Split('.', StringSplitOptions.RemoveEmptyEntries).Length);
+			Assert.True(second - first >= 180, frozen);
+		}
+	}
+
 	[Fact]
 	public void KnockBackShiftsTheUnitAway()
 	{
