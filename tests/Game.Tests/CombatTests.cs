@@ -213,6 +213,20 @@ public class CombatTests
 		}
 	}
 
+	/// <summary>A spike trap (skill 206, 8% of the target's max HP, no armour) strikes the player who stands by it, through its AI.</summary>
+	[Fact]
+	public void TrapStrikesThePlayerBesideIt()
+	{
+		using (Game game = new Game())
+		{
+			game.NewGame().Walk(0, -1, 25).Run("click Btn_digongdown", "frames 3", "click Scroll_00", "frames 60");	// the store layer: no monsters
+			dynamic pos = Activator.CreateInstance(GameType(game, "UnityEngine.Vector3", "UnityEngine"), 11f, 0f, 3f);
+			GameType(game, "ChapterManager").GetMethod("LoadTrap").Invoke(null, new object[] { 1, Static(game, "MySceneManager", "currSceneLayout").GetNavNodeInPos(pos) });
+			game.Run("frames 20");
+			Assert.Contains("Txt_xueliangshuzhi: <color=white>538/585</color>", game.Show("FubenInfo/PlayerAttrList"));
+		}
+	}
+
 	[Fact]
 	public void KnockBackShiftsTheUnitAway()
 	{
