@@ -227,6 +227,24 @@ public class CombatTests
 		}
 	}
 
+	/// <summary>An elite drops an equipment of the chapter's list for its quality: plain on the second kill of the record (the first and every third ask gold quality).</summary>
+	[Fact]
+	public void AnEliteDropsAnEquipmentOfTheChapter()
+	{
+		using (Game game = new Game())
+		{
+			EnterMonsterLayer(game);
+			dynamic pos = Activator.CreateInstance(GameType(game, "UnityEngine.Vector3", "UnityEngine"), 11f, 0f, 4f);
+			Static(game, "Control", "monsterManager").LoadMonster(2101, Static(game, "MySceneManager", "currSceneLayout").GetNavNodeInPos(pos), -1);
+			Static(game, "PlayerManager", "currRecord").iKillEliteTime = 1;
+			Static(game, "PlayerManager", "currPlayerUnit").CombatPart.iMinAttack = Static(game, "PlayerManager", "currPlayerUnit").CombatPart.iMaxAttack = 100000;
+			game.Run("frames 30");
+			for (int i = 0; i < 6 && Unit(game, "骷髅队长") != null; i++) game.Run("click FubenInfo/Skill_List/item(Clone)/Btn_click", "frames 15");
+			Assert.Null(Unit(game, "骷髅队长"));
+			Assert.Contains(((System.Collections.IEnumerable)Static(game, "PropsManager", "AllProps")).Cast<dynamic>(), p => new[] { 1101, 1103, 1105 }.Contains((int)p.iTempleteId));
+		}
+	}
+
 	[Fact]
 	public void KnockBackShiftsTheUnitAway()
 	{
