@@ -245,6 +245,27 @@ public class CombatTests
 		}
 	}
 
+	/// <summary>A boss drops from its table (ti_guaiwu_diaoluo 1): the main list at (rate 400 + luck) per mille, so always with luck 1000.</summary>
+	[Fact]
+	public void ABossDropsFromItsMainListWhenLuckCoversTheRate()
+	{
+		using (Game game = new Game())
+		{
+			EnterMonsterLayer(game);
+			dynamic pos = Activator.CreateInstance(GameType(game, "UnityEngine.Vector3", "UnityEngine"), 11f, 0f, 4f);
+			Static(game, "Control", "monsterManager").LoadMonster(2201, Static(game, "MySceneManager", "currSceneLayout").GetNavNodeInPos(pos), -1);
+			game.Run("frames 3");
+			dynamic boss = Static(game, "BossBornTrigger", "boss");
+			boss.StandBy(); boss.StartAiControl(15f, null);		// as the boss trigger wakes it
+			Static(game, "PlayerManager", "currPlayerUnit").CombatPart.iMinAttack = Static(game, "PlayerManager", "currPlayerUnit").CombatPart.iMaxAttack = 100000;
+			Static(game, "PlayerManager", "currPlayer").Lucky = 1000;
+			game.Run("frames 30").Walk(0, 1, 8);
+			for (int i = 0; i < 8 && Unit(game, "骷髅王") != null; i++) game.Run("click FubenInfo/Skill_List/item(Clone)/Btn_click", "frames 15");
+			Assert.True(boss.IsDead);
+			Assert.Contains(((System.Collections.IEnumerable)Static(game, "PropsManager", "AllProps")).Cast<dynamic>(), p => new[] { 1104, 1106, 1111, 1113 }.Contains((int)p.iTempleteId));
+		}
+	}
+
 	[Fact]
 	public void KnockBackShiftsTheUnitAway()
 	{
