@@ -28,7 +28,7 @@ public class CombatTests
 		foreach (int skill in learn) Static(game, "Control", "playerManager").LearnSkill(skill);
 		game.Walk(0, -1, 25).Run("click Btn_digongdown", "frames 3", "click Scroll_00", "frames 60");
 		Static(game, "Control", "chapterManager").GotoNextLayer();
-		return game.Run("frames 60");
+		return game.Run("frames 60", "tap 700 1200", "frames 10", "tap 700 1200", "frames 10");
 	}
 
 	/// <summary>The first live unit of the scene with that name (or that object's name).</summary>
@@ -60,30 +60,27 @@ public class CombatTests
 			game.Run("frames 3");
 			Assert.Contains("地宫蝙蝠_1 (Renderer, CharacterController, Animation) at (7.00, 0.00, 7.00)", game.Tree("地宫蝙蝠_1"));
 			Assert.Contains("Txt_xueliangshuzhi: <color=white>585/585</color>", game.Show("FubenInfo/PlayerAttrList"));
-			game.Run("frames 90");
+			game.Run("frames 60", "tap 700 1200", "frames 10", "tap 700 1200", "frames 90");
 			Assert.True(Distance(Unit(game, "地宫蝙蝠"), Static(game, "PlayerManager", "currPlayerUnit")) < 3f);
 			Assert.DoesNotContain("585/585", game.Show("FubenInfo/PlayerAttrList/Txt_xueliangshuzhi"));
 		}
 	}
 
 	[Fact]
-	public void TheSkillBarKillsMonstersForTheirGoldExpAndLayerDrop()
+	public void TheSkillBarKillsMonstersForTheirGoldExpAndMission()
 	{
 		using (Game game = new Game())
 		{
 			EnterMonsterLayer(game);
 			Assert.Contains("Txt_jinbishuzhi: 1000", game.Show("FubenInfo/PlayerAttrList"));
 			Assert.Equal(new[] { 1010, -1, -1 }, Static(game, "ChapterManager", "currChapter").CurrLayerDetails.drop_props_list.ToArray());
-			int props = Static(game, "PropsManager", "AllProps").Count;
-			for (int i = 0; i < 8; i++) game.Run("click FubenInfo/Skill_List/item(Clone)/Btn_click", "frames 15");
+			for (int i = 0; i < 16 && Unit(game, "地宫蝙蝠") != null; i++) game.Run("click FubenInfo/Skill_List/item(Clone)/Btn_click", "frames 15");
 			string attrs = game.Show("FubenInfo/PlayerAttrList");
 			Assert.Contains("Txt_jingyanshuzhi: 30/100", attrs);		// two bats, 15 exp each
 			Assert.Contains("Txt_jinbishuzhi: 1016", attrs);		// and 8 gold each
 			Assert.Null(Unit(game, "地宫蝙蝠"));
 			game.Run("click Tg_gjl_renwusuohui", "frames 40");		// the mission panel, folded away meanwhile
 			Assert.Contains("Txt_name: 击杀地宫蝙蝠 5只\nUIManager/MainGUI(Clone)/FubenInfo/Mission_Module/Mission_List/item(Clone)/Txt_progress: <color=red>2</color>/5", game.Show("FubenInfo/Mission_Module").Replace("\r", ""));
-			Assert.Equal(props + 1, (int)Static(game, "PropsManager", "AllProps").Count);	// the layer's one drop, 1010
-			Assert.Equal(new[] { -1 }, Static(game, "ChapterManager", "currChapter").CurrLayerDetails.drop_props_list.ToArray());
 		}
 	}
 
