@@ -305,7 +305,7 @@ public class InventoryGUI : IGUI
             return packageItem.OnBeginDrag(ref m_DraggingIcon, index,ref iCurrDragDir,ref dragProps);
         }
         dragProps = null;
-        if (allInventoryProps.Count <= index)//仓库没有该节点信息
+        if (currShowProps.Count <= index)//仓库没有该节点信息
             return false;
 		iCurrDragDir = 0;
 		m_DraggingIcon = new GameObject("icon");
@@ -315,7 +315,7 @@ public class InventoryGUI : IGUI
 		image.raycastTarget = false;
 		image.texture = allGameItem[index].GetIcon();
 		image.SetNativeSize ();
-        dragProps = allInventoryProps[index];
+        dragProps = currShowProps[index];
         return true;
     }
 
