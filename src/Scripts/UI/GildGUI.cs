@@ -217,7 +217,12 @@ public class GildGUI : IGUI
         if (mainProp != null)
         {
             if (!mainProp.hadEquipment)
+            {
                 PropsManager.HandleGetProps(mainProp, false, string.Empty);
+                mainProp = null;
+                mainItem.Nonuse();
+                btn_gild.gameObject.SetActive(false);
+            }
         }
     }
 

@@ -467,6 +467,10 @@ public class ReformGUI : IGUI
         if (this.mainProp != null && !this.mainProp.hadEquipment)
         {
             PropsManager.HandleGetProps(this.mainProp, false);
+            this.mainProp = null;
+            mainItem.Nonuse();
+            RemoveAttrGroup();
+            CheckReformConditon();
         }
     }
 }

@@ -459,10 +459,16 @@ public class EnchantGUI : IGUI
 			if (enchantPropList[i] != null)
 			{
 				PropsManager.HandleGetProps(enchantPropList[i],false);
+				enchantPropList[i] = null;
+				additionItem[i].Nonuse();
 			}
 		}
         if (mainProp != null && !mainProp.hadEquipment)
+        {
             PropsManager.HandleGetProps(mainProp, false);
+            mainProp = null;
+            mainItem.Nonuse();
+        }
     }
 
     public override void Open()
