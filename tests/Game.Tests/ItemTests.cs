@@ -263,6 +263,17 @@ public class ItemTests
 		}
 	}
 
+	[Fact]
+	public void ASkillConsumableLearnedOnTheSecondTreeIsInTheDungeonsConsumablesList()
+	{
+		using (Game game = new Game())
+		{
+			Continue(game, "player_attr\t900000,2,0", "skill_state\t12,0").Walk(0, -1, 25).Run("click Btn_digongdown", "frames 3", "click ChapterList/Scroll_00", "frames 60", "click Tg_gjl_zankai", "frames 5");
+			game.Run("click Props_List/Scroll_03/Btn_click", "frames 2");
+			Assert.Contains("Txt_gongjumingcheng: 寻宝术", game.Show("Props_module"));
+		}
+	}
+
 	// ---------------------------------------------------------------- consumables in a dungeon (20)
 
 	[Fact]
