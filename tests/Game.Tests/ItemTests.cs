@@ -40,7 +40,7 @@ public class ItemTests
 	// ---------------------------------------------------------------- bag (11-14)
 
 	[Fact]
-	public void BagListsTheFirstItemsShowsDetailsAndALockedItemCannotBeBatchDeleted()
+	public void BagListsTheFirstItemsSwitchesTabsShowsDetailsAndALockedItemCannotBeBatchDeleted()
 	{
 		using (Game game = new Game())
 		{
@@ -49,7 +49,9 @@ public class ItemTests
 			Assert.Contains("Slot(Clone)/Txt_number: 5", bag);
 			Assert.Contains("Slot(Clone)/Txt_number: 3", bag);
 			Assert.Contains("Slot(Clone)/Txt_number: 2", bag);
-			game.Run("click " + Slot + "/Btn_click");
+			game.Run("click PackageGUI(Clone)/ToggleGroup/OptionB");
+			Assert.Contains("EquipmentItem [inactive]", game.Tree("PackageGUI(Clone)"));
+			game.Run("click PackageGUI(Clone)/ToggleGroup/OptionA", "click " + Slot + "/Btn_click");
 			Assert.Contains("Txt_zhaungbeimingcheng: 小生命药水", game.Show("PropsInfoItem"));
 			game.Run("click PropsInfoItem/Btn_weishangsuo");
 			Assert.Contains("Btn_shangsuo (Button)", game.Tree("PropsInfoItem"));
