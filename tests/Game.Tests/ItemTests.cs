@@ -143,6 +143,24 @@ public class ItemTests
 	}
 
 	[Fact]
+	public void APotionTakenOutStacksOntoTheBagsStackAndAFullBagTakesNoMore()
+	{
+		using (Game game = new Game())
+		{
+			string[] bag = new string[20];
+			for (int i = 0; i < 19; i++) bag[i] = Sword;
+			bag[19] = "1010,5,0";
+			Continue(game, "props_state\t" + string.Join("|", bag), "inventory_props_state\t1010,3,0|1012,1,0|1013,1,0").Walk(1, 0, 25).Run("click Btn_cangkudown", "frames 5");
+			game.Run("drag SteryMoudle/Props_cangku/Slot(Clone) " + Slot, "pause");
+			Assert.EndsWith("|1010,8,0", game.Record()["props_state"]);
+			game.Run("drag SteryMoudle/Props_cangku/Slot(Clone) " + Slot, "drag SteryMoudle/Props_cangku/Slot(Clone) " + Slot, "frames 2", "pause");
+			Assert.Contains("背包已满!", game.Show("TipsInfoGUI(Clone)"));
+			Assert.Equal(21, game.Record()["props_state"].Split('|').Length);
+			Assert.Equal("1013,1,0", game.Record()["inventory_props_state"]);
+		}
+	}
+
+	[Fact]
 	public void UnlockingAWarehousePageCosts3000Gold()
 	{
 		using (Game game = new Game())
