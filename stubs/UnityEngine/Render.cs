@@ -314,11 +314,21 @@ namespace UnityEngine
 		public string name { get; internal set; }
 		public AnimationClip clip { get; internal set; }
 		public float speed { get; set; } = 1f;
-		public float time { get; set; }
+		// while it plays, its time runs with the game's time
+		float m_Time, m_Since = -1f;
+		public float time
+		{
+			get { return m_Since < 0f ? m_Time : m_Time + (Time.time - m_Since) * speed; }
+			set { m_Time = value; if (m_Since >= 0f) m_Since = Time.time; }
+		}
 		public float length { get { return clip.length; } }
 		public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
 		public WrapMode wrapMode { get; set; }
-		public bool enabled { get; set; }
+		public bool enabled
+		{
+			get { return m_Since >= 0f; }
+			set { if (value == enabled) return; m_Time = time; m_Since = value ? Time.time : -1f; }
+		}
 	}
 	/// <summary>Keeps its clips' state: which plays, for how long. Nothing is animated.</summary>
 	public class Animation : Behaviour, IEnumerable
