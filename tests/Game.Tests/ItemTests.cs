@@ -294,6 +294,58 @@ public class ItemTests
 		}
 	}
 
+	// ---------------------------------------------------------------- enchant, gild (16, 17)
+
+	/// <summary>A chapter left at its store layer, continued with an enchant or gild table (ui 108/109) where the merchant stood; a tap walks there and opens it.</summary>
+	static Game ContinueAtTable(Game game, string table, string props)
+	{
+		game.NewGame().Walk(0, -1, 25).Run("click Btn_digongdown", "frames 3", "click ArchiveGUI(Clone)/ChapterList/Scroll_00", "frames 60", "quit");
+		string file = Path.Combine(game.SaveDir, "playerprefs.txt");
+		Dictionary<string, string> record = game.Record();
+		record["continue_scene_unit_details"] = record["continue_scene_unit_details"].Replace("#115,npc_shenmi_shangren", "#" + table);
+		record["props_state"] = props;
+		List<string> lines = new List<string>();
+		foreach (KeyValuePair<string, string> kv in record) lines.Add(kv.Key + "\t" + kv.Value);
+		File.WriteAllLines(file, lines);
+		// the continue question's button swallows the next touch
+		return game.Start().Run("click LoginGUI(Clone)", "frames 20", "click QuestionGUI(Clone)/Btn_queren", "frames 60", "tap 360 950", "frames 5", "tap 360 950", "frames 120");
+	}
+
+	[Fact]
+	public void EnchantAtTheTableShowsTheRollCostsMpAndUsesTheStone()
+	{
+		using (Game game = new Game())
+		{
+			ContinueAtTable(game, "108,npc_shenmi_shangren", Sword + "|1030,3,0").Run("click PackageItem/ToggleGroup/Page1");
+			game.Run("drag " + Slot + " EnchantArea/MainProp");
+			Assert.Contains("请放入附魔材料", game.Show("EnchantMoudle"));
+			game.Run("drag " + Slot + " EnchantArea/FirEnchant");
+			string info = game.Show("EnchantMoudle");
+			Assert.Contains("Txt_xiaohao: 20", info);
+			Assert.Contains("Attr0/Txt_shuzhixing: 攻击力 3-8", info);
+			Assert.Contains("Rate1/Txt_value: 20%", info);
+			game.Run("click EnchantMoudle/Btn_dianshichengjin");
+			Assert.Contains("EnchantResult/Txt_Result: ", game.Show("EnchantMoudle"));
+			game.Run("frames 40", "pause");
+			Assert.Contains("80/100", game.Run("tap 10 10", "frames 3").Show("FubenInfo/PlayerAttrList/Txt_mofashuzhi"));
+			Assert.Equal("1030,2,0", game.Record()["props_state"]);
+		}
+	}
+
+	[Fact]
+	public void GildAtTheTableRaisesTheItemToGold()
+	{
+		using (Game game = new Game())
+		{
+			ContinueAtTable(game, "109,-1", Sword).Run("click PackageItem/ToggleGroup/Page1", "drag " + Slot + " GildArea/MainProp", "click GildMoudle/Btn_dianshichengjin", "frames 3");
+			Assert.Contains("装备已炼金成功", game.Show("QuestionGUI(Clone)"));
+			Assert.Contains("Btn_dianshichengjin [inactive]", game.Tree("GildMoudle"));
+			game.Run("pause");
+			// in a chapter the item comes back with what the chapter gave
+			Assert.StartsWith("1100,0,2,", game.Record()["continue_props_state"]);
+		}
+	}
+
 	// ---------------------------------------------------------------- consumables in a dungeon (20)
 
 	[Fact]
