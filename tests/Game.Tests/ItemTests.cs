@@ -326,9 +326,10 @@ public class ItemTests
 			Assert.Contains("Rate1/Txt_value: 20%", info);
 			game.Run("click EnchantMoudle/Btn_dianshichengjin");
 			Assert.Contains("EnchantResult/Txt_Result: ", game.Show("EnchantMoudle"));
-			game.Run("frames 40", "pause");
-			Assert.Contains("80/100", game.Run("tap 10 10", "frames 3").Show("FubenInfo/PlayerAttrList/Txt_mofashuzhi"));
-			Assert.Equal("1030,2,0", game.Record()["props_state"]);
+			// closing the screen (a touch outside it) gives the bag's sword back to the bag, not to the chapter's finds
+			Assert.Contains("80/100", game.Run("frames 40", "tap 10 10", "frames 3", "pause").Show("FubenInfo/PlayerAttrList/Txt_mofashuzhi"));
+			Assert.StartsWith("1030,2,0|1100,", game.Record()["props_state"]);
+			Assert.Equal("", game.Record()["continue_props_state"]);
 		}
 	}
 
@@ -341,8 +342,7 @@ public class ItemTests
 			Assert.Contains("装备已炼金成功", game.Show("QuestionGUI(Clone)"));
 			Assert.Contains("Btn_dianshichengjin [inactive]", game.Tree("GildMoudle"));
 			game.Run("pause");
-			// in a chapter the item comes back with what the chapter gave
-			Assert.StartsWith("1100,0,2,", game.Record()["continue_props_state"]);
+			Assert.StartsWith("1100,0,2,", game.Record()["props_state"]);
 		}
 	}
 

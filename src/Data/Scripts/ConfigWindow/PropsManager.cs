@@ -1152,7 +1152,7 @@ public class PropsManager
                 propsCount.Add(prop.iTempleteId, 0);
             }
             List<Props> list;
-			if (!PlayerManager.IsInFuben && !prop.isNewHarvest)
+			if (!prop.isNewHarvest)
             {
                 list = myProps;
             }
