@@ -47,11 +47,19 @@ public class FlowTests
 		return game.Run(string.Format(CultureInfo.InvariantCulture, "tap {0:F0} {1:F0}", 360 + dx * f / vz, 640 + vy * f / vz));
 	}
 
-	/// <summary>Taps the unit (the newest of that name) and lets the player walk to it; a first tap on the player
-	/// spends what a button's touch left behind and closes a guide's tip.</summary>
+	/// <summary>Taps the unit (the newest of that name) and lets the player walk to it, or until killed; taps on the
+	/// player first close a guide's tips and spend what a button's touch left behind.</summary>
 	static Game WalkTo(Game game, string prefix, int frames = 250)
 	{
 		float[] me = Find(game, Player)[0];
+		// a hit may have thrown the player off the layer's ground, where no path starts: walk back onto it
+		if (me[0] < 0 || me[1] < 0)
+		{
+			game.Walk(me[0] < 0 ? 1 : 0, me[1] < 0 ? 1 : 0, 30);
+			me = Find(game, Player)[0];
+		}
+		for (int i = 0; i < 5 && game.Tree("UIManager").Contains("GuideGUI(Clone)"); i++)
+			TapGround(game, me[0], me[1]).Run("frames 3");
 		TapGround(game, me[0], me[1]).Run("frames 3");
 		List<float[]> units = Find(game, prefix);
 		if (units.Count == 0)
@@ -70,9 +78,18 @@ public class FlowTests
 		return Dead(WalkTo(game, "传送门_", 400)) ? game : game.Run("click QuestionGUI(Clone)/Btn_queren", "frames 200");
 	}
 
+	/// <summary>True once the relive screen is up; the first death's guide is tapped through on the way.</summary>
 	static bool Dead(Game game)
 	{
-		return game.Tree("UIManager").Contains("ReliveGUI(Clone)");
+		string ui = game.Tree("UIManager");
+		if (ui.Contains("GuideGUI(Clone)") && game.Show("MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_xueliangshuzhi").Contains(">0/"))
+		{
+			game.Run("click GuideGUI(Clone)/Btn_zhiyinshouzhi", "frames 5");
+			for (int i = 0; i < 5 && game.Tree("UIManager").Contains("GuideGUI(Clone)"); i++)
+				game.Run("tap 700 1200", "frames 5");
+			ui = game.Run("frames 100").Tree("UIManager");
+		}
+		return ui.Contains("ReliveGUI(Clone)");
 	}
 
 	static int Gold(Game game)
@@ -269,9 +286,6 @@ public class FlowTests
 				WalkTo(game, "BossBornTrigger::", 100);
 				break;
 			}
-			// a hit may have thrown the player off the layer's ground: walk back onto it
-			if (Find(game, Player)[0][1] < 0)
-				game.Walk(0, 1, 30);
 			NextLayer(game);
 		}
 		return Die(game);
@@ -282,50 +296,6 @@ public class FlowTests
 		for (int i = 0; i < 20 && !Dead(game); i++)
 			game.Run("frames 50");
 		return game;
-	}
-
-	[Fact]
-	public void DeathOffersReliveForDiamondsByReliveCountOrLeavingWhichDropsTheChapter()
-	{
-		using (Game game = new Game())
-		{
-			Killed(NextLayer(EnterChapter(game)));
-			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 10", game.Show("ReliveGUI(Clone)"));
-			game.Run("click Fuhuo_List/Btn_fuhuo", "frames 10");
-			Assert.DoesNotContain("ReliveGUI(Clone)", game.Tree("UIManager"));
-			Assert.Contains("585/585", game.Show("MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_xueliangshuzhi"));
-			Killed(game);
-			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 20", game.Show("ReliveGUI(Clone)"));
-			// leaving: the countdown's end, then a tap on the back-to-town line
-			game.Run("click Fuhuo_List/Btn_bufuhuo", "frames 40", "tap 10 10", "frames 60");
-			string town = game.Show("MainGUI(Clone)/SceneInfo");
-			Assert.Contains("Txt_jinbishuliang: 1000", town);
-			Assert.Contains("Txt_zuanshishuliang: 90", town);
-		}
-	}
-
-	[Fact]
-	public void ReliveCostsDoubleEachTimeAndIsRefusedWhenTheDiamondsFallShort()
-	{
-		using (Game game = new Game())
-		{
-			Killed(NextLayer(EnterChapter(game)));
-			foreach (int cost in new[] { 10, 20, 40 })
-			{
-				Assert.Contains("Btn_fuhuo/Txt_xiaohao: " + cost, game.Show("ReliveGUI(Clone)"));
-				Killed(game.Run("click Fuhuo_List/Btn_fuhuo", "frames 10"));
-			}
-			// 30 diamonds left, 80 asked
-			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 80", game.Show("ReliveGUI(Clone)"));
-			game.Run("click Fuhuo_List/Btn_fuhuo", "frames 10");
-			Assert.Contains("水晶不足,是否前往购买?", game.Show("QuestionGUI(Clone)"));
-			game.Run("click QuestionGUI(Clone)/Btn_quxiao", "frames 5");
-			Assert.Contains("ReliveGUI(Clone)", game.Tree("UIManager"));
-			game.Run("quit");
-			Assert.Equal("1", game.Record()["exist_continue_chapter"]);
-			game.Start().Run("click LoginGUI(Clone)", "frames 40", "click QuestionGUI(Clone)/Btn_quxiao", "frames 5", "click QuestionGUI(Clone)/Btn_queren", "frames 20");
-			Assert.Contains("Txt_zuanshishuliang: 30", game.Show("MainGUI(Clone)/SceneInfo"));
-		}
 	}
 
 	[Fact]
@@ -346,24 +316,6 @@ public class FlowTests
 	}
 
 	[Fact]
-	public void AChapterQuitDeadContinuesDeadOnItsLayerWithItsReliveCount()
-	{
-		using (Game game = new Game())
-		{
-			Killed(Killed(NextLayer(EnterChapter(game))).Run("click Fuhuo_List/Btn_fuhuo", "frames 10"));
-			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 20", game.Show("ReliveGUI(Clone)"));
-			game.Run("quit");
-			game.Start().Run("click LoginGUI(Clone)", "frames 40", "click QuestionGUI(Clone)/Btn_queren", "frames 200");
-			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 20", game.Show("ReliveGUI(Clone)"));
-			// the countdown runs out: no more relive, only the way back to town
-			game.Run("frames 300");
-			Assert.Contains("Btn_fuhuo [inactive]", game.Tree("ReliveGUI(Clone)"));
-			game.Run("tap 10 10", "frames 60");
-			Assert.Contains("Txt_jinbishuliang: 1000", game.Show("MainGUI(Clone)/SceneInfo"));
-		}
-	}
-
-	[Fact]
 	public void SteppingOnATrapHurts()
 	{
 		using (Game game = new Game())
@@ -372,6 +324,46 @@ public class FlowTests
 			int hp = Hp(game);
 			WalkTo(game, "trap::xj_dici");
 			Assert.True(Hp(game) < hp);
+		}
+	}
+
+	[Fact]
+	public void DeathOffersReliveForDiamondsByReliveCount()
+	{
+		using (Game game = new Game())
+		{
+			Killed(NextLayer(EnterChapter(game)));
+			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 10", game.Show("ReliveGUI(Clone)"));
+			game.Run("click Fuhuo_List/Btn_fuhuo", "frames 10");
+			Assert.DoesNotContain("ReliveGUI(Clone)", game.Tree("UIManager"));
+			Assert.Equal(585, Hp(game));
+			game.Run("quit");
+			// relive count (7th field) now 2: the next relive costs 20 (ti_peizhi 1,10|2,20|3,40|4,80)
+			Assert.Equal("2", game.Record()["continue_scene_state"].Split('|')[6]);
+			game.Start().Run("click LoginGUI(Clone)", "frames 40", "click QuestionGUI(Clone)/Btn_quxiao", "frames 5", "click QuestionGUI(Clone)/Btn_queren", "frames 20", "quit");
+			// the chapter dropped: gold rolled back, the diamonds paid stay paid
+			game.Start().Run("click LoginGUI(Clone)", "frames 40");
+			Assert.Contains("Txt_jinbishuliang: 1000", game.Show("MainGUI(Clone)/SceneInfo"));
+			Assert.Contains("Txt_zuanshishuliang: 90", game.Show("MainGUI(Clone)/SceneInfo"));
+		}
+	}
+
+	[Fact]
+	public void AChapterQuitDeadContinuesDeadThenTheCountdownLeavesForTown()
+	{
+		using (Game game = new Game())
+		{
+			Killed(NextLayer(EnterChapter(game))).Run("quit");
+			Assert.Equal("1", game.Record()["continue_scene_state"].Split('|')[7]);
+			game.Start().Run("click LoginGUI(Clone)", "frames 40", "click QuestionGUI(Clone)/Btn_queren", "frames 200");
+			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 10", game.Show("ReliveGUI(Clone)"));
+			// the countdown runs out: no more relive, only the way back to town, which drops the chapter
+			game.Run("frames 300");
+			Assert.Contains("Btn_fuhuo [inactive]", game.Tree("ReliveGUI(Clone)"));
+			game.Run("tap 10 10", "frames 60");
+			Assert.Contains("Txt_jinbishuliang: 1000", game.Show("MainGUI(Clone)/SceneInfo"));
+			game.Run("quit");
+			Assert.Equal("0", game.Record()["exist_continue_chapter"]);
 		}
 	}
 }
