@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -364,6 +367,43 @@ public class FlowTests
 			Assert.Contains("Txt_jinbishuliang: 1000", game.Show("MainGUI(Clone)/SceneInfo"));
 			game.Run("quit");
 			Assert.Equal("0", game.Record()["exist_continue_chapter"]);
+		}
+	}
+
+	/// <summary>A static member of the running game (its own load context).</summary>
+	static dynamic Static(Game game, string type, string member)
+	{
+		AssemblyLoadContext context = (AssemblyLoadContext)typeof(Game).GetField("context", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+		Type t = context.Assemblies.First(a => a.GetName().Name == "Game").GetType(type);
+		return t.GetField(member, BindingFlags.Public | BindingFlags.Static).GetValue(null);
+	}
+
+	[Fact]
+	public void TheBossDeadItsPortalLeadsIntoTheNextChapterWhichTheScrollKeepsOpen()
+	{
+		using (Game game = new Game())
+		{
+			ToLayer(game, 11);
+			Assert.Contains("恐怖的密室", game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng"));
+			// a player the boss cannot kill and whose attack kills at a stroke, as the combat tests make one
+			dynamic me = Static(game, "PlayerManager", "currPlayerUnit").CombatPart;
+			me.iMinAttack = me.iMaxAttack = 100000;
+			me.iMaxHp = me.iCurrHp = 10000000;
+			WalkTo(game, "BossBornTrigger::", 100);
+			WalkTo(game, "BossBornTrigger::", 100);
+			WalkTo(game, "骷髅王_", 150);
+			for (int i = 0; i < 10 && Find(game, "传送门_").Count == 0; i++)
+				game.Run("click FubenInfo/Skill_List/item(Clone)/Btn_click", "frames 15");
+			Assert.NotEmpty(Find(game, "传送门_"));
+			NextLayer(game.Run("frames 150"));
+			// chapter 102 starts at its store layer
+			Assert.Contains("地宫秘市", game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng"));
+			Assert.Equal(102, (int)Static(game, "ChapterManager", "currChapter").iChapterID);
+			UseTheScroll(game).Run("click HarvestItem/Btn_fanhui", "frames 100", "quit");
+			// 101 (mode 0) finished, 102 opened
+			string state = game.Record()["chapter_state"];
+			Assert.Contains((101L << 32) + ",2,", state);
+			Assert.Contains((102L << 32) + ",1,", state);
 		}
 	}
 }
