@@ -406,4 +406,21 @@ public class FlowTests
 			Assert.Contains((102L << 32) + ",1,", state);
 		}
 	}
+
+	[Fact]
+	public void ReliveIsRefusedWhenTheDiamondsFallShort()
+	{
+		using (Game game = new Game())
+		{
+			Killed(NextLayer(EnterChapter(game)));
+			// the diamonds spent elsewhere but 5
+			Static(game, "PlayerManager", "currRecord").ModifyDiamond(-95, "");
+			game.Run("click Fuhuo_List/Btn_fuhuo", "frames 10");
+			// 5 diamonds, 10 asked: the store is offered instead
+			Assert.Contains("水晶不足,是否前往购买?", game.Show("QuestionGUI(Clone)"));
+			game.Run("click QuestionGUI(Clone)/Btn_quxiao", "frames 5");
+			Assert.Contains("Btn_fuhuo/Txt_xiaohao: 10", game.Show("ReliveGUI(Clone)"));
+			Assert.Equal(5, (int)Static(game, "PlayerManager", "currRecord").Diamond);
+		}
+	}
 }
