@@ -17,6 +17,7 @@ public class UIFightInfoItem : UIBaseItem
 	{
 		uiAttrItem = new UIUnitAttrItem(trans, true);
 		rimg_photo = GameTools.GetComponent<RawImage>(trans, "RImg_guaiuwtouxiangdikuang");
+		GameTools.GetComponent<Button>(trans, "Btn_taopao").onClick.AddListener(delegate() { uiLayout.GUIEvent(MainGUI.EVENT_FLEE); });
 	}
 
 	public void InitAttr(DomeUnitCore unit)

@@ -182,6 +182,7 @@ public class MonsterTrigger : ITrigger
 			return;
 		}
 		Control.mySceneManager.EnterBattle();
+		Control.mainGUI.OpenFightInfo(unit);
 	}
 }
 
