@@ -392,8 +392,15 @@ public class FlowTests
 			WalkTo(game, "BossBornTrigger::", 100);
 			WalkTo(game, "BossBornTrigger::", 100);
 			WalkTo(game, "骷髅王_", 150);
+			// the boss's slam throws the player off; in battle a tap does not walk, so the joystick brings him back
 			for (int i = 0; i < 10 && Find(game, "传送门_").Count == 0; i++)
+			{
+				float[] boss = Find(game, "骷髅王_")[0], p = Find(game, Player)[0];
+				float dx = boss[0] - p[0], dz = boss[1] - p[1], d = (float)Math.Sqrt(dx * dx + dz * dz);
+				if (d > 2.5f)
+					game.Walk(dx / d, dz / d, (int)((d - 1.5f) / 0.12f));
 				game.Run("click FubenInfo/Skill_List/item(Clone)/Btn_click", "frames 15");
+			}
 			Assert.NotEmpty(Find(game, "传送门_"));
 			NextLayer(game.Run("frames 150"));
 			// chapter 102 starts at its store layer

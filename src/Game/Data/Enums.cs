@@ -108,11 +108,11 @@ public enum ETriggerType { EMonster, EChests, ERune, ETrap, ETravel, EColliectio
 public enum ECollectionType
 {
 	ENpc = 1,
-	ERune = 2,
-	ETravel = 3,
-	EBossTrigger = 4,
 	ETreasureChests = 5,
+	ERune = 6,
 	ETrap = 7,
+	ETravel = 8,
+	EBossTrigger = 9,
 	EGoldBag = 10,
 	ECeramics = 14,
 }

@@ -279,7 +279,7 @@ public class TriggerState : MonoBehaviour
 
 	void Update()
 	{
-		if (trigger == null || trigger.hadTrigger || unit.IsDead || Control.gameStatus != Control.STATUS_GAMELOOP
+		if (trigger == null || trigger.hadTrigger || Control.gameStatus != Control.STATUS_GAMELOOP
 			|| PlayerManager.currPlayerUnit == null || PlayerManager.currPlayerUnit.IsDead)
 		{
 			return;
