@@ -182,6 +182,7 @@ public class MonsterTrigger : ITrigger
 			return;
 		}
 		Control.mySceneManager.EnterBattle();
+		Control.mainGUI.OpenFightInfo(unit);
 	}
 }
 
@@ -278,7 +279,7 @@ public class TriggerState : MonoBehaviour
 
 	void Update()
 	{
-		if (trigger == null || trigger.hadTrigger || unit.IsDead || Control.gameStatus != Control.STATUS_GAMELOOP
+		if (trigger == null || trigger.hadTrigger || Control.gameStatus != Control.STATUS_GAMELOOP
 			|| PlayerManager.currPlayerUnit == null || PlayerManager.currPlayerUnit.IsDead)
 		{
 			return;
