@@ -3,23 +3,11 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
 using Xunit;
+using static Dungeon;
 
 /// <summary>Jobs 35-37 (attack and skills, monster AI, death and drops) and the combat rules they rest on.</summary>
 public class CombatTests
 {
-	/// <summary>A type of the running game's load context (the game's own, or the player's).</summary>
-	static Type GameType(Game game, string name, string assembly = "Game")
-	{
-		AssemblyLoadContext context = (AssemblyLoadContext)typeof(Game).GetField("context", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
-		return context.Assemblies.First(a => a.GetName().Name == assembly).GetType(name);
-	}
-
-	static dynamic Static(Game game, string type, string member, string assembly = "Game")
-	{
-		Type t = GameType(game, type, assembly);
-		FieldInfo f = t.GetField(member, BindingFlags.Public | BindingFlags.Static);
-		return f != null ? f.GetValue(null) : t.GetProperty(member, BindingFlags.Public | BindingFlags.Static).GetValue(null);
-	}
 
 	/// <summary>A new game, into chapter 101 from the gate, then down to its first monster layer as the portal does.</summary>
 	static Game EnterMonsterLayer(Game game, params int[] learn)

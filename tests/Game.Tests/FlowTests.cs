@@ -6,93 +6,18 @@ using System.Reflection;
 using System.Runtime.Loader;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Dungeon;
 
 /// <summary>Jobs 38-43: chests, runes, traps, npcs, gold bags, next layer, death and relive, back to town, continue, map.
 /// The harvest panel needs the PackageGUI view (the bag's slots and tabs) that the items work ships.</summary>
 public class FlowTests
 {
-	const string Player = "勇者_900000";
 
 	/// <summary>A new game walks to the gate and enters chapter 101: the mystery-store layer.</summary>
 	static Game EnterChapter(Game game)
 	{
 		game.NewGame().Walk(0, -1, 25);
 		return game.Run("click Btn_digongdown", "frames 3", "click Scroll_00", "frames 100");
-	}
-
-	/// <summary>Where the scene's root objects whose name starts so stand: x, z and the id after the last '_'.</summary>
-	static List<float[]> Find(Game game, string prefix)
-	{
-		List<float[]> list = new List<float[]>();
-		foreach (string line in game.Tree().Split('\n'))
-		{
-			Match m = Regex.Match(line, @"^(\S+) .* at \(([-\d.]+), [-\d.]+, ([-\d.]+)\)");
-			if (m.Success && m.Groups[1].Value.StartsWith(prefix))
-			{
-				int id;
-				int.TryParse(m.Groups[1].Value.Substring(m.Groups[1].Value.LastIndexOf('_') + 1), out id);
-				list.Add(new[] { float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture), float.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture), id });
-			}
-		}
-		return list;
-	}
-
-	/// <summary>Taps the screen where the ground point (x, z) shows. The camera looks down at the player from behind
-	/// (a 60 degree view); its pitch is read off where it stands, the look point taken 1.5 above the player.</summary>
-	static Game TapGround(Game game, float x, float z)
-	{
-		Match m = Regex.Match(game.Tree("Main Camera"), @"at \(([-\d.]+), ([-\d.]+), ([-\d.]+)\)");
-		Func<int, double> cam = i => double.Parse(m.Groups[i].Value, CultureInfo.InvariantCulture);
-		float[] me = Find(game, Player)[0];
-		double a = Math.Atan2(cam(2) - 1.5, me[1] - cam(3)), dx = x - cam(1), dy = -cam(2), dz = z - cam(3);
-		double vy = Math.Cos(a) * dy + Math.Sin(a) * dz, vz = -Math.Sin(a) * dy + Math.Cos(a) * dz;
-		double f = 640 / Math.Tan(Math.PI / 6);
-		return game.Run(string.Format(CultureInfo.InvariantCulture, "tap {0:F0} {1:F0}", 360 + dx * f / vz, 640 + vy * f / vz));
-	}
-
-	/// <summary>Taps the unit (the newest of that name) and lets the player walk to it, or until killed; taps on the
-	/// player first close a guide's tips and spend what a button's touch left behind.</summary>
-	static Game WalkTo(Game game, string prefix, int frames = 250)
-	{
-		float[] me = Find(game, Player)[0];
-		// a hit may have thrown the player off the layer's ground, where no path starts: walk back onto it
-		if (me[0] < 0 || me[1] < 0)
-		{
-			game.Walk(me[0] < 0 ? 1 : 0, me[1] < 0 ? 1 : 0, 30);
-			me = Find(game, Player)[0];
-		}
-		for (int i = 0; i < 5 && game.Tree("UIManager").Contains("GuideGUI(Clone)"); i++)
-			TapGround(game, me[0], me[1]).Run("frames 3");
-		TapGround(game, me[0], me[1]).Run("frames 3");
-		List<float[]> units = Find(game, prefix);
-		if (units.Count == 0)
-			return game;
-		units.Sort((a, b) => a[2].CompareTo(b[2]));
-		float[] u = units[units.Count - 1];
-		TapGround(game, u[0], u[1]);
-		for (int i = 0; i < frames && !Dead(game); i += 25)
-			game.Run("frames 25");
-		return game;
-	}
-
-	/// <summary>Through the portal of this layer to the next one (unless killed on the way).</summary>
-	static Game NextLayer(Game game)
-	{
-		return Dead(WalkTo(game, "传送门_", 400)) ? game : game.Run("click QuestionGUI(Clone)/Btn_queren", "frames 200");
-	}
-
-	/// <summary>True once the relive screen is up; the first death's guide is tapped through on the way.</summary>
-	static bool Dead(Game game)
-	{
-		string ui = game.Tree("UIManager");
-		if (ui.Contains("GuideGUI(Clone)") && game.Show("MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_xueliangshuzhi").Contains(">0/"))
-		{
-			game.Run("click GuideGUI(Clone)/Btn_zhiyinshouzhi", "frames 5");
-			for (int i = 0; i < 5 && game.Tree("UIManager").Contains("GuideGUI(Clone)"); i++)
-				game.Run("tap 700 1200", "frames 5");
-			ui = game.Run("frames 100").Tree("UIManager");
-		}
-		return ui.Contains("ReliveGUI(Clone)");
 	}
 
 	static int Gold(Game game)
@@ -161,7 +86,7 @@ public class FlowTests
 	/// <summary>Double-clicks the back-to-town scroll (third of the consumables) and answers yes: the harvest panel.</summary>
 	static Game UseTheScroll(Game game)
 	{
-		float[] me = Find(game, Player)[0];
+		float[] me = Find(game, Dungeon.Player)[0];
 		TapGround(game, me[0], me[1]).Run("frames 3");
 		game.Run("click MainGUI(Clone)/FubenInfo/Tg_gjl_zankai", "frames 30");
 		Assert.Contains("Props_List/Scroll_02/Txt_number: 2", game.Show("MainGUI(Clone)/FubenInfo/Props_module"));
@@ -278,29 +203,6 @@ public class FlowTests
 		return Dead(game) ? game.Run("click Fuhuo_List/Btn_fuhuo", "frames 10") : game;
 	}
 
-	/// <summary>Down the layers until the monsters kill the player, or at the boss layer to the trigger that wakes the boss, who does.</summary>
-	static Game Killed(Game game)
-	{
-		for (int i = 0; i < 16 && !Dead(game); i++)
-		{
-			if (game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng").Contains("恐怖的密室"))
-			{
-				WalkTo(game, "BossBornTrigger::", 100);
-				WalkTo(game, "BossBornTrigger::", 100);
-				break;
-			}
-			NextLayer(game);
-		}
-		return Die(game);
-	}
-
-	static Game Die(Game game)
-	{
-		for (int i = 0; i < 20 && !Dead(game); i++)
-			game.Run("frames 50");
-		return game;
-	}
-
 	[Fact]
 	public void WalkingOverAGoldBagPicksItsGoldUp()
 	{
@@ -370,14 +272,6 @@ public class FlowTests
 		}
 	}
 
-	/// <summary>A static member of the running game (its own load context).</summary>
-	static dynamic Static(Game game, string type, string member)
-	{
-		AssemblyLoadContext context = (AssemblyLoadContext)typeof(Game).GetField("context", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
-		Type t = context.Assemblies.First(a => a.GetName().Name == "Game").GetType(type);
-		return t.GetField(member, BindingFlags.Public | BindingFlags.Static).GetValue(null);
-	}
-
 	[Fact]
 	public void TheBossDeadItsPortalLeadsIntoTheNextChapterWhichTheScrollKeepsOpen()
 	{
@@ -395,7 +289,7 @@ public class FlowTests
 			// the boss's slam throws the player off; in battle a tap does not walk, so the joystick brings him back
 			for (int i = 0; i < 10 && Find(game, "传送门_").Count == 0; i++)
 			{
-				float[] boss = Find(game, "骷髅王_")[0], p = Find(game, Player)[0];
+				float[] boss = Find(game, "骷髅王_")[0], p = Find(game, Dungeon.Player)[0];
 				float dx = boss[0] - p[0], dz = boss[1] - p[1], d = (float)Math.Sqrt(dx * dx + dz * dz);
 				if (d > 2.5f)
 					game.Walk(dx / d, dz / d, (int)((d - 1.5f) / 0.12f));

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using Xunit;
+using static Dungeon;
 
 /// <summary>Jobs 11-23: bag, equipment, selling, warehouse, strengthen, reform, enchant, gild, consumables, potions, stat points, skills.</summary>
 public class ItemTests
@@ -9,23 +10,6 @@ public class ItemTests
 	const string Sword = "1100,0,0,0#-1,0#4,10@3,19#8,10@6,5#";
 	const string Bag = "MainGUI(Clone)/Btn_beibao";
 	const string Slot = "PackageItem/Props/Slot(Clone)";
-
-	/// <summary>A new game saved, its record changed as given ("key\tvalue"), then continued into town.</summary>
-	static Game Continue(Game game, params string[] changes)
-	{
-		game.NewGame().Run("quit");
-		string file = Path.Combine(game.SaveDir, "playerprefs.txt");
-		Dictionary<string, string> record = game.Record();
-		foreach (string change in changes)
-		{
-			string[] kv = change.Split('\t');
-			record[kv[0]] = kv[1];
-		}
-		List<string> lines = new List<string>();
-		foreach (KeyValuePair<string, string> kv in record) lines.Add(kv.Key + "\t" + kv.Value);
-		File.WriteAllLines(file, lines);
-		return game.Start().Run("click LoginGUI(Clone)", "frames 20");
-	}
 
 	static Game Rich(Game game, string props)
 	{

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Dungeon;
 
 /// <summary>Job 31, the rewarded video on the screens StoreTests leaves: bag page (116), warehouse page (130), relive (121).</summary>
 public class VideoTests
@@ -56,107 +57,6 @@ public class VideoTests
 		}
 	}
 
-	/// <summary>A new game saved, its record changed as given ("key\tvalue"), then continued into town.</summary>
-	static Game Continue(Game game, params string[] changes)
-	{
-		game.NewGame().Run("quit");
-		Dictionary<string, string> record = game.Record();
-		foreach (string change in changes)
-		{
-			string[] kv = change.Split('\t');
-			record[kv[0]] = kv[1];
-		}
-		List<string> lines = new List<string>();
-		foreach (KeyValuePair<string, string> kv in record) lines.Add(kv.Key + "\t" + kv.Value);
-		File.WriteAllLines(Path.Combine(game.SaveDir, "playerprefs.txt"), lines);
-		return game.Start().Run("click LoginGUI(Clone)", "frames 20");
-	}
-
 	// ---------------------------------------------------------------- death, as FlowTests plays it
 
-	const string Player = "勇者_900000";
-
-	static List<float[]> Find(Game game, string prefix)
-	{
-		List<float[]> list = new List<float[]>();
-		foreach (string line in game.Tree().Split('\n'))
-		{
-			Match m = Regex.Match(line, @"^(\S+) .* at \(([-\d.]+), [-\d.]+, ([-\d.]+)\)");
-			if (m.Success && m.Groups[1].Value.StartsWith(prefix))
-			{
-				int id;
-				int.TryParse(m.Groups[1].Value.Substring(m.Groups[1].Value.LastIndexOf('_') + 1), out id);
-				list.Add(new[] { float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture), float.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture), id });
-			}
-		}
-		return list;
-	}
-
-	static Game TapGround(Game game, float x, float z)
-	{
-		Match m = Regex.Match(game.Tree("Main Camera"), @"at \(([-\d.]+), ([-\d.]+), ([-\d.]+)\)");
-		Func<int, double> cam = i => double.Parse(m.Groups[i].Value, CultureInfo.InvariantCulture);
-		float[] me = Find(game, Player)[0];
-		double a = Math.Atan2(cam(2) - 1.5, me[1] - cam(3)), dx = x - cam(1), dy = -cam(2), dz = z - cam(3);
-		double vy = Math.Cos(a) * dy + Math.Sin(a) * dz, vz = -Math.Sin(a) * dy + Math.Cos(a) * dz;
-		double f = 640 / Math.Tan(Math.PI / 6);
-		return game.Run(string.Format(CultureInfo.InvariantCulture, "tap {0:F0} {1:F0}", 360 + dx * f / vz, 640 + vy * f / vz));
-	}
-
-	static Game WalkTo(Game game, string prefix, int frames = 250)
-	{
-		float[] me = Find(game, Player)[0];
-		if (me[0] < 0 || me[1] < 0)
-		{
-			game.Walk(me[0] < 0 ? 1 : 0, me[1] < 0 ? 1 : 0, 30);
-			me = Find(game, Player)[0];
-		}
-		for (int i = 0; i < 5 && game.Tree("UIManager").Contains("GuideGUI(Clone)"); i++)
-			TapGround(game, me[0], me[1]).Run("frames 3");
-		TapGround(game, me[0], me[1]).Run("frames 3");
-		List<float[]> units = Find(game, prefix);
-		if (units.Count == 0)
-			return game;
-		units.Sort((a, b) => a[2].CompareTo(b[2]));
-		float[] u = units[units.Count - 1];
-		TapGround(game, u[0], u[1]);
-		for (int i = 0; i < frames && !Dead(game); i += 25)
-			game.Run("frames 25");
-		return game;
-	}
-
-	static Game NextLayer(Game game)
-	{
-		return Dead(WalkTo(game, "传送门_", 400)) ? game : game.Run("click QuestionGUI(Clone)/Btn_queren", "frames 200");
-	}
-
-	static bool Dead(Game game)
-	{
-		string ui = game.Tree("UIManager");
-		if (ui.Contains("GuideGUI(Clone)") && game.Show("MainGUI(Clone)/FubenInfo/PlayerAttrList/Txt_xueliangshuzhi").Contains(">0/"))
-		{
-			game.Run("click GuideGUI(Clone)/Btn_zhiyinshouzhi", "frames 5");
-			for (int i = 0; i < 5 && game.Tree("UIManager").Contains("GuideGUI(Clone)"); i++)
-				game.Run("tap 700 1200", "frames 5");
-			ui = game.Run("frames 100").Tree("UIManager");
-		}
-		return ui.Contains("ReliveGUI(Clone)");
-	}
-
-	static Game Killed(Game game)
-	{
-		for (int i = 0; i < 16 && !Dead(game); i++)
-		{
-			if (game.Show("MainGUI(Clone)/FubenInfo/Txt_xaoiditumingcheng").Contains("恐怖的密室"))
-			{
-				WalkTo(game, "BossBornTrigger::", 100);
-				WalkTo(game, "BossBornTrigger::", 100);
-				break;
-			}
-			NextLayer(game);
-		}
-		for (int i = 0; i < 20 && !Dead(game); i++)
-			game.Run("frames 50");
-		return game;
-	}
 }
