@@ -153,10 +153,21 @@ public class DomeComponentManager
 		
 		List<DomeComponent> listenComponents = DomeComponentMeta.GetListenComponent(dInterface, subtype);
 
-		foreach (DomeComponent com in listenComponents)
+		if (subtype <= 0)
 		{
-			if(com.Entity == this)
-				components.Add(com);
+			foreach (DomeComponent com in listenComponents)
+			{
+				if(com.Entity == this)
+					components.Add(com);
+			}
+		}
+		else
+		{
+			foreach (DomeComponent com in listenComponents)
+			{
+				if(com.Entity == this && iSubType == subtype)
+					components.Add(com);
+			}
 		}
 			
 		return components;
