@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -41,21 +42,47 @@ public class Session
 	}
 	public static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
-	/// <summary>An object by its path from a root, or else the first active one whose path ends with it.</summary>
+	/// <summary>An object by its path from a root, or else the first active one whose path ends with it;
+	/// "name#N" is the N-th (from 1) of the siblings so named.</summary>
 	public static GameObject Find(string path)
 	{
-		int slash = path.IndexOf('/');
-		string first = slash < 0 ? path : path.Substring(0, slash);
+		string[] parts = path.Split('/');
+		string first = parts[0];
+		int hash = first.LastIndexOf('#'), n = 0, k = 0;
+		if (hash > 0 && int.TryParse(first.Substring(hash + 1), out n)) first = first.Substring(0, hash);
 		foreach (GameObject go in All())
 		{
-			if (go.transform.parent != null || go.name != first) continue;
-			Transform t = slash < 0 ? go.transform : go.transform.Find(path.Substring(slash + 1));
+			if (go.transform.parent != null || go.name != first || (n > 0 && ++k != n)) continue;
+			Transform t = go.transform;
+			for (int i = 1; i < parts.Length && t != null; i++) t = Child(t, parts[i]);
 			if (t != null) return t.gameObject;
 		}
 		foreach (GameObject go in All())
-			if (go.activeInHierarchy && ("/" + PathOf(go.transform)).EndsWith("/" + path)) return go;
+			if (go.activeInHierarchy && (("/" + PathOf(go.transform)).EndsWith("/" + path) || ("/" + NamedPath(go.transform)).EndsWith("/" + path))) return go;
 		return null;
 	}
+	static Transform Child(Transform parent, string part)
+	{
+		int hash = part.LastIndexOf('#'), n;
+		if (hash <= 0 || !int.TryParse(part.Substring(hash + 1), out n)) return parent.Find(part);
+		for (int i = 0; i < parent.childCount; i++)
+			if (parent.GetChild(i).name == part.Substring(0, hash) && --n == 0) return parent.GetChild(i);
+		return null;
+	}
+	/// <summary>The name, with "#N" where siblings share it.</summary>
+	static string Label(Transform t)
+	{
+		int n = 0, count = 0;
+		IEnumerable<Transform> siblings = t.parent == null ? RootTransforms() : t.parent.Cast<Transform>();
+		foreach (Transform s in siblings)
+			if (s.name == t.name) { count++; if (s == t) n = count; }
+		return count > 1 ? t.name + "#" + n : t.name;
+	}
+	static IEnumerable<Transform> RootTransforms()
+	{
+		foreach (GameObject go in All()) if (go.transform.parent == null) yield return go.transform;
+	}
+	static string NamedPath(Transform t) { return t.parent == null ? Label(t) : NamedPath(t.parent) + "/" + Label(t); }
 
 	public void Frames(int n) { for (int i = 0; i < n && !Loop.quit; i++) Loop.Frame(); }
 
@@ -77,8 +104,14 @@ public class Session
 		return go;
 	}
 
-	/// <summary>Runs one command; false once the game has quit.</summary>
+	/// <summary>Runs one command; false once the game has quit. As the engine delivers a touch, an exception
+	/// from the game's handler is logged and the game goes on with the next frame.</summary>
 	public bool Execute(string line)
+	{
+		try { return Command(line); }
+		catch (Exception e) { Debug.LogException(e); Frames(1); return !Loop.quit; }
+	}
+	bool Command(string line)
 	{
 		string[] w = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
 		if (w.Length == 0) return !Loop.quit;
@@ -183,7 +216,7 @@ public class Session
 		foreach (Component c in t.GetComponents<Component>())
 			if (!(c is Transform)) names.Add(c.GetType().Name + (c is Behaviour && !((Behaviour)c).enabled ? " off" : ""));
 		string at = t.parent == null && t.position != Vector3.zero ? " at " + t.position : "";
-		output.WriteLine(new string(' ', depth * 2) + t.name + (t.gameObject.activeSelf ? "" : " [inactive]") + (names.Count > 0 ? " (" + string.Join(", ", names) + ")" : "") + at);
+		output.WriteLine(new string(' ', depth * 2) + Label(t) + (t.gameObject.activeSelf ? "" : " [inactive]") + (names.Count > 0 ? " (" + string.Join(", ", names) + ")" : "") + at);
 		for (int i = 0; i < t.childCount; i++) Tree(t.GetChild(i), depth + 1);
 	}
 

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
-using static Dungeon;
+using static Play;
 
 /// <summary>Jobs 32-34: chapter select, entering a chapter (its layers and units), moving in it.</summary>
 public class ChapterTests

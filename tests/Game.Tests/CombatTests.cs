@@ -3,7 +3,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
 using Xunit;
-using static Dungeon;
+using static Play;
 
 /// <summary>Jobs 35-37 (attack and skills, monster AI, death and drops) and the combat rules they rest on.</summary>
 public class CombatTests
@@ -96,13 +96,11 @@ public class CombatTests
 			Assert.Equal(2, game.Tree("FubenInfo/Skill_List").Split("Btn_click").Length - 1);
 			dynamic player = Static(game, "PlayerManager", "currPlayerUnit");
 			int energy = player.CombatPart.iCurrEnergy;
-			Attack(game, 112, 1);
-			game.Run("frames 30");
+			game.Run("click FubenInfo/Skill_List/item(Clone)#2/Btn_click", "frames 30");		// the learned skill, second on the bar
 			Assert.Equal(energy - 25, (int)player.CombatPart.iCurrEnergy);
-			dynamic cold = ((dynamic)GameType(game, "Session", "Player").GetMethod("Find").Invoke(null, new object[] { "FubenInfo/Skill_List" })).transform.GetChild(1).Find("Img_cold").GetComponent("Image");
+			dynamic cold = ((dynamic)GameType(game, "Session", "Player").GetMethod("Find").Invoke(null, new object[] { "Skill_List/item(Clone)#2/Img_cold" })).GetComponent("Image");
 			Assert.True(cold.enabled && cold.fillAmount < 1f && cold.fillAmount > 0.8f);		// 10 s cool-down, 1 s in
-			Attack(game, 112, 1);
-			game.Run("frames 30");
+			game.Run("click FubenInfo/Skill_List/item(Clone)#2/Btn_click", "frames 30");
 			Assert.Equal(energy - 25, (int)player.CombatPart.iCurrEnergy);	// still cooling: not cast again
 			game.Run("frames 300");
 			Assert.False(cold.enabled);

@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Runtime.Loader;
 using System.Text.RegularExpressions;
 using Xunit;
-using static Dungeon;
+using static Play;
 
 /// <summary>Job 43's flee: a monster tapped and walked to starts a battle whose target panel offers to flee.</summary>
 public class FleeTests
@@ -31,7 +31,7 @@ public class FleeTests
 			Assert.DoesNotContain("FightInfo", game.Show("MainGUI(Clone)/FubenInfo"));
 			// and walks back to where he stood when the battle began
 			dynamic from = Static(game, "SceneLayout", "curr_enter_battle_pos");
-			float[] me = Find(game.Run("frames 90"), Dungeon.Player)[0];
+			float[] me = Find(game.Run("frames 90"), Play.Player)[0];
 			Assert.True(Math.Abs(me[0] - (float)from.x) + Math.Abs(me[1] - (float)from.z) < 0.5f);
 		}
 	}

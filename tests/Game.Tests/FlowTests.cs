@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Runtime.Loader;
 using System.Text.RegularExpressions;
 using Xunit;
-using static Dungeon;
+using static Play;
 
 /// <summary>Jobs 38-43: chests, runes, traps, npcs, gold bags, next layer, death and relive, back to town, continue, map.
 /// The harvest panel needs the PackageGUI view (the bag's slots and tabs) that the items work ships.</summary>
@@ -86,7 +86,7 @@ public class FlowTests
 	/// <summary>Double-clicks the back-to-town scroll (third of the consumables) and answers yes: the harvest panel.</summary>
 	static Game UseTheScroll(Game game)
 	{
-		float[] me = Find(game, Dungeon.Player)[0];
+		float[] me = Find(game, Play.Player)[0];
 		TapGround(game, me[0], me[1]).Run("frames 3");
 		game.Run("click MainGUI(Clone)/FubenInfo/Tg_gjl_zankai", "frames 30");
 		Assert.Contains("Props_List/Scroll_02/Txt_number: 2", game.Show("MainGUI(Clone)/FubenInfo/Props_module"));
@@ -289,7 +289,7 @@ public class FlowTests
 			// the boss's slam throws the player off; in battle a tap does not walk, so the joystick brings him back
 			for (int i = 0; i < 10 && Find(game, "传送门_").Count == 0; i++)
 			{
-				float[] boss = Find(game, "骷髅王_")[0], p = Find(game, Dungeon.Player)[0];
+				float[] boss = Find(game, "骷髅王_")[0], p = Find(game, Play.Player)[0];
 				float dx = boss[0] - p[0], dz = boss[1] - p[1], d = (float)Math.Sqrt(dx * dx + dz * dz);
 				if (d > 2.5f)
 					game.Walk(dx / d, dz / d, (int)((d - 1.5f) / 0.12f));

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using Xunit;
-using static Dungeon;
+using static Play;
 
 /// <summary>Jobs 11-23: bag, equipment, selling, warehouse, strengthen, reform, enchant, gild, consumables, potions, stat points, skills.</summary>
 public class ItemTests

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
-using static Dungeon;
+using static Play;
 
 /// <summary>Job 31, the rewarded video on the screens StoreTests leaves: bag page (116), warehouse page (130), relive (121).</summary>
 public class VideoTests

@@ -8,7 +8,7 @@ using System.Runtime.Loader;
 using System.Text.RegularExpressions;
 
 /// <summary>What several tests do alike: reach into the running game, continue an edited record, walk a layer.</summary>
-public static class Dungeon
+public static class Play
 {
 	public const string Player = "勇者_900000";
 
