@@ -57,6 +57,19 @@ public class VideoTests
 		}
 	}
 
-	// ---------------------------------------------------------------- death, as FlowTests plays it
+	[Fact]
+	public void AGiftRefusedBeforeTheChapterIsNotTakenBackInTown()
+	{
+		using (Game game = new Game())
+		{
+			game.NewGame().Run(Ad).Walk(0, -1, 25).Run("click Btn_digongdown", "frames 3", "click Scroll_00", "frames 3");
+			Assert.Contains("Award/Txt_number: 500", game.Show("AdGUI(Clone)"));
+			game.Run("click AdGUI(Clone)/Btn_NO", "frames 100", "click MainGUI(Clone)/FubenInfo/Tg_gjl_zankai", "frames 30",
+				"click Props_List/Scroll_02/Btn_click", "click Props_List/Scroll_02/Btn_click", "frames 5", "click QuestionGUI(Clone)/Btn_queren", "frames 20",
+				"click HarvestItem/Btn_fanhui", "frames 100");
+			Assert.Contains("Txt_jinbishuliang: 1000", game.Show("MainGUI(Clone)/SceneInfo"));
+		}
+	}
+
 
 }

@@ -151,6 +151,9 @@ public class AdGUI : IGUI
         switch (eventType)
         {
             case 0:
+                iTemplateId = -1;
+                iAwardCount = 0;
+                iUseCount = 0;
                 if (Control.chapterManager.StartChapter(currChapter))
                 {
                     ChapterManager.iCurrReliveTime = 1;
