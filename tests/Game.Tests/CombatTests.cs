@@ -73,6 +73,18 @@ public class CombatTests
 	}
 
 	[Fact]
+	public void FastPressesChainTheSwordsStrikesAndKillTheBats()
+	{
+		using (Game game = new Game())
+		{
+			EnterMonsterLayer(game);
+			for (int i = 0; i < 80 && Unit(game, "地宫蝙蝠") != null; i++) game.Run("click FubenInfo/Skill_List/item(Clone)/Btn_click", "frames 3");
+			Assert.Null(Unit(game, "地宫蝙蝠"));
+			Assert.Contains("Txt_jingyanshuzhi: 30/100", game.Show("FubenInfo/PlayerAttrList"));
+		}
+	}
+
+	[Fact]
 	public void ExpPastTheLevelMarkLevelsUpWithStatPoints()
 	{
 		using (Game game = new Game())

@@ -203,9 +203,13 @@ namespace ComponentEngine
 			Layers.SetLayer(unit.BaseGameObject, unit.BaseGameObject.layer);
 		}
 
-		// 打断技能与指定动画, 回到待机
+		// 打断指定动画, 回到待机; 正在出的招不打断, 再出招在它后面排队 (连击)
 		public void ResetStatus()
 		{
+			if (unit.AttackQueue && unit.AttackQueue.IsPlaying)
+			{
+				return;
+			}
 			if (unit.AttackQueue)
 			{
 				unit.AttackQueue.Clear();
