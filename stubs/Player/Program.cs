@@ -48,8 +48,7 @@ public class Session
 	{
 		string[] parts = path.Split('/');
 		string first = parts[0];
-		int hash = first.LastIndexOf('#'), n = 0, k = 0;
-		if (hash > 0 && int.TryParse(first.Substring(hash + 1), out n)) first = first.Substring(0, hash);
+		int n = Nth(ref first), k = 0;
 		foreach (GameObject go in All())
 		{
 			if (go.transform.parent != null || go.name != first || (n > 0 && ++k != n)) continue;
@@ -58,15 +57,23 @@ public class Session
 			if (t != null) return t.gameObject;
 		}
 		foreach (GameObject go in All())
-			if (go.activeInHierarchy && (("/" + PathOf(go.transform)).EndsWith("/" + path) || ("/" + NamedPath(go.transform)).EndsWith("/" + path))) return go;
+			if (go.activeInHierarchy && (("/" + PathOf(go.transform)).EndsWith("/" + path) || (path.Contains('#') && ("/" + NamedPath(go.transform)).EndsWith("/" + path)))) return go;
 		return null;
+	}
+	/// <summary>N of "name#N", the part left as the name; 0 where it has no "#N".</summary>
+	static int Nth(ref string part)
+	{
+		int hash = part.LastIndexOf('#'), n;
+		if (hash <= 0 || !int.TryParse(part.Substring(hash + 1), out n)) return 0;
+		part = part.Substring(0, hash);
+		return n;
 	}
 	static Transform Child(Transform parent, string part)
 	{
-		int hash = part.LastIndexOf('#'), n;
-		if (hash <= 0 || !int.TryParse(part.Substring(hash + 1), out n)) return parent.Find(part);
+		int n = Nth(ref part);
+		if (n == 0) return parent.Find(part);
 		for (int i = 0; i < parent.childCount; i++)
-			if (parent.GetChild(i).name == part.Substring(0, hash) && --n == 0) return parent.GetChild(i);
+			if (parent.GetChild(i).name == part && --n == 0) return parent.GetChild(i);
 		return null;
 	}
 	/// <summary>The name, with "#N" where siblings share it.</summary>
