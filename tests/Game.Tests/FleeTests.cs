@@ -22,17 +22,17 @@ public class FleeTests
 			float[] portal = Find(game, "传送门_")[0];
 			TapGround(game, portal[0], portal[1]).Run("frames 250", "click QuestionGUI(Clone)/Btn_queren", "frames 60", "tap 700 1200", "frames 10", "tap 700 1200", "frames 10");
 			Assert.DoesNotContain("FightInfo", game.Show("MainGUI(Clone)/FubenInfo"));
-			float[] bat = Find(game, "地宫蝙蝠_")[0];
+			float[] bat = Find(game, "地宫蝙蝠_")[0], from = Find(game, Play.Player)[0];
 			TapGround(game, bat[0], bat[1]).Run("frames 60");
 			Assert.True((bool)Static(game, "MySceneManager", "sceneCore").isInBattle);
 			Assert.Contains("FightInfo/Txt_guaiwumingcheng: 地宫蝙蝠", game.Show("MainGUI(Clone)/FubenInfo"));
-			game.Run("click FubenInfo/FightInfo/Btn_taopao", "frames 5");
+			// fled from within a strike
+			game.Run("click FubenInfo/Skill_List/item(Clone)/Btn_click", "frames 3", "click FubenInfo/FightInfo/Btn_taopao", "frames 5");
 			Assert.False((bool)Static(game, "MySceneManager", "sceneCore").isInBattle);
 			Assert.DoesNotContain("FightInfo", game.Show("MainGUI(Clone)/FubenInfo"));
 			// and walks back to where he stood when the battle began
-			dynamic from = Static(game, "SceneLayout", "curr_enter_battle_pos");
-			float[] me = Find(game.Run("frames 90"), Play.Player)[0];
-			Assert.True(Math.Abs(me[0] - (float)from.x) + Math.Abs(me[1] - (float)from.z) < 0.5f);
+			float[] me = Find(game.Run("frames 95"), Play.Player)[0];
+			Assert.True(Math.Abs(me[0] - from[0]) + Math.Abs(me[1] - from[1]) < 0.5f);
 		}
 	}
 }

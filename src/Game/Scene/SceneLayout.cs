@@ -639,7 +639,8 @@ public sealed class SceneLayout
 			return;
 		}
 		NavNode aim = null;
-		float best = CELL;
+		bool in_battle = MySceneManager.sceneCore != null && MySceneManager.sceneCore.isInBattle;
+		float best = in_battle ? 0f : CELL;	//战斗中(逃跑)只走回那个位置, 不找单位
 		foreach (NavNode node in allNodes)
 		{
 			if (node.unitCore == null || node.Trigger == null || node.unitCore.Transform == null || node.unitCore.IsDead || node.unitCore.uType == EUnitType.EPlayer)
@@ -689,6 +690,10 @@ public sealed class SceneLayout
 		{
 			Arrive();
 			return;
+		}
+		if (in_battle && PlayerManager.currPlayerUnit.AttackQueue)
+		{
+			PlayerManager.currPlayerUnit.AttackQueue.Clear();	//正在出的招不挡逃跑
 		}
 		Queue<Vector3> queue = PlayerManager.currPlayerUnit.CurrNavPathPoint;
 		for (int i = 1; i < points.Count; ++i)
