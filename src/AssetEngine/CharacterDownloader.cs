@@ -199,7 +199,9 @@ namespace AssetEngine
 			if (root == null || element == null)
 				return;
 			Transform bone = root.transform.Find(element.strCategory) ?? root.transform;
-			RemoveChildren(bone, null);
+			if (bone == root.transform)
+				RemoveChildren(bone, element.strAssetBundleName + "(Clone)");
+			RemoveChildren(bone, bone == root.transform ? element.strOldAsset + "(Clone)" : null);
 			GameObject model = null;
 			if (!string.IsNullOrEmpty(element.strAssetBundleName))
 			{
