@@ -105,6 +105,18 @@ public class ItemTests
 		}
 	}
 
+	[Fact]
+	public void BatchSellDropsTheTicksOfAPageLeftSoAnItemTickedAgainIsPaidOnce()
+	{
+		using (Game game = new Game())
+		{
+			Rich(game, "1104,0,2,0#-1,0#4,10#8,10#|1010,5,0").Walk(0, 1, 25).Run("click img_shangpu/Btn_qianghua", "frames 5", "click PackageItem/Tg_piliang_chushou", "click " + Slot + "/Btn_click");
+			game.Run("click PackageItem/ToggleGroup/Page2", "click PackageItem/ToggleGroup/Page1", "click " + Slot + "/Btn_click", "click PackageItem/Btn_piliangchushouqueren", "frames 2", "pause");
+			Assert.Contains("Txt_jinbishuliang: 100040", Gold(game));
+			Assert.Equal("1010,5,0", game.Record()["props_state"]);
+		}
+	}
+
 	// ---------------------------------------------------------------- warehouse (15)
 
 	[Fact]

@@ -61,10 +61,11 @@ public class UIPackageItem : UIBaseItem {
 		del_sell_selected.onClick.AddListener(() => {
 			Control.audioManager.PlaySound("ui/yx_anniu", 0f, 0f);
 
-			PropsManager.HandleSellOrDelProps(toDelOrSell);
-			if (iTotalSellGold > 0) {
-				Control.guiManager.OpenGUI(new TipsInfoGUI(2, string.Format(S._("获得黄金 x{0}"), iTotalSellGold)));
-				PropsManager.HandleGetProps(2, iTotalSellGold, true, S._("出售物品"));
+			int sellGold = iTotalSellGold;
+			PropsManager.HandleSellOrDelProps(new List<Props>(toDelOrSell));
+			if (sellGold > 0) {
+				Control.guiManager.OpenGUI(new TipsInfoGUI(2, string.Format(S._("获得黄金 x{0}"), sellGold)));
+				PropsManager.HandleGetProps(2, sellGold, true, S._("出售物品"));
 			}
 			this.del_sell_selected.gameObject.SetActive(false);
 			ModifyPropsList();
@@ -150,6 +151,7 @@ public class UIPackageItem : UIBaseItem {
 			}
 			else {
 				sellBg.enabled = false;
+				ModifyPropsList();
 			}
 		});
 		tg_del.onValueChanged.AddListener((bool ok) => {
@@ -165,6 +167,7 @@ public class UIPackageItem : UIBaseItem {
 			}
 			else {
 				sellBg.enabled = false;
+				ModifyPropsList();
 			}
 		});
 	}
@@ -297,6 +300,9 @@ public class UIPackageItem : UIBaseItem {
 		for (int j = 0; j < PropsManager.PROPS_COUNT_PER_PAGE; j++) {
 			allGameItem[j].Nonuse();
 		}
+		toDelOrSell.Clear();
+		iTotalSellGold = 0;
+		del_sell_selected.gameObject.SetActive(false);
 
 		currShowProps.Clear();
 		int i = 0;
