@@ -24,16 +24,16 @@ public class CommonFont
                 commonFont = (Font)Resources.Load("Font/Font", typeof(Font));;
             }
             //ResolutionAdapte
-            Size50 = (int)(Utils.scaleX * (float)Size50);
-            Size30 = (int)(Utils.scaleX * (float)Size30);
-            Size28 = (int)(Utils.scaleX * (float)Size28);
-            Size26 = (int)(Utils.scaleX * (float)Size26);
-            Size24 = (int)(Utils.scaleX * (float)Size24);
-            Size22 = (int)(Utils.scaleX * (float)Size22);
-            Size20 = (int)(Utils.scaleX * (float)Size20);
-            Size18 = (int)(Utils.scaleX * (float)Size18);
-            Size16 = (int)(Utils.scaleX * (float)Size16);
-            Size14 = (int)(Utils.scaleX * (float)Size14);
+            Size50 = (int)(Utils.scaleX * 50f);
+            Size30 = (int)(Utils.scaleX * 30f);
+            Size28 = (int)(Utils.scaleX * 28f);
+            Size26 = (int)(Utils.scaleX * 26f);
+            Size24 = (int)(Utils.scaleX * 24f);
+            Size22 = (int)(Utils.scaleX * 22f);
+            Size20 = (int)(Utils.scaleX * 20f);
+            Size18 = (int)(Utils.scaleX * 18f);
+            Size16 = (int)(Utils.scaleX * 16f);
+            Size14 = (int)(Utils.scaleX * 14f);
         }
         else
         {
