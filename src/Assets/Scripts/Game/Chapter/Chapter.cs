@@ -367,7 +367,7 @@ public class Chapter
         values = Distriution.DistriutionFixValueToArray(trapDistri.CurrAllValue, trapList);
         InitPropList(values, trapList, ref trap_list);
         List<int> dungeon_list = new List<int>();
-        values = Distriution.DistriutionFixValueToArray(trapDistri.CurrAllValue, dungeonList);
+        values = Distriution.DistriutionFixValueToArray(dungeonDistri.CurrAllValue, dungeonList);
         InitPropList(values, dungeonList, ref dungeon_list);
         if (dropData != null)
         {
@@ -441,7 +441,7 @@ public class Chapter
             ld.iGoldBagCount = goldBag_e_layer[i];
             build_log += string.Format(S._("金袋子_{0}::附魔台_{1}::炼金台_{2}\n"), ld.iGoldBagCount, ld.exist_enchant_table, ld.exist_overgild_table);
             //掉落(其分布实际与lootmonster对应)
-            ld.drop_props_list = dropData.GetDrop(i);
+            ld.drop_props_list = dropData != null ? dropData.GetDrop(i) : new List<int>();
             if (ld.drop_props_list.Count < ld.monster_list.Count + ld.box_monster_list.Count)
             {
                 for (int j = 0, count = ld.monster_list.Count + ld.box_monster_list.Count - ld.drop_props_list.Count; j < count; ++j)
