@@ -78,11 +78,11 @@ public class ChapterDrop
             return null;
         }
         List<int> result = new List<int>();
-        for (int i = 0; i < hp_e_layer[layer]; ++i)
+        for (int i = 0; hp_e_layer != null && i < hp_e_layer[layer]; ++i)
         {
             result.Add(iHpMedicine);
         }
-        for (int i = 0; i < energy_e_layer[layer]; ++i)
+        for (int i = 0; energy_e_layer != null && i < energy_e_layer[layer]; ++i)
         {
             result.Add(iEnergyMedicine);
         }
