@@ -478,6 +478,10 @@ namespace ComponentEngine
                         isBrokenArmor = true;
                         fResetTime = 0;
                     }
+                    else
+                    {
+                        isBrokenArmor = false;
+                    }
 
                     break;
 
@@ -1050,6 +1054,7 @@ namespace ComponentEngine
             hadHandleDeath = true;
             ChangeAttribute(EnumAttrType.iCurrHp, free? (int)(iMaxHp * 0.5f) : iMaxHp);
             ChangeAttribute(EnumAttrType.iCurEnergy, free? (int)(iMaxEnergy * 0.5f) : iMaxEnergy);
+            isBrokenArmor = false;
             ChangeAttribute(EnumAttrType.iCurrArmor, iMaxArmor);
         }
 
