@@ -148,11 +148,13 @@ public class MyGuideManager
 				}
                 
                 
+                FinishGuide prevFinish = OnFinishGuide;
+                OnFinishGuide = finish; 
                 if(DoGuide(guide))
                 {
-                    OnFinishGuide = finish; 
                     return true;
                 }
+                OnFinishGuide = prevFinish;
             }
 			
         }
