@@ -402,6 +402,10 @@ namespace ComponentEngine
 							{
 								for (int j = 0; j < pss.Length; ++j)
 								{
+									if (pss[j].gameObject == effect_helper.entity)
+									{
+										continue;
+									}
 									pss[j].startSize *= effect_helper.entity.transform.lossyScale.x;
 									pss[j].startSpeed *= effect_helper.entity.transform.lossyScale.x;
 									pss[j].gravityModifier *= effect_helper.entity.transform.lossyScale.x;
@@ -537,7 +541,12 @@ namespace ComponentEngine
 			{
 				return;
 			}
+			if (node.Value.audio_source)
+			{
+				node.Value.audio_source.Stop();
+			}
 			ComponentUtils.UnLoadAsset.Invoke(node.Value.sfx.asset, false);
+			GameObject.DestroyImmediate(node.Value.audio_object);
 			this.sounds.Remove(node);
 		}
 
