@@ -36,6 +36,9 @@ public class UIUnitAttrItem : UIBaseItem
     int iMinAttack;
     int iMaxAttack;
 
+    int iCurrHp;
+    int iMaxHp;
+
     public UIUnitAttrItem(Transform trans, bool fightInfo = false)
         : base(null, trans)
     {
@@ -124,10 +127,12 @@ public class UIUnitAttrItem : UIBaseItem
             }
             break;
             case ComponentEngine.EnumAttrType.iCurrHp:
-            txt_hp_value.text = value.ToString();
+            iCurrHp = value;
+            txt_hp_value.text = string.Format("{0}/{1}", iCurrHp, iMaxHp);
             break;
             case ComponentEngine.EnumAttrType.iMaxHp:
-            txt_hp_value.text = value.ToString();
+            iMaxHp = value;
+            txt_hp_value.text = string.Format("{0}/{1}", iCurrHp, iMaxHp);
             break;
             case ComponentEngine.EnumAttrType.iMinAttack:
             iMinAttack = value;
