@@ -91,6 +91,16 @@ public class ChapterTests
 	}
 
 	[Fact]
+	public void AnAwardChapterOfTheRecordThatTheTablesNoLongerHoldStillLetsAChapterBeEntered()
+	{
+		using (Game game = new Game())
+		{
+			Continue(game, "chapter_award_state\t0,999999").Walk(0, -1, 25).Run("click Btn_digongdown", "frames 3", "click ArchiveGUI(Clone)/ChapterList/Scroll_00", "frames 30");
+			Assert.Contains("Txt_xaoiditumingcheng: 地宫秘市", game.Show("MainGUI(Clone)/FubenInfo"));
+		}
+	}
+
+	[Fact]
 	public void FirstLayerHoldsItsMonstersChestsAndPortals()
 	{
 		using (Game game = new Game())

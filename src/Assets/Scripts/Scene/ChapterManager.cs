@@ -666,6 +666,8 @@ public class ChapterManager
 			arr = mode_state[i].Split(',');
 			mode = int.Parse(arr[0]);
 			refid = long.Parse(arr[1]);
+			if (!allChapter.ContainsKey(refid))
+				continue;
 			if (!currAwardChapter.ContainsKey(mode))
 				currAwardChapter.Add(mode, allChapter[refid]);
 			else
@@ -1275,17 +1277,16 @@ public class ChapterManager
 					key1 = f.GetInt();
 					key2 = f.GetByte();
 					key = ((long)key1 << 32) + key2;
-					if (!layerMonsterDis.ContainsKey(key))
-					{
-
-						layerMonsterDis.Add(key, InitDistriRangeList(f.GetString()).ToArray());
-						layerBoxMonsterDis.Add(key, InitDistriRangeList(f.GetString()).ToArray());
-					}
+					List<DistriRange> monster_list = InitDistriRangeList(f.GetString());
+					List<DistriRange> box_list = InitDistriRangeList(f.GetString());
+					if (monster_list != null)
+						layerMonsterDis[key] = monster_list.ToArray();
 					else
-					{
-						layerMonsterDis[key] = InitDistriRangeList(f.GetString()).ToArray();
-						layerBoxMonsterDis[key] = InitDistriRangeList(f.GetString()).ToArray();
-					}
+						layerMonsterDis.Remove(key);
+					if (box_list != null)
+						layerBoxMonsterDis[key] = box_list.ToArray();
+					else
+						layerBoxMonsterDis.Remove(key);
 				}
 			}
 
@@ -1331,7 +1332,10 @@ public class ChapterManager
 					}
 
 					string str = f.GetString();
-					DistriRange[] range_arr = InitDistriRangeList(str).ToArray();
+					List<DistriRange> range_list = InitDistriRangeList(str);
+					if (range_list == null)
+						continue;
+					DistriRange[] range_arr = range_list.ToArray();
 
 					Dictionary<int, DistriRange[]> cache_data = chapterBoxDis[key];
 					for (int j = 0; j < range_arr.Length; j++)
