@@ -486,6 +486,7 @@ public class UIFubenInfoItem : UIBaseItem
                 skillElemList[i].Free();
             }
         }
+        skillElemList.Clear();
         for (int i = 0; i < skillDataList.Count; i++)
         {
             skillDataList[i].Free();
