@@ -117,6 +117,16 @@ public class ItemTests
 		}
 	}
 
+	[Fact]
+	public void AnItemOfAnUnknownTemplateInTheRecordIsLeftOutSoTheBagsItemsCanBeDeleted()
+	{
+		using (Game game = new Game())
+		{
+			Rich(game, "9999,0,0,0#-1,0#4,10#8,10#|1010,5,0").Run("click " + Bag, "frames 5", "click PackageItem/Tg_piliang_del", "click " + Slot + "/Btn_click", "click PackageItem/Btn_piliangchushouqueren", "pause");
+			Assert.DoesNotContain("1010,", game.Record()["props_state"]);
+		}
+	}
+
 	// ---------------------------------------------------------------- warehouse (15)
 
 	[Fact]

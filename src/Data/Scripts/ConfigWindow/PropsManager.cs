@@ -1045,6 +1045,10 @@ public class PropsManager
 	}
 	public static void AddPropsWithoutCompute(ref List<Props> prop_list, Props prop)
 	{
+		if (prop == null)
+		{
+			return;
+		}
 		prop_list.Add(prop);
 		if (propsCount.ContainsKey(prop.iTempleteId))
 		{
@@ -1229,6 +1233,7 @@ public class PropsManager
             {
                 onGetProps(prop, fact_count);
             }
+            propsCount[prop.iTempleteId] += fact_count;
             return fact_count;
         }
         bool has_add = false;        
@@ -1298,6 +1303,14 @@ public class PropsManager
 						}
                         break;
                     }
+                case PROP_ACHIEVEMENT:
+                    {
+                        if (PlayerManager.currRecord.Achievement < number)
+                        {
+                            return false;
+                        }
+                        break;
+                    }
             }
             #endregion
 			return true;
@@ -1358,12 +1371,14 @@ public class PropsManager
                 name = item.strName;
                 if (number < item.iCurrStack)
                 {
+                    propsCount[id] -= number;
                     item.iCurrStack -= number;
                     number = 0;
                     break;
                 }
                 else
                 {
+                    propsCount[id] -= item.iCurrStack;
                     number -= item.iCurrStack;
 					delList.Add(item);
                 }
@@ -1462,6 +1477,8 @@ public class PropsManager
 			{
 				if (toAddProps[j].iId == list[i].iId)
 				{
+                    if (propsCount.ContainsKey(list[i].iTempleteId))
+                        propsCount[list[i].iTempleteId] -= list[i].iCurrStack;
                     toAddProps.RemoveAt(j);
                     hadHandled = true;
 					if (onDSProps != null)
@@ -1479,6 +1496,8 @@ public class PropsManager
 			{
 				if (myProps[j].iId == list[i].iId)
 				{
+					if (propsCount.ContainsKey(list[i].iTempleteId))
+						propsCount[list[i].iTempleteId] -= list[i].iCurrStack;
 					myProps.RemoveAt(j);
 					if (onDSProps != null)
 					{
@@ -1546,6 +1565,8 @@ public class PropsManager
 					if (toAddProps[i].Quality >= (int)EPropQuality.Gold)
 					{
 						toAddProps[i].isNewHarvest = false;
+						if (propsCount.ContainsKey(toAddProps[i].iTempleteId))
+							propsCount[toAddProps[i].iTempleteId] -= toAddProps[i].iCurrStack;
 						AddPropsWithoutCompute(ref myProps, toAddProps[i]);
 					}else
 					{
