@@ -73,6 +73,13 @@ namespace ComponentEngine
 			Resources.UnloadAsset(this.bgTex);
 			Object.Destroy(this.bg_material);
 			Object.Destroy(this.flag_material);
+			for (int i = 0; i < this.planeTrans.Length; i++)
+			{
+				if (this.planeTrans[i] != null)
+				{
+					Object.Destroy(this.planeTrans[i].gameObject);
+				}
+			}
 			DomeComponentMeta.UnRegistryObject(this);
 		}
 		public void ResetPos()
@@ -204,6 +211,13 @@ namespace ComponentEngine
 				{
 					this.planeTrans[k].gameObject.SetActive(true);
                     this.planeTrans[k].rotation = Quaternion.LookRotation(this.targetPos);
+				}
+			}
+			else
+			{
+				for (int k = 0; k < this.planeTrans.Length; k++)
+				{
+					this.planeTrans[k].gameObject.SetActive(false);
 				}
 			}
 		}
