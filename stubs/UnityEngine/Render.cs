@@ -306,6 +306,7 @@ namespace UnityEngine
 		public float length { get; set; } = 1f;
 		public WrapMode wrapMode { get; set; }
 		public void AddEvent(AnimationEvent evt) { m_Events.Add(evt); }
+		public AnimationEvent[] events { get { return m_Events.ToArray(); } }
 	}
 	public class AnimationState
 	{

@@ -88,7 +88,10 @@ public class IdleSwitch : MonoBehaviour
 						animationEvent.intParameter = 1;
 						list.Add(animationState.name);
 					}
-					animationState.clip.AddEvent(animationEvent);
+					if (!IdleSwitch.HasEvent(animationState.clip, animationEvent.functionName))
+					{
+						animationState.clip.AddEvent(animationEvent);
+					}
 				}
 				else if (name.Contains("zqzddj"))
 				{
@@ -106,7 +109,10 @@ public class IdleSwitch : MonoBehaviour
 						animationEvent2.intParameter = 1;
 						list2.Add(animationState.name);
 					}
-					animationState.clip.AddEvent(animationEvent2);
+					if (!IdleSwitch.HasEvent(animationState.clip, animationEvent2.functionName))
+					{
+						animationState.clip.AddEvent(animationEvent2);
+					}
 				}
 			}
             this.strNormalOtherIdle = list.ToArray();
@@ -214,5 +220,17 @@ public class IdleSwitch : MonoBehaviour
 			}
 			this.strNextIdle = otherAction[num2];
 		}
+	}
+
+	private static bool HasEvent(AnimationClip clip, string functionName)
+	{
+		foreach (AnimationEvent existing in clip.events)
+		{
+			if (existing.functionName == functionName)
+			{
+				return true;
+			}
+		}
+		return false;
 	}
 }
