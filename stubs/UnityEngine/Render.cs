@@ -391,6 +391,7 @@ namespace UnityEngine
 		public static int depth { get; set; }
 		public static void DrawTexture(Rect position, Texture image) { }
 		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
+		public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
 		public static void Label(Rect position, string text) { }
 		public static void Label(Rect position, string text, GUIStyle style) { }
 		public static bool Button(Rect position, string text) { return false; }

@@ -924,7 +924,8 @@ public sealed class SceneLayout
 		Rect r = Rect.MinMaxRect(Mathf.Max(rect.xMin, drawRect.xMin), Mathf.Max(rect.yMin, drawRect.yMin), Mathf.Min(rect.xMax, drawRect.xMax), Mathf.Min(rect.yMax, drawRect.yMax));
 		if (r.width > 0 && r.height > 0)
 		{
-			GUI.DrawTexture(r, tex);
+			Rect uv = new Rect((r.xMin - rect.xMin) / rect.width, (rect.yMax - r.yMax) / rect.height, r.width / rect.width, r.height / rect.height);
+			GUI.DrawTextureWithTexCoords(r, tex, uv);
 		}
 	}
 
