@@ -42,6 +42,7 @@ public class ModelView
 		get { return renderTarget; }
 	}
 	static int InstanceCount = 0;
+	static int NextInstanceID = 0;
 	
 	public ModelView( 
 		Rect screenRect, GameObject gameObject, 
@@ -51,7 +52,8 @@ public class ModelView
 		int rt_width = 512,
 		int rt_height = 512, float rotY = 0)
 	{
-		currInstaceID = InstanceCount++;
+		currInstaceID = NextInstanceID++;
+		InstanceCount++;
 		this.viewMode = viewMode;
 		if(this.viewMode == ViewMode.RenderBufferMode)
 		{
@@ -69,7 +71,7 @@ public class ModelView
 		
 		SetScreenRect(screenRect);
 		LoadBackGround();
-		SetModel(gameObject, 0.5f, 5.5f);
+		SetModel(gameObject, this.modelHeight, this.modelDistance);
 		
 		if(Control.mySceneManager.mainCamera != null)
 		{
