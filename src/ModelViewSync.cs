@@ -25,6 +25,5 @@ public class ModelViewSync : BornSync
             Texture2D tex = Resource.GetIcon(strSkinTex, 60, 60, false, false);
             Utils.ChangeSkinTexture(character, tex);
         }
-        GameObject.Destroy(character);
     }
 }
