@@ -604,6 +604,7 @@ public class UISceneInfoItem : UIBaseItem
 
     public override void Free()
     {
+        Record.onMoneyChanged -= SetMoney;
         if (skillElemList.Count > 0)
         {
             for (int i = 0; i < skillElemList.Count; i++)
