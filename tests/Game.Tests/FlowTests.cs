@@ -131,6 +131,20 @@ public class FlowTests
 	}
 
 	[Fact]
+	public void ARuneBroughtHomeIsNotGivenAgainWhenTheNextChapterIsContinued()
+	{
+		using (Game game = new Game())
+		{
+			WalkTo(NextLayer(LayerTwoWithTheChestOpened(game)), "rune::").Run("quit");
+			game.Start().Run("click LoginGUI(Clone)", "frames 40", "click QuestionGUI(Clone)/Btn_queren", "frames 200");
+			UseTheScroll(game).Run("click HarvestItem/Btn_fanhui", "frames 100");
+			string hp = game.Walk(0, -1, 25).Run("click Btn_digongdown", "frames 3", "click Scroll_00", "frames 100").Show("PlayerAttrList/Txt_xueliangshuzhi");
+			game.Run("quit").Start().Run("click LoginGUI(Clone)", "frames 40", "click QuestionGUI(Clone)/Btn_queren", "frames 200");
+			Assert.Equal(hp, game.Show("PlayerAttrList/Txt_xueliangshuzhi"));
+		}
+	}
+
+	[Fact]
 	public void QuittingInAChapterContinuesItsLayerAtTheNextStart()
 	{
 		using (Game game = new Game())

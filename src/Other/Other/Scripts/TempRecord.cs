@@ -129,6 +129,8 @@ public class TempRecord
 			}
 			PlayerPrefs.SetString(RecordId.TEMP_RECORD_ADDRUNE, save);
 		}
+		else
+			PlayerPrefs.DeleteKey(RecordId.TEMP_RECORD_ADDRUNE);
 		if (origionStat.Count > 0)
 		{
 			save = string.Empty;
@@ -140,6 +142,8 @@ public class TempRecord
 			}
 			PlayerPrefs.SetString(RecordId.TEMP_RECORD_ORIGIONSTAT, save);
 		}
+		else
+			PlayerPrefs.DeleteKey(RecordId.TEMP_RECORD_ORIGIONSTAT);
 
 		if (origionStatState.Count > 0)
 		{
@@ -152,6 +156,8 @@ public class TempRecord
 			}
 			PlayerPrefs.SetString(RecordId.TEMP_RECORD_ORIGIONSTAT_STATE, save);
 		}
+		else
+			PlayerPrefs.DeleteKey(RecordId.TEMP_RECORD_ORIGIONSTAT_STATE);
 
 		if (origionTree.Count > 0)
 		{
@@ -165,6 +171,8 @@ public class TempRecord
 			Debuger.Log("TEMP_RECORD_ORIGIONTREE ==   " + save);
 			PlayerPrefs.SetString(RecordId.TEMP_RECORD_ORIGIONTREE, save);
 		}
+		else
+			PlayerPrefs.DeleteKey(RecordId.TEMP_RECORD_ORIGIONTREE);
 		
 		if (chapterState.Count > 0)
 		{
@@ -177,6 +185,8 @@ public class TempRecord
 			}
 			PlayerPrefs.SetString(RecordId.TEMP_RECORD_CHAPTER, save);
 		}
+		else
+			PlayerPrefs.DeleteKey(RecordId.TEMP_RECORD_CHAPTER);
 	}
 	
 	public static void Load()
