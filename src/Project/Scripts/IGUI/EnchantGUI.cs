@@ -143,6 +143,8 @@ public class EnchantGUI : IGUI
         #endregion
         btn_enchant.onClick.AddListener(()=>
         {
+            if (is_playing_animation)
+                return;
             {
                 enchant_success = false;
                 if (PropsManager.EnchantEquipment(ref mainProp, affectList))
