@@ -446,6 +446,10 @@ public class Record
             }
             PlayerPrefs.SetString(RecordId.PLAYER_USED_STATPOINT, statpoint_value);
         }
+        else
+        {
+            PlayerPrefs.DeleteKey(RecordId.PLAYER_USED_STATPOINT);
+        }
 
         if (get_gold_value.Count > 0)
         {
@@ -469,6 +473,11 @@ public class Record
                 gold_value = string.Format("{0}{1}", gold_value, string.Format("{0},{1}", pair.Key, pair.Value));
             }
             PlayerPrefs.SetString(RecordId.GOLD_REWARD_TIME_STATE, gold_value);
+        }
+        else
+        {
+            PlayerPrefs.DeleteKey(RecordId.GOLD_REWARD_VALUE_STATE);
+            PlayerPrefs.DeleteKey(RecordId.GOLD_REWARD_TIME_STATE);
         }
 
         if (use_gold_value.Count > 0)
@@ -494,6 +503,11 @@ public class Record
             }
             PlayerPrefs.SetString(RecordId.GOLD_USE_TIME_STATE, gold_value);
         }
+        else
+        {
+            PlayerPrefs.DeleteKey(RecordId.GOLD_USE_VALUE_STATE);
+            PlayerPrefs.DeleteKey(RecordId.GOLD_USE_TIME_STATE);
+        }
     }
 
     public void ModifyDiamond(int diamond, string name = "")
@@ -504,7 +518,7 @@ public class Record
         }
         else if (diamond < 0)
         {
-            iUsedGold += Mathf.Abs(diamond);
+            iUsedDiamond += Mathf.Abs(diamond);
             Statistics.UseCoins(name, 1, "水晶", Mathf.Abs(diamond));
             //记录一次钻石的消耗
         }
