@@ -308,7 +308,7 @@ public class AssetManager : MonoBehaviour {
 
     private IEnumerator DoLoadScene(string sceneName, LoadSceneMode mode, LoadSceneDelegate callback, AssetBundleLoadImp operation)
     {
-        AsyncOperation async = SceneManager.LoadSceneAsync(sceneName);
+        AsyncOperation async = SceneManager.LoadSceneAsync(sceneName, mode);
         while (!async.isDone) {
             operation.mProgress += async.progress * 0.5f;
             yield return async;
@@ -627,7 +627,7 @@ public class AssetManager : MonoBehaviour {
 			foreach (var dep in assetBundleInfo.dependencies)
 				UnLoadAssetBundle(dep, false);
 
-            if (assetBundleInfo.file_type == EAssetType.EUI)
+            if (assetBundleInfo.file_type == EAssetType.EUI && assetBundleInfo.assetBundle != null)
 				assetBundleInfo.assetBundle.Unload(true);
 
 			assetBundlePool.Remove(assetBundleInfo.assetBundleName);

@@ -260,7 +260,7 @@ namespace UnityEngine.SceneManagement
 		static Scene s_Active;
 		internal static readonly Dictionary<string, byte[]> s_Shipped = new Dictionary<string, byte[]>();
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-		public static AsyncOperation LoadSceneAsync(string sceneName) { return Loop.LoadScene(sceneName); }
+		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Loop.LoadScene(sceneName); }
 		public static void LoadScene(string sceneName) { Loop.LoadScene(sceneName); }
 
 		/// <summary>A Single load: what is not kept goes; the scene's root holds a camera tagged MainCamera, and
