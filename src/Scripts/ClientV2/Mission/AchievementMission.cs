@@ -95,8 +95,9 @@ public class AchievementMission : BaseMission
                 continue;
             try
             {	//捕获转换失败的异常
-                data.Add(int.Parse(sub[0]));
+                int need = int.Parse(sub[0]);
                 Reward.Add(int.Parse(sub[1]));
+                data.Add(need);
             }
             catch (System.Exception) { }
         }
