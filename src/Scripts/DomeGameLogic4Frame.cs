@@ -77,11 +77,12 @@ namespace ComponentEngine
                     else if (iActionBaseId == action_base_id)
                     {
                         skill_frame += actions[k].time;
+                        action_base_id++;
                     }
                     else
                         break;
                 }
-                else if (actions[k].can_skip == false)
+                else if (actions[k].can_skip == false && action_base_id > iActionBaseId)
                 {
                     skill_frame += actions[k].time;
                 }
