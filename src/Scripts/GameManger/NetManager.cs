@@ -155,7 +155,8 @@ public class NetManager
         }
         catch(Exception e)
         {
-            isReq = false;
+            req.iResult = -1;
+            netReqs.Enqueue(req);
             Debuger.LogError(e.ToString());
         }
     }
@@ -218,7 +219,7 @@ public class NetManager
     {
         Log(type, time,cost_type,cost_value,cost_content);
         Thread sendLogThread = new Thread(PostLog);
-        sendLogThread.Start();  
+        sendLogThread.Start(st);  
     }
     string st = string.Empty;
     string aTemp = "p42z4PiNOoELxOrxoDBwzIG8y+HFGGhJKHJaLTqVRJKQQiFSmNgFh60Bax8uogf2";
@@ -247,10 +248,9 @@ public class NetManager
             @""",""token"":""" + token + @""",""" + param + @""":""" + sign + @"""}";
 	}
 
-    void PostLog()
+    void PostLog(object body)
     {
-        GetResponseData(st, SEND_LOG_URL, 4000);
-        st = string.Empty;
+        GetResponseData((string)body, SEND_LOG_URL, 4000);
     }
 
     /// <summary>
