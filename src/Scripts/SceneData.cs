@@ -293,6 +293,8 @@ public sealed class ModulePos
             else
             {
                 temp_pos_list.Add( temp_array[0] );
+
+                temp_link_monster_list.Add( "-1" );
             }
         }
 
@@ -439,10 +441,6 @@ public class Dungeon
         if( iCeramicsCount <= 0 || iCeramicsProps == null || iCeramicsProps.Length <= 0 )
         {
             pick_pos_list.Clear();
-
-            travel_pos_list.Clear();
-
-            return;
         }
 
         //陶碗
