@@ -70,6 +70,7 @@ public class ArchiveGUI : IGUI
             txt_award.enabled = false;
             btn_awardClick.enabled = true;
 
+            btn_awardClick.onClick.RemoveAllListeners();
             btn_awardClick.onClick.AddListener (
                 ()=>
                 {
