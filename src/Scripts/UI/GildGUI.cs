@@ -185,6 +185,7 @@ public class GildGUI : IGUI
                 return;
             }
             mainItem.Nonuse();
+            btn_gild.gameObject.SetActive(false);
             if (!mainProp.hadEquipment)
                 PropsManager.HandleGetProps(mainProp, false, string.Empty);
             else
