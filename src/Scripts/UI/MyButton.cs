@@ -157,6 +157,7 @@ public class MyButton
         if (iCount > 0)
         {
             bool holdIsClick = true;
+            bool endedOnButton = false;
             for (int i = 0; i < iCount; i++)
             {
                 Touch touch = Control.inputManager.GetTouch(i);
@@ -176,6 +177,7 @@ public class MyButton
                             break;
                         case TouchPhase.Ended:
                             isEnable = true;
+                            endedOnButton = true;
                             break;
                         case TouchPhase.Moved:
                         case TouchPhase.Stationary:
@@ -201,7 +203,7 @@ public class MyButton
             if (holdIsClick)//没有触摸按钮
             {
                 isClick = false;
-                if (type == TYPE_CHOICE)//选择按钮
+                if (type == TYPE_CHOICE && endedOnButton)//选择按钮
                 {
                     status = (status == STATUS_OPEN) ? STATUS_CLOSE : STATUS_OPEN;
                 }
