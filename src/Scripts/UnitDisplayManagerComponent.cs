@@ -19,6 +19,7 @@ namespace ComponentEngine
         private const float DEL_UNIT_DIS = 35;
 
         private float fUiDisplayRange;//ui显示距离
+        private float fUiConfigRange = UI_HIDE_DIS;//设置的ui显示距离
         private float fOtherBodyDisplayRange;//人物模型距离显示
         private float fPlayerBodyDisplayRange;//人物模型距离显示
         private float fUnitLeaveDisplayRange;//角色离开可视范围
@@ -96,6 +97,7 @@ namespace ComponentEngine
             {
                 fUiDisplayRange = ui_dis;
             }
+            fUiConfigRange = fUiDisplayRange;
             fPlayerBodyDisplayRange = player_body_dis;
 
             fUnitLeaveDisplayRange = DEL_UNIT_DIS;
@@ -118,7 +120,7 @@ namespace ComponentEngine
             set
             {
                 iMaxBodyCount = value;
-                fUiDisplayRange = UI_HIDE_DIS;
+                fUiDisplayRange = fUiConfigRange;
                 if (iMaxBodyCount == 0)
                 {
                     fUiDisplayRange = 0;
@@ -134,6 +136,11 @@ namespace ComponentEngine
             if (ui_dis != -1)
             {
                 fUiDisplayRange = ui_dis;
+            }
+            fUiConfigRange = fUiDisplayRange;
+            if (unitUiDisplayChecker != null)
+            {
+                unitUiDisplayChecker.SetTriggerRadius(fUiDisplayRange);
             }
             if (unitPlayerBodyDisplayChecker != null)
             {
