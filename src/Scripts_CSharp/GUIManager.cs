@@ -139,7 +139,7 @@ public class GUIManager : MonoBehaviour
             {
                 common_windows.Last.Value.SetFoucs(true);
             }
-            else
+            else if (node != null)
             {
                 --Control.Pause;
             }
