@@ -41,7 +41,7 @@ public class UIToggleGroup : MonoBehaviour
                     _itemList[1].IsOn = true;
                 }
             }
-            else
+            else if (!active)
             {
                 _itemList[0].IsOn = true;
             }
