@@ -219,12 +219,13 @@ public class SceneInfo : MonoBehaviour {
 		switch (load_mode) {
 		case SceneLoadMode.Once:
 			if (!is_load_all) {
-				for (int i = 0; i < original_scene_data.Count; i++) {
-					LoadGameObject (original_scene_data [i], i == original_scene_data.Count - 1);
+				List<GameObjectAssetReference> to_load = original_scene_data.FindAll (item => item.gameObject.layer != 31);
+				for (int i = 0; i < to_load.Count; i++) {
+					LoadGameObject (to_load [i], i == to_load.Count - 1);
 				}
 				loaded_count = 0;
-				need_load_count = original_scene_data.Count;
-				is_done = false;
+				need_load_count = to_load.Count;
+				is_done = need_load_count <= 0;
 				is_load_all = true;
 			}
 			break;
