@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 using static Play;
 
-/// <summary>Jobs 32-34: chapter select, entering a chapter (its layers and units), moving in it.</summary>
+/// <summary>Chapter select, entering a chapter (its layers and units), moving in it.</summary>
 public class ChapterTests
 {
 	const string Player = "勇者_900000";

@@ -5,7 +5,7 @@ using System.Runtime.Loader;
 using Xunit;
 using static Play;
 
-/// <summary>Jobs 35-37 (attack and skills, monster AI, death and drops) and the combat rules they rest on.</summary>
+/// <summary>Attack and skills, monster AI, death and drops, and the combat rules they rest on.</summary>
 public class CombatTests
 {
 

@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 using static Play;
 
-/// <summary>Job 43's flee: a monster tapped and walked to starts a battle whose target panel offers to flee.</summary>
+/// <summary>The flee: a monster tapped and walked to starts a battle whose target panel offers to flee.</summary>
 public class FleeTests
 {
 

@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 using static Play;
 
-/// <summary>Jobs 38-43: chests, runes, traps, npcs, gold bags, next layer, death and relive, back to town, continue, map.
+/// <summary>Chests, runes, traps, npcs, gold bags, next layer, death and relive, back to town, continue, map.
 /// The harvest panel needs the PackageGUI view (the bag's slots and tabs) that the items work ships.</summary>
 public class FlowTests
 {

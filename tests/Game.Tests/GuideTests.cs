@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>Jobs 8-10: the tutorial (ti_yindao), the rate prompt, the assist tools.</summary>
+/// <summary>The tutorial (ti_yindao), the rate prompt, the assist tools.</summary>
 public class GuideTests
 {
 	[Fact]

@@ -3,7 +3,7 @@ using System.IO;
 using Xunit;
 using static Play;
 
-/// <summary>Jobs 11-23: bag, equipment, selling, warehouse, strengthen, reform, enchant, gild, consumables, potions, stat points, skills.</summary>
+/// <summary>Bag, equipment, selling, warehouse, strengthen, reform, enchant, gild, consumables, potions, stat points, skills.</summary>
 public class ItemTests
 {
 	// A white 骷髅剑 (slot 0) as the record keeps it: id,level,quality,new#reform#main attrs#assist attrs#enchant
@@ -21,7 +21,7 @@ public class ItemTests
 		return game.Show("PackageItem/Txt_jinbishuliang");
 	}
 
-	// ---------------------------------------------------------------- bag (11-14)
+	// ---------------------------------------------------------------- bag
 
 	[Fact]
 	public void BagListsTheFirstItemsSwitchesTabsShowsDetailsAndALockedItemCannotBeBatchDeleted()
@@ -127,7 +127,7 @@ public class ItemTests
 		}
 	}
 
-	// ---------------------------------------------------------------- warehouse (15)
+	// ---------------------------------------------------------------- warehouse
 
 	[Fact]
 	public void WarehouseTakesItemsInAndGivesBackTheOneShownOnItsSecondPage()
@@ -179,7 +179,7 @@ public class ItemTests
 		}
 	}
 
-	// ---------------------------------------------------------------- strengthen, reform (18, 19)
+	// ---------------------------------------------------------------- strengthen, reform
 
 	[Fact]
 	public void StrengthenPaysGoldAndRaisesTheItemOneLevelWhichSurvivesARestart()
@@ -236,7 +236,7 @@ public class ItemTests
 		}
 	}
 
-	// ---------------------------------------------------------------- potions, stat points, skills (21-23)
+	// ---------------------------------------------------------------- potions, stat points, skills
 
 	[Fact]
 	public void PotionStoreSellsABuffPotionForDiamondsAndGreysItOutOnceDrunk()
@@ -300,7 +300,7 @@ public class ItemTests
 		}
 	}
 
-	// ---------------------------------------------------------------- enchant, gild (16, 17)
+	// ---------------------------------------------------------------- enchant, gild
 
 	/// <summary>A chapter left at its store layer, continued with an enchant or gild table (ui 108/109) where the merchant stood; a tap walks there and opens it.</summary>
 	static Game ContinueAtTable(Game game, string table, string props)
@@ -352,7 +352,7 @@ public class ItemTests
 		}
 	}
 
-	// ---------------------------------------------------------------- consumables in a dungeon (20)
+	// ---------------------------------------------------------------- consumables in a dungeon
 
 	[Fact]
 	public void TheConsumablesBarRefusesAPotionAtFullHpAndTakesTheScrollDraggedOntoIt()

@@ -1,6 +1,6 @@
 using Xunit;
 
-/// <summary>Jobs 1-7: start, new game, continue, save, quit, the town HUD, toasts.</summary>
+/// <summary>Start, new game, continue, save, quit, the town HUD, toasts.</summary>
 public class StartTests
 {
 	[Fact]

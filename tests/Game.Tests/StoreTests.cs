@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading;
 using Xunit;
 
-/// <summary>Jobs 24-31: diamond store and first charge, equipment store, exchange code, missions, achievements, rewarded video.</summary>
+/// <summary>Diamond store and first charge, equipment store, exchange code, missions, achievements, rewarded video.</summary>
 public class StoreTests
 {
 	const string Hud = "MainGUI(Clone)/SceneInfo";

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 using static Play;
 
-/// <summary>Job 31, the rewarded video on the screens StoreTests leaves: bag page (116), warehouse page (130), relive (121).</summary>
+/// <summary>The rewarded video on the screens StoreTests leaves: bag page (116), warehouse page (130), relive (121).</summary>
 public class VideoTests
 {
 	const string Ad = "message Control DeviceCallback_GP init_ad#0#";
