@@ -43,7 +43,7 @@ public class OpenUIGuideStep : BaseGuideStep
                 Control.guiManager.OpenGUI(new TouchMoveGUI());
                 break;
             default:
-                iGUI = GUIDef.GUI_GuildGUI;
+                iGUI = GUIDef.GUI_GuideGUI;
                 IGUI nowTriggerGUI = null;
                 if(guide.Trigger != null && guide.Trigger.Type == MyGuide.ETrigger.EOpenGUI)
                 {

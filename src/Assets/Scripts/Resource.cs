@@ -56,9 +56,9 @@ public class Resource : MonoBehaviour {
         FileIO fio = new FileIO("ti_sucai.dat", true);
         if (fio.CheckFile()) {
             try {
-                int achor = fio.GetShort();
-                Debug.Log("ti_sucai = " + achor);
-                for (int i = 0; i < achor; i++) {
+                int count = fio.GetShort();
+                Debug.Log("ti_sucai = " + count);
+                for (int i = 0; i < count; i++) {
                     int r1 = fio.GetInt();
                     int r2 = fio.GetInt();
                     string name = fio.GetString();

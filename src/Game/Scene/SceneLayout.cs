@@ -8,7 +8,7 @@ using ComponentEngine;
 // 地宫一层的场景布局: ti_scene_layout 的一行, 由 ti_scene_mokuai 的模块拼成.
 // 模块串 "模块id,列,行[,角度]|...": 每个模块占 GRID x GRID 个寻路节点, 节点键为模块内序号 y*GRID+x;
 // 模块表里的位置写作 "节点[,朝向]", 出生点(及新手层的位置)写作 "模块序号,节点".
-// 地牢模块(edagbandModulePos)开启时摆在布局右侧, 与布局隔开一列.
+// 地牢模块(dungeonModulePos)开启时摆在布局右侧, 与布局隔开一列.
 public sealed class SceneLayout
 {
 	public const int GRID = 10;			//模块边长(节点数)
@@ -72,7 +72,7 @@ public sealed class SceneLayout
 		}
 	}
 
-	public static ModulePos edagbandModulePos;		//地牢模块
+	public static ModulePos dungeonModulePos;		//地牢模块
 	public static Vector3 curr_enter_battle_pos;	//进入战斗前的位置, 逃跑或复活后回到这里
 	public static bool showMark = true;				//小地图未探索处的遮罩
 
@@ -228,7 +228,7 @@ public sealed class SceneLayout
 			BuildLayerUnits(ld);
 		}
 		Place(ld.npc_list, Pool(m => m.npc_pos_list), ChapterManager.LoadNpc);
-		if (iDungeonId > 0 && edagbandModulePos != null && ChapterManager.GetDungeon(iDungeonId) != null)
+		if (iDungeonId > 0 && dungeonModulePos != null && ChapterManager.GetDungeon(iDungeonId) != null)
 		{
 			PlaceTrigger(Take(triggers), ChapterManager.dungeon_trigger_model, new TravelTrigger(true), ECollectionType.ETravel, 1f);
 		}
@@ -526,12 +526,12 @@ public sealed class SceneLayout
 
 	private Dictionary<string, NavNode> OpenDungeonModule()
 	{
-		if (dungeon == null && edagbandModulePos != null)
+		if (dungeon == null && dungeonModulePos != null)
 		{
 			dungeon = new Module();
-			dungeon.iModuleId = edagbandModulePos.iId;
+			dungeon.iModuleId = dungeonModulePos.iId;
 			dungeon.iCol = nodes.GetLength(0) / GRID - 1;
-			dungeon.data = edagbandModulePos;
+			dungeon.data = dungeonModulePos;
 			BuildModule(dungeon);
 		}
 		return dungeon != null ? dungeon.link : null;
@@ -541,7 +541,7 @@ public sealed class SceneLayout
 	public void OpenDungeon()
 	{
 		Dungeon data = ChapterManager.GetDungeon(iDungeonId);
-		if (data == null || edagbandModulePos == null)
+		if (data == null || dungeonModulePos == null)
 		{
 			return;
 		}
@@ -549,10 +549,10 @@ public sealed class SceneLayout
 		Dictionary<string, NavNode> link = OpenDungeonModule();
 		if (first)
 		{
-			data.CalculateUsablePos(edagbandModulePos, link);
+			data.CalculateUsablePos(dungeonModulePos, link);
 			data.BuildUnits();
 		}
-		NavNode born = edagbandModulePos.born_pos_list != null ? CalculatePos(edagbandModulePos.born_pos_list[0], link) : null;
+		NavNode born = dungeonModulePos.born_pos_list != null ? CalculatePos(dungeonModulePos.born_pos_list[0], link) : null;
 		ClearPath();
 		Control.mySceneManager.FadeInOut(false);
 		PlayerManager.currPlayerPos.CurrPosition = (born ?? link["0"]).pos;

@@ -1227,7 +1227,7 @@ public class ChapterManager
 		}
 		if (allSceneModule.ContainsKey(100000))
 		{
-			SceneLayout.edagbandModulePos = allSceneModule[100000];
+			SceneLayout.dungeonModulePos = allSceneModule[100000];
 		}
 	}
 
@@ -1257,7 +1257,7 @@ public class ChapterManager
 		}
 		if (allSceneModule.ContainsKey(100000))
 		{
-			SceneLayout.edagbandModulePos = allSceneModule[100000];
+			SceneLayout.dungeonModulePos = allSceneModule[100000];
 		}
 	}
 

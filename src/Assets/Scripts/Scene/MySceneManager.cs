@@ -317,7 +317,7 @@ public class MySceneManager : MonoBehaviour
             else
             {
                 //中断副本询问
-                Control.mainGUI.SetSceneCameraAngleX(180);
+                Control.mainGUI.SetSceneCameraAngleY(180);
                 if (Control.isHadExistFuben)
                 {
                     guideTrigger = false;

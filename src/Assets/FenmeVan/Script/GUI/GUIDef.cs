@@ -54,7 +54,7 @@ public class GUIDef
     public const int GUI_StrengthenGUI = 120;
     public const int GUI_ReliveGUI = 121;
     public const int GUI_StoryGUI = 122;
-    public const int GUI_GuildGUI = 123;
+    public const int GUI_GuideGUI = 123;
     public const int GUI_TouchMoveGUI = 124;
     public const int GUI_AdGUI = 125;
     public const int GUI_FightInfoGUI = 126;

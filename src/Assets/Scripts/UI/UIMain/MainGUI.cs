@@ -147,7 +147,7 @@ public class MainGUI : IGUI
         }
     }
 
-    public void SetSceneCameraAngleX(int angle)
+    public void SetSceneCameraAngleY(int angle)
     {
         if (sceneInfoItem == null) return;
         sceneInfoItem.SetCameraAngleY(angle);
