@@ -173,7 +173,7 @@ public class MilitaryBornSync : BornSync
             //胜利时死亡，进入副本时保持尸体状态
             if (IsDead)
             {
-                ComponentEngine.FrameDeathSync sync = new ComponentEngine.FrameDeathSync((int)unit.iRealId, (uint)MySceneManager.sceneCore.iCurrSelfFrameNumber);
+                ComponentEngine.FrameDeathSync sync = new ComponentEngine.FrameDeathSync(unit.iRealId, (uint)MySceneManager.sceneCore.iCurrSelfFrameNumber);
                 unit.DoAction(sync, MySceneManager.sceneCore);
             }
         }
@@ -279,7 +279,6 @@ public class MilitaryBornSync : BornSync
         unit.strSkinTex = data.strSkinTex;
         //视觉效果剥离
         unit.iBlindVisual = Control.skillManager.GetVisualEffect(data.iBlindVisual);
-        unit.iBornAction = data.iBornAction;
         unit.iBornAction = data.iBornAction;
         unit.iBornVisual = Control.skillManager.GetVisualEffect(data.iBornVisual);
         unit.iHitVisual = Control.skillManager.GetVisualEffect(data.iHitVisual);

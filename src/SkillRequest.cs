@@ -19,7 +19,7 @@ public class SkillRequest : IAssetEvent
         }
 
         int skillId = int.Parse(AssetName);
-        Control.skillManager.FinishLoadSkillResData(skillId, (Skill)(object)asset.assetObject, file_level);
+        Control.skillManager.FinishLoadSkillResData(skillId, (Skill)asset.assetObject, file_level);
         return true;
     }
 }

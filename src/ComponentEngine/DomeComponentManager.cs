@@ -132,7 +132,7 @@ public class DomeComponentManager
 			return (T)currComponents[domeType];
 		}
 		
-		return (T)null;
+		return null;
 	}
 
 	public List<DomeComponent> GetAllComponents()

@@ -904,7 +904,7 @@ namespace ComponentEngine
                                 }
                             }
 
-                            if (AttackQueue.PlaySkill((FrameAttackSync)sync, scene))
+                            if (AttackQueue.PlaySkill(sync, scene))
                             {
                                 IsInBattle = true;
                                 return true;

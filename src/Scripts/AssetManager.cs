@@ -469,7 +469,7 @@ public class AssetManager : MonoBehaviour {
                     Debug.LogError(assetBundleInfo.error);
                 }
             }
-			Resources.UnloadAsset((Object)data);
+			Resources.UnloadAsset(data);
             data = null;
         }
 
@@ -512,7 +512,6 @@ public class AssetManager : MonoBehaviour {
 		}
 		else if(!isCharacterElem && !assetBundleInfo.assetBundle.Contains(assetName))
 		{
-            var names = assetBundleInfo.assetBundle.GetAllAssetNames();
             UnLoadAssetBundle(assetBundleInfo);
 			assetInfo.error = string.Format("Couldn't find assetName:{1} in assetBundle:{0}", assetName, assetBundleInfo.assetBundleName);
 			Debug.LogError(assetInfo.error);

@@ -232,7 +232,6 @@ namespace UnityEngine
 			return new AssetBundleCreateRequest { assetBundle = new AssetBundle { m_Json = binary.Length > 0 && scene == null ? binary : null } };
 		}
 		public bool Contains(string name) { return true; }
-		public string[] GetAllAssetNames() { return new string[0]; }
 		public T LoadAsset<T>(string name) where T : Object { return (T)Resources.Blank(name, typeof(T)); }
 		public AssetBundleRequest LoadAssetAsync(string name) { return new AssetBundleRequest { asset = m_Json != null ? SerializedAsset.Read(m_Json, name) : Resources.Blank(name, typeof(GameObject)) }; }
 		public void Unload(bool unloadAllLoadedObjects) { }

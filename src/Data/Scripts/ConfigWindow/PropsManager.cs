@@ -493,7 +493,7 @@ public class PropsManager
 					//基础数据不一定有附属属性
 					pProps.InitNecessaryAssistAttr(pFile.GetString());
                     pProps.iRandomAssistAttrCount = pFile.GetShort();
-					pProps.iFirParm = (int)pFile.GetInt();
+					pProps.iFirParm = pFile.GetInt();
                     pProps.iSecParm = pFile.GetString();
 	                pProps.strDes = pFile.GetString();
 	                allBaseProps.Add(pProps.iTempleteId, pProps);

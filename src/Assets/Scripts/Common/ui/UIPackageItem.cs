@@ -125,7 +125,6 @@ public class UIPackageItem : UIBaseItem {
 
 
 		// 背包Item初始化
-		int iTotalCount = propsList.AllItem.Length;
 		allGameItem = new UIPackagePropItem[propsList.AllItem.Length];
 		for (int ui = 0; ui < propsList.AllItem.Length; ui++) {
 			allGameItem[ui] = new UIPackagePropItem(gui, propsList.AllItem[ui].transform);

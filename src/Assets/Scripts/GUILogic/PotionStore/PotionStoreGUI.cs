@@ -174,7 +174,7 @@ public class PotionStoreGUI : IGUI
 
         propsItem.SetSellFlag((int)wareList[item.Index].comsumeType);
 
-        propsItem.SetPrice((int)wareList[item.Index].Price);
+        propsItem.SetPrice(wareList[item.Index].Price);
         propsItem.AddOnClickListen(delegate ()
         {
             SelectedItem(propsItem, wareList[item.Index]);
@@ -200,7 +200,7 @@ public class PotionStoreGUI : IGUI
 
         if (item != null)
         {
-            propsInfoItem.ModifyProps(wares.prop, CommonTexture.EconomicIcon[(int)wares.comsumeType], (int)wares.Price);
+            propsInfoItem.ModifyProps(wares.prop, CommonTexture.EconomicIcon[(int)wares.comsumeType], wares.Price);
             selectedItem.SetSelected(true);
             img_gray_buy.gameObject.SetActive(Control.playerManager.ExistSpecialMedicine((ESundriesType)wares.prop.iSmallType));
 

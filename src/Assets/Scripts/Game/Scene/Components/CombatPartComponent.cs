@@ -1320,12 +1320,12 @@ namespace ComponentEngine
             }
             else if (attr_name == EnumAttrType.iMaxEnergy)
             {
-                SetAttribute(EnumAttrType.iCurEnergy, System.Math.Min(new_value, (int) (iCurrEnergy)));
+                SetAttribute(EnumAttrType.iCurEnergy, System.Math.Min(new_value, iCurrEnergy));
                 SetAttribute(EnumAttrType.iMaxEnergy, new_value);
             }
             else if (attr_name == EnumAttrType.iMaxArmor)
             {
-                SetAttribute(EnumAttrType.iCurrArmor, System.Math.Min(new_value, (int) (iCurrArmor)));
+                SetAttribute(EnumAttrType.iCurrArmor, System.Math.Min(new_value, iCurrArmor));
                 SetAttribute(EnumAttrType.iMaxArmor, new_value);
             }
             else

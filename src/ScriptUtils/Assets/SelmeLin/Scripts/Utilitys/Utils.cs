@@ -854,8 +854,8 @@ public class Utils
     /// <param name="standard_height"></param>
     public static void InitScreenScale(float standard_width, float standard_height)
     {
-        scaleX = (float)Screen.width / (float)standard_width;
-        scaleY = (float)Screen.height / (float)standard_height;
+        scaleX = (float)Screen.width / standard_width;
+        scaleY = (float)Screen.height / standard_height;
         adjustor = 0;
         float target_width = (float)Screen.width;
         float target_height = (float)Screen.height;
@@ -868,8 +868,8 @@ public class Utils
     /// </summary>
     public static void InitImageScale()
     {
-        imageScaleX = (float)Screen.width / (float)1280f;
-        imageScaleY = (float)Screen.height / (float)720f;
+        imageScaleX = (float)Screen.width / 1280f;
+        imageScaleY = (float)Screen.height / 720f;
     }
     /// <summary>
     /// 缩放UI,1863*768
@@ -978,8 +978,7 @@ public class Utils
         float rb = UnityEngine.Random.value * raidus; //随机一个半径
 
         Quaternion qua = Quaternion.Euler(0, -rx, 0);     //上方求出的角度转换成四元数  
-        Vector3 newPos = origion + (qua * Vector3.forward * rb);   //起始位置 = 中心点 + 随机角度乘以随机半径
-        return newPos;
+        return origion + (qua * Vector3.forward * rb);   //起始位置 = 中心点 + 随机角度乘以随机半径
     }
     #region 换装接口
     /// <summary>
