@@ -1560,7 +1560,7 @@ public class PlayerManager
 			Control.audioManager.PlaySound("ui/sg_yx_shengji", 0, 0);
 			VisualManager.Instance.PlaySpecialEffectBundle(currPlayerUnit.Transform, Config.EFFECT_RELIVE, string.Empty, currPlayerGameObject.name,
 				3);
-			Control.guiManager.CloseGUI(121);
+			Control.guiManager.CloseGUI(GUIDef.GUI_ReliveGUI);
 		}
 	}
 	#endregion

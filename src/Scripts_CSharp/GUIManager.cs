@@ -168,7 +168,7 @@ public class GUIManager : MonoBehaviour
                                 igui.Init();
                                 OpenGUI(igui, common_windows);
                                 //新手引导
-                                if (igui.iUiId != 116)
+                                if (igui.iUiId != GUIDef.GUI_PackageGUI)
                                 {
                                     Control.myGuideManager.TriggerGuide(MyGuide.ETrigger.EOpenGUI, igui.iUiId.ToString(), null);
                                 }
@@ -190,7 +190,7 @@ public class GUIManager : MonoBehaviour
                     common_windows.AddLast(node);
                     node.Value.SetFoucs(true);
                     //新手引导
-                    if (igui.iUiId != 116)
+                    if (igui.iUiId != GUIDef.GUI_PackageGUI)
                     {
                         Control.myGuideManager.TriggerGuide(MyGuide.ETrigger.EOpenGUI, igui.iUiId.ToString(), null);
                     }
@@ -513,7 +513,7 @@ public class GUIManager : MonoBehaviour
 
     private bool SpecialGUIOpen(IGUI gui)
     {
-        if (gui.iUiId == 104)
+        if (gui.iUiId == GUIDef.GUI_TipsInfoGUI)
         {
             gui.Open();
             tipsInfoGUIs.AddLast(gui);
@@ -537,7 +537,7 @@ public class GUIManager : MonoBehaviour
 
     private bool SpecialGUIClose(int id)
     {
-        if (id == 104)
+        if (id == GUIDef.GUI_TipsInfoGUI)
         {
             if (tipsInfoGUIs.First != null)
             {
@@ -554,7 +554,7 @@ public class GUIManager : MonoBehaviour
 
     private bool SpecialGUIClose(IGUI igui)
     {
-        if (igui.iUiId == 104)
+        if (igui.iUiId == GUIDef.GUI_TipsInfoGUI)
         {
             for (LinkedListNode<IGUI> node = tipsInfoGUIs.First; node != null; node = node.Next)
             {

@@ -84,7 +84,7 @@ public abstract class IGUI
         raycaster.enabled = ok;
         raycaster.ignoreReversedGraphics = ok;
         //背包界面比较特殊
-        if (iUiId == 101)
+        if (iUiId == GUIDef.GUI_MainGUI)
         {
             return;
         }

@@ -224,13 +224,13 @@ public class OpenUITrigger : ITrigger
 	{
 		switch (iUI)
 		{
-			case 108:
+			case GUIDef.GUI_EnchantGUI:
 				Control.guiManager.OpenGUI(new EnchantGUI());
 				break;
-			case 109:
+			case GUIDef.GUI_GildGUI:
 				Control.guiManager.OpenGUI(new GildGUI(unit.BaseGameObject));
 				break;
-			case 115:
+			case GUIDef.GUI_MysteryStoreGUI:
 				Control.guiManager.OpenGUI(new MysteryStoreGUI(ChapterManager.currChapter.iRefId));
 				break;
 		}

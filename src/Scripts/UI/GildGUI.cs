@@ -28,7 +28,7 @@ public class GildGUI : IGUI
 
     public override void Init()
     {
-        iUiId = 109;
+        iUiId = GUIDef.GUI_GildGUI;
         isFullScreen = true;
         PlayerManager.LoadEquipmentIcon();
         gildMoudle = trans.FindChild("GildMoudle");

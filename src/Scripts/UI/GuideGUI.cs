@@ -132,7 +132,7 @@ public class GuideGUI : IGUI
 
     public override void Init()
     {
-        iUiId = 123;
+        iUiId = GUIDef.GUI_GuideGUI;
         img_flag = GameTools.GetComponent<Image>(trans, "Img_zhiyinjiantou");
         img_mark = GameTools.GetComponent<Image>(trans, "Img_zezhao");
         img_highlight = GameTools.GetComponent<Image>(trans, "Img_gaoliangkuang");

@@ -919,7 +919,7 @@ public class MySceneManager : MonoBehaviour
             PlayerPrefs.SetString(RecordId.CONTINUE_SCENE_UNIT_DETAILS, detail_data);
         }
         Vector3 currPlayerPos = PlayerManager.currPlayerPos.CurrPosition;
-        PackageGUI packageGUI = (PackageGUI)Control.guiManager.FindGUI(116);
+        PackageGUI packageGUI = (PackageGUI)Control.guiManager.FindGUI(GUIDef.GUI_PackageGUI);
         if (packageGUI != null)
         {
             currPlayerPos = packageGUI.RealPlayerPos;

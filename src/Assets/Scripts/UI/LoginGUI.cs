@@ -40,7 +40,7 @@ public class LoginGUI : IGUI
 
     public override void Init()
     {
-        iUiId = 112;
+        iUiId = GUIDef.GUI_LoginGUI;
         enterGameBtn = gameObject.GetComponentInChildren<Button>();
 
 		notice = GameTools.GetComponent<Transform> (trans , "Notice");

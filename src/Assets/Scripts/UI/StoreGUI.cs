@@ -49,7 +49,7 @@ public class StoreGUI : IGUI
 
     public override void Init()
     {
-        iUiId = 119;
+        iUiId = GUIDef.GUI_StoreGUI;
         isFullScreen = true;
 
         Text txt_shouchongmiaoshu = GameTools.GetComponent<Text>(trans, "Txt_shouchongmiaoshu");

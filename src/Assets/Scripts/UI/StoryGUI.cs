@@ -18,7 +18,7 @@ public class StoryGUI : IGUI
 
     public override void Init()
     {
-        iUiId = 122;
+        iUiId = GUIDef.GUI_StoryGUI;
         
         wordImage = new Image[3];
         wordImage[0] = GameTools.GetComponent<Image>(trans, "img_1");

@@ -73,7 +73,7 @@ public class ReformGUI : IGUI
 
     public override void Init()
     {
-        iUiId = 117;
+        iUiId = GUIDef.GUI_ReformGUI;
         isFullScreen = true;
         itemList = new List<UIReformAttrItem>();
         reformMoudle = trans.FindChild("ReformMoudle");

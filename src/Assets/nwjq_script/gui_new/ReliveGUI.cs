@@ -52,7 +52,7 @@ public class ReliveGUI : IGUI
 
     public override void Init()
     {
-        iUiId = 121;
+        iUiId = GUIDef.GUI_ReliveGUI;
         isFullScreen = true;
 
         RandomValue = UnityEngine.Random.Range(0, 50000);

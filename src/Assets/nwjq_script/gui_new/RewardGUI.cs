@@ -101,7 +101,7 @@ public class RewardGUI : IGUI
 
     public override void Init()
     {
-        iUiId = 133;
+        iUiId = GUIDef.GUI_RewardGUI;
 
         //外框
         outRect = GameTools.GetComponent<RectTransform>(trans, "Img_dikuang");

@@ -71,7 +71,7 @@ public class EnchantGUI : IGUI
 
     public override void Init()
     {
-        iUiId = 108;
+        iUiId = GUIDef.GUI_EnchantGUI;
         isFullScreen = true;
 
         RandomValue = Random.Range(0, 5000);

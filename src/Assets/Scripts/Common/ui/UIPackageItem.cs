@@ -693,7 +693,7 @@ public class UIPackagePropItem : UIBaseItem {
 
 		bool ok = true;
 		switch (gui_id) {
-			case 109:
+			case GUIDef.GUI_GildGUI:
 				switch (prop.iBigType) {
 					case EPropType.Equipment:
 						if (prop.Quality >= 2) {
@@ -708,20 +708,20 @@ public class UIPackagePropItem : UIBaseItem {
 						break;
 				}
 				break;
-			case 108:
+			case GUIDef.GUI_EnchantGUI:
 				switch (prop.iBigType) {
 					case EPropType.ESundries:
 						ok = false;
 						break;
 				}
 				break;
-			case 117:
+			case GUIDef.GUI_ReformGUI:
 				ok = false;
 				if (prop.iBigType == EPropType.Equipment && prop.assistAttr != null && prop.assistAttr.Length > 0) {
 					ok = true;
 				}
 				break;
-			case 120:
+			case GUIDef.GUI_StrengthenGUI:
 				ok = (prop.iBigType == EPropType.Equipment);
 				break;
 		}

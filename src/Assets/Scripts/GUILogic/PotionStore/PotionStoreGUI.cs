@@ -69,7 +69,7 @@ public class PotionStoreGUI : IGUI
     //商店初始化
     public override void Init()
     {
-        iUiId = 131;
+        iUiId = GUIDef.GUI_PotionStoreGUI;
         isFullScreen = true;
         steryMoudle = trans.FindChild("SteryMoudle");
         multiScroller = GameTools.GetComponent<UIMultiScroller>(steryMoudle, "StorePropList");

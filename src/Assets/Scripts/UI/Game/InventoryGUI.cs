@@ -137,7 +137,7 @@ public class InventoryGUI : IGUI
     Vector2 clickPos;
     public override void Init()
     {
-        iUiId = 130;
+        iUiId = GUIDef.GUI_InventoryGUI;
         isFullScreen = true;
         steryMoudle = trans.FindChild("SteryMoudle");
         propsInfoItem = new UIPropsInfoItem(this, trans.FindChild("PropsInfoItem"));

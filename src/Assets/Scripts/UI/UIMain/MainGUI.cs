@@ -366,7 +366,7 @@ public class MainGUI : IGUI
 
     public override void Init()
     {
-        iUiId = EVENT_FLEE;
+        iUiId = GUIDef.GUI_MainGUI;
 
         unitPromptList = new List<UIBattlePromptItem>();
         toRemovePromptList = new List<UIBattlePromptItem>();
@@ -429,19 +429,19 @@ public class MainGUI : IGUI
                 int id = int.Parse(input_field.text);
                 switch (id)
                 {
-                    case 120:
+                    case GUIDef.GUI_StrengthenGUI:
                         Control.guiManager.OpenGUI(new StrengthenGUI());//强化
                         break;
-                    case 108:
+                    case GUIDef.GUI_EnchantGUI:
                         Control.guiManager.OpenGUI(new EnchantGUI());//附魔
                         break;
-                    case 109:
+                    case GUIDef.GUI_GildGUI:
                         Control.guiManager.OpenGUI(new GildGUI(null));//镶宝
                         break;
-                    case 117:
+                    case GUIDef.GUI_ReformGUI:
                         Control.guiManager.OpenGUI(new ReformGUI());//改装
                         break;
-                    case 121:
+                    case GUIDef.GUI_ReliveGUI:
                         Control.guiManager.OpenGUI(new ReliveGUI(false));//复活界面
                         break;
                     default:
@@ -568,7 +568,7 @@ public class MapGUI : IGUI
 
     public override void Init()
     {
-        iUiId = 113;
+        iUiId = GUIDef.GUI_MapGUI;
 
         outRect = GameTools.GetComponent<RectTransform>(trans, "Img_dikuang");
 
@@ -885,7 +885,7 @@ public sealed class UIAchiveAttrItem : UIBaseItem
         {
             currAchievement.HandleGetAward(S._("成就奖励"));
             Modify();
-            RewardGUI reward = (RewardGUI)Control.guiManager.FindGUI(133);
+            RewardGUI reward = (RewardGUI)Control.guiManager.FindGUI(GUIDef.GUI_RewardGUI);
             if (reward != null)
             {
                 reward.MoidfyAwardState();

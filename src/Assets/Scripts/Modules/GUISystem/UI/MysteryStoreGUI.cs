@@ -27,7 +27,7 @@ public class MysteryStoreGUI : IGUI
 
     public override void Init()
     {
-        iUiId = 115;
+        iUiId = GUIDef.GUI_MysteryStoreGUI;
         isFullScreen = true;
 
         steryMoudle = trans.FindChild("SteryMoudle");

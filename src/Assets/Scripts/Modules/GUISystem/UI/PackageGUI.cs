@@ -38,7 +38,7 @@ public class PackageGUI : IGUI
 
     public override void Init()
     {
-        iUiId = 116;
+        iUiId = GUIDef.GUI_PackageGUI;
         isFullScreen = true;
 
         equipmentItem = new UIEquipmentItem(this, trans.FindChild("EquipmentItem"));

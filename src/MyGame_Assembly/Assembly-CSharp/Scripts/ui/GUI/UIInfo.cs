@@ -27,7 +27,7 @@ public class UIPropsInfoItem : UIBaseItem
     public UIPropsInfoItem(IGUI gui, Transform trans)
         : base(gui, trans)
     {
-        showSellValue = gui.iUiId == 115;
+        showSellValue = gui.iUiId == GUIDef.GUI_MysteryStoreGUI;
 
         fenge_you = GameTools.GetComponent<Image>(trans, "fengefuyou");
         fenge_zuo = GameTools.GetComponent<Image>(trans, "fengefuzuo");
