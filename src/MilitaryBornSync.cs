@@ -84,7 +84,7 @@ public class MilitaryBornSync : BornSync
         {
             case EUnitType.EPlayer:
             case EUnitType.EVirtualPlayer:
-                Layers.SetLayer(character, 8);
+                Layers.SetLayer(character, Layers.LAYER_PLAYER);
                 character.tag = "Player";
                 unit = DomeUnitBuilder.BuildUnit(iRealId, iBaseId, bigType, iCamp, character, 0);
                 unit.AddComponent<CombatPartComponent>();
@@ -126,7 +126,7 @@ public class MilitaryBornSync : BornSync
                 break;
             case EUnitType.EMonster:
                 character.tag = "Monster";
-                Layers.SetLayer(character, 10);
+                Layers.SetLayer(character, Layers.LAYER_MONSTER);
                 unit = DomeUnitBuilder.BuildMonsterUnit(iRealId, EUnitType.EMonster, iCamp, character, smallType);
                 unit.AddComponent<CombatPartComponent>();
 
@@ -152,7 +152,7 @@ public class MilitaryBornSync : BornSync
                 break;
             case EUnitType.ECollection:
                 character.tag = "Collection";
-                character.layer = 14;
+                character.layer = Layers.LAYER_COLLECTION;
                 unit = DomeUnitBuilder.BuildMonsterUnit(iRealId, EUnitType.ECollection, iCamp, character, 0);
                 unit.iSmallType = smallType;
                 SetUnitData(ref unit, this);

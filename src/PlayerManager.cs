@@ -1594,7 +1594,7 @@ public class PlayerManager
 				if(currEquipment[i] == null ||!currEquipment[i].isNewHarvest)
 					continue;
 				
-				if(currEquipment[i].Quality < 2)
+				if(currEquipment[i].Quality < Props.QUALITY_GOLD)
 					currEquipment[i] = null;
 				else
 					currEquipment[i].isNewHarvest = false;

@@ -65,9 +65,9 @@ public class ChapterBox
 
     public void Build( long refid )
     {
-        box_e_layer = new List<int>[10];
+        box_e_layer = new List<int>[Chapter.LAYER_COUNT];
 
-        for( int i = 0; i < 10; ++i )
+        for( int i = 0; i < Chapter.LAYER_COUNT; ++i )
         {
             box_e_layer[i] = new List<int>();
         }

@@ -156,7 +156,7 @@ public class IdleSwitch : MonoBehaviour
 		{
 			if (this.IDLE_ONE_TIME == -1)
 			{
-				this.IDLE_ONE_TIME = UnityEngine.Random.Range(1, 5);
+				this.IDLE_ONE_TIME = UnityEngine.Random.Range(MIN_IDLE_ONE_TIME, MAX_IDLE_ONE_TIME + 1);
 			}
 			if (this.iIdleOneIndex >= this.IDLE_ONE_TIME)
 			{
@@ -168,7 +168,7 @@ public class IdleSwitch : MonoBehaviour
 		}
 		else if (this.strNormalIdleOne != null)
 		{
-			this.IDLE_ONE_TIME = UnityEngine.Random.Range(1, 5);
+			this.IDLE_ONE_TIME = UnityEngine.Random.Range(MIN_IDLE_ONE_TIME, MAX_IDLE_ONE_TIME + 1);
 			this.iIdleOneIndex = 0;
 			base.GetComponent<Animation>().Play(this.strNormalIdleOne);
 		}
@@ -184,7 +184,7 @@ public class IdleSwitch : MonoBehaviour
 		{
 			if (this.IDLE_ONE_TIME == -1)
 			{
-				this.IDLE_ONE_TIME = UnityEngine.Random.Range(1, 5);
+				this.IDLE_ONE_TIME = UnityEngine.Random.Range(MIN_IDLE_ONE_TIME, MAX_IDLE_ONE_TIME + 1);
 			}
 			if (this.iIdleOneIndex >= this.IDLE_ONE_TIME)
 			{
@@ -196,7 +196,7 @@ public class IdleSwitch : MonoBehaviour
 		}
 		else if (this.strMountIdleOne != null)
 		{
-			this.IDLE_ONE_TIME = UnityEngine.Random.Range(1, 5);
+			this.IDLE_ONE_TIME = UnityEngine.Random.Range(MIN_IDLE_ONE_TIME, MAX_IDLE_ONE_TIME + 1);
 			this.iIdleOneIndex = 0;
 			base.GetComponent<Animation>().Play(this.strMountIdleOne);
 		}

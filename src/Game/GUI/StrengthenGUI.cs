@@ -287,7 +287,7 @@ public class StrengthenGUI : IGUI
 			clickPos = Control.inputManager.MousePosition;
 			if (RectTransformUtility.RectangleContainsScreenPoint(outRect, clickPos))
 			{
-				GUIEvent(0);
+				GUIEvent(Constant.GUIEVENT_CLOSE);
 			}
 		}
 	}
@@ -297,7 +297,7 @@ public class StrengthenGUI : IGUI
 		Control.audioManager.PlaySound("ui/yx_anniu");
 		switch (eventType)
 		{
-			case 0:
+			case Constant.GUIEVENT_CLOSE:
 				Control.guiManager.CloseGUI(iUiId);
 				break;
 			case 103:

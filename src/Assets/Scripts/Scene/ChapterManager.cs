@@ -1317,7 +1317,7 @@ public class ChapterManager
 					total = key1 / 100;
 					box_id = key1 - 100 * total;
 
-                    if (box_id - 1 >= 10 || box_id < 1)
+                    if (box_id - 1 >= Chapter.LAYER_COUNT || box_id < 1)
                     {
                         f.GetByte();
                         f.GetString();
@@ -1341,7 +1341,7 @@ public class ChapterManager
 					for (int j = 0; j < range_arr.Length; j++)
 					{
 						if (!cache_data.ContainsKey(range_arr[j].iId))
-							cache_data.Add(range_arr[j].iId, new DistriRange[10]);
+							cache_data.Add(range_arr[j].iId, new DistriRange[Chapter.LAYER_COUNT]);
 						cache_data[range_arr[j].iId][box_id - 1] = range_arr[j];
 					}
 				}

@@ -113,7 +113,7 @@ public class MySceneManager : MonoBehaviour
         startLoadTime = Utils.GetSystemMillisecond();
         ChapterManager.iCurrReliveTime = toContinueDetails.iReliveTime;
         currSceneLayout.BuildScene(scene_parent.transform,ChapterManager.currChapter.CurrLayerDetails.iLayerIndex);
-        if (toContinueDetails.iLayerIndex == 11 && !toContinueDetails.isBossDeath)
+        if (toContinueDetails.iLayerIndex == Chapter.LAYER_INDEX_BOSS && !toContinueDetails.isBossDeath)
         {
             currSceneLayout.BuildUnits(ChapterManager.currChapter.CurrLayerDetails, null);
         }

@@ -125,7 +125,7 @@ public class UIFubenInfoItem : UIBaseItem
         minimap = GameTools.GetComponent<Button>(trans, "MiniMap");
         minimap.onClick.RemoveAllListeners();
         minimap.onClick.AddListener(delegate {
-            uiLayout.GUIEvent(109);
+            uiLayout.GUIEvent(MainGUI.EVENT_MORE_MapGUI);
         });
         skillElemLayout = GameTools.GetComponent<UILayoutGroup>(playerAttrList, "Elem_List");
         skillElemList = new List<UISkillElemItem>();
@@ -136,7 +136,7 @@ public class UIFubenInfoItem : UIBaseItem
         txt_shuaxindaojishi = GameTools.GetComponent<Text>(refresh_diamond,"Txt_shuaxindaojishi");
         btnFreeDiamond = GameTools.GetComponent<Button>(trans, "Btn_mianfei_zhuanshi");
         btnFreeDiamond.onClick.RemoveAllListeners();
-        btnFreeDiamond.onClick.AddListener(delegate { uiLayout.GUIEvent(107); });
+        btnFreeDiamond.onClick.AddListener(delegate { uiLayout.GUIEvent(MainGUI.EVENT_FREE_DIAMOND); });
         btnFreeDiamond.gameObject.SetActive(GpDeviceInterface.existVideoAd);
         refresh_diamond.gameObject.SetActive(GpDeviceInterface.existVideoAd);
 
@@ -631,7 +631,7 @@ public class UIFubenInfoItem : UIBaseItem
                     }
                     switch (curr_special_elem_id)
                     {
-                        case 3:
+                        case MySceneManager.OPEN_CHEST:
                             {
                                 if (node.Trigger != null && node.Trigger is ChestsTrigger)
                                 {
@@ -645,7 +645,7 @@ public class UIFubenInfoItem : UIBaseItem
                                 }
                             }
                             break;
-                        case 5://瞬移符
+                        case MySceneManager.ASSIGN_TRANSFER://瞬移符
                             {
                                 if (node.State == ENodeStatus.EBlank)
                                 {

@@ -75,7 +75,7 @@ public class ModelView
 		
 		if(Control.mySceneManager.mainCamera != null)
 		{
-			Control.mySceneManager.mainCamera.cullingMask &= ~(1 << 19);
+			Control.mySceneManager.mainCamera.cullingMask &= ~(1 << ComponentEngine.Layers.LAYER_MODELUI);
 		}
 	}
 	
@@ -123,7 +123,7 @@ public class ModelView
 		viewCamera.backgroundColor = Color.clear;
 		viewCamera.renderingPath = RenderingPath.UsePlayerSettings;
 		
-		viewCamera.cullingMask = 1<<19;
+		viewCamera.cullingMask = 1<<ComponentEngine.Layers.LAYER_MODELUI;
 		
 		if(viewMode == ViewMode.RenderBufferMode)
 		{
@@ -191,7 +191,7 @@ public class ModelView
 		}
 		modelObject.transform.position = new Vector3(x + currInstaceID * 200, modelHeight, -modelDistance);
 		modelObject.transform.rotation = Quaternion.identity;
-		SetGameObjectLayer(modelObject, 19);
+		SetGameObjectLayer(modelObject, ComponentEngine.Layers.LAYER_MODELUI);
 		
 	}
 	
@@ -205,7 +205,7 @@ public class ModelView
 		ResetGameObjectLayer();
 		renderers.Clear();
 		layers.Clear();
-		SetGameObjectLayer(modelObject, 19);
+		SetGameObjectLayer(modelObject, ComponentEngine.Layers.LAYER_MODELUI);
 	}
 
 	void SetGameObjectLayer(GameObject gameObject, int layer)
@@ -237,7 +237,7 @@ public class ModelView
 		
 		if(InstanceCount <= 0 && Control.mySceneManager.mainCamera != null)
 		{
-			Control.mySceneManager.mainCamera.cullingMask |= 1 << 19;
+			Control.mySceneManager.mainCamera.cullingMask |= 1 << ComponentEngine.Layers.LAYER_MODELUI;
 		}
 		if(renderTarget)
 		{

@@ -40,8 +40,8 @@ public class UIEquipmentItem : UIBaseItem
         packageItem = new UIPackageItem(gui, trans.FindChild("PackageItem"),propsInfoItem,false);
         packageItem.onSelectedItem = new UIPackageItem.OnSelectedItem(OnPackageItemSelected);
 
-        equipmentItem = new UIPackagePropItem[8];
-        equipmentTrans = new Transform[8];
+        equipmentItem = new UIPackagePropItem[PlayerManager.MAX_EQUIPMENT_COUNT];
+        equipmentTrans = new Transform[PlayerManager.MAX_EQUIPMENT_COUNT];
 
         equipmentTrans[0] = GameTools.GetComponent<Transform>(equipmentList, "Img_wuqidikuang"); 
         equipmentTrans[1] = GameTools.GetComponent<Transform>(equipmentList, "Img_toukuidikuang");

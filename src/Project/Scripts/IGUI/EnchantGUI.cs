@@ -407,7 +407,7 @@ public class EnchantGUI : IGUI
     {
         switch (eventType)
         {
-            case 0:
+            case Constant.GUIEVENT_CLOSE:
                 Control.guiManager.CloseGUI(iUiId);
                 break;
             case 103:
@@ -511,7 +511,7 @@ public class EnchantGUI : IGUI
         {
             clickPos = Control.inputManager.MousePosition;
             if (RectTransformUtility.RectangleContainsScreenPoint(outRect,clickPos))
-                GUIEvent(0);
+                GUIEvent(Constant.GUIEVENT_CLOSE);
         }
     }
 }

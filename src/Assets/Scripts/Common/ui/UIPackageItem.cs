@@ -65,7 +65,7 @@ public class UIPackageItem : UIBaseItem {
 			PropsManager.HandleSellOrDelProps(new List<Props>(toDelOrSell));
 			if (sellGold > 0) {
 				Control.guiManager.OpenGUI(new TipsInfoGUI(2, string.Format(S._("获得黄金 x{0}"), sellGold)));
-				PropsManager.HandleGetProps(2, sellGold, true, S._("出售物品"));
+				PropsManager.HandleGetProps(PropsManager.PROP_GOLD, sellGold, true, S._("出售物品"));
 			}
 			this.del_sell_selected.gameObject.SetActive(false);
 			ModifyPropsList();
@@ -81,7 +81,7 @@ public class UIPackageItem : UIBaseItem {
 			List<Props> showArr = new List<Props>();
 			int goldCount = 0;
 			PropsManager.HandleOnkeySellPropsList(ref showArr, ref goldCount);
-			Control.guiManager.OpenGUI(new QuestionGUI(S._("是否一键出售所有白色和蓝色装备？"), new OnKeySellQuestion(showArr, goldCount), 2, goldCount));
+			Control.guiManager.OpenGUI(new QuestionGUI(S._("是否一键出售所有白色和蓝色装备？"), new OnKeySellQuestion(showArr, goldCount), PropsManager.PROP_GOLD, goldCount));
 		});
 		// 钻石
 		btnAddDiamond = GameTools.GetComponent<Button>(trans, "Btn_zuanshijiahao");
@@ -696,7 +696,7 @@ public class UIPackagePropItem : UIBaseItem {
 			case GUIDef.GUI_GildGUI:
 				switch (prop.iBigType) {
 					case EPropType.Equipment:
-						if (prop.Quality >= 2) {
+						if (prop.Quality >= Props.QUALITY_GOLD) {
 							ok = false;
 						}
 						break;

@@ -244,7 +244,7 @@ public class PotionStoreGUI : IGUI
         Control.audioManager.PlaySound("ui/yx_anniu");
         switch (eventType)
         {
-            case 0:     //点背景关闭
+            case Constant.GUIEVENT_CLOSE:     //点背景关闭
                 Control.guiManager.CloseGUI(iUiId);
                 break;
             case EVENT_BUY:
@@ -277,7 +277,7 @@ public class PotionStoreGUI : IGUI
                 if (RectTransformUtility.RectangleContainsScreenPoint(outRect, clickPos))
                 {
                     MySceneManager.isTouchGUIButton = true;
-                    GUIEvent(0);
+                    GUIEvent(Constant.GUIEVENT_CLOSE);
                 }
             }
         }

@@ -381,7 +381,7 @@ public class Chapter
         ld = new LayerDetails();
         ld.iLayoutId = iStoreLayout;
         ld.iLayerId = iChapterID * 100;
-        ld.iLayerIndex = 0;
+        ld.iLayerIndex = LAYER_INDEX_MYTERYSTORE;
         ld.strMusic = strNormalMusic;
         ld.strName = S._("地宫秘市");
         ld.fCameraAngleX = storeCameraInfo[0];

@@ -45,7 +45,7 @@ public class ChapterDrop
                 hpDistri.AllRanger.iMin = hpDistri.AllRanger.iMax = sur_hp;
             }
             hpDistri.CalculateAllValue();
-            hp_e_layer = Distriution.DistriutionFixValueToArray(hpDistri.CurrAllValue, 10, hpDistri.ElayerRanger);
+            hp_e_layer = Distriution.DistriutionFixValueToArray(hpDistri.CurrAllValue, Chapter.LAYER_COUNT, hpDistri.ElayerRanger);
         }
         if (energyDistri != null)
         {
@@ -54,17 +54,17 @@ public class ChapterDrop
                 energyDistri.AllRanger.iMin = energyDistri.AllRanger.iMax = sur_energy;
             }
             energyDistri.CalculateAllValue();
-            energy_e_layer = Distriution.DistriutionFixValueToArray(energyDistri.CurrAllValue, 10, energyDistri.ElayerRanger);
+            energy_e_layer = Distriution.DistriutionFixValueToArray(energyDistri.CurrAllValue, Chapter.LAYER_COUNT, energyDistri.ElayerRanger);
         }
         enchantPropList = new List<int>();
         enchantDistri.CalculateAllValue();
         int[] values = Distriution.DistriutionFixValueToArray(enchantDistri.CurrAllValue, enchant_list);
         Chapter.InitPropList(values, enchant_list, ref enchantPropList);
         equipmentDistri.CalculateAllValue();
-        equipment_e_layer = Distriution.DistriutionFixValueToArray(equipmentDistri.CurrAllValue, 10, equipmentDistri.ElayerRanger);
-        enchant_e_layer = Distriution.DistriutionFixValueToArray(enchantDistri.CurrAllValue, 10, enchantDistri.ElayerRanger);
+        equipment_e_layer = Distriution.DistriutionFixValueToArray(equipmentDistri.CurrAllValue, Chapter.LAYER_COUNT, equipmentDistri.ElayerRanger);
+        enchant_e_layer = Distriution.DistriutionFixValueToArray(enchantDistri.CurrAllValue, Chapter.LAYER_COUNT, enchantDistri.ElayerRanger);
 
-        drop_e_layer = new List<int>[10];
+        drop_e_layer = new List<int>[Chapter.LAYER_COUNT];
         for (int i = 0; i < drop_e_layer.Length; ++i)
         {
             drop_e_layer[i] = CalculateDropList(i);
@@ -73,7 +73,7 @@ public class ChapterDrop
 
     private List<int> CalculateDropList(int layer)
     {
-        if (layer < 0 || layer >= 10)
+        if (layer < 0 || layer >= Chapter.LAYER_COUNT)
         {
             return null;
         }

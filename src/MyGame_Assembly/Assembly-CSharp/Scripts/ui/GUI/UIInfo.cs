@@ -648,7 +648,7 @@ public class UISceneInfoItem : UIBaseItem
             {
                 autoMove = false;
 
-                if (iTargetAngleY < -360)
+                if (iTargetAngleY < -MAX_ANGLE)
                 {
                     iTargetAngleY += MAX_ANGLE;
                 }
