@@ -50,8 +50,8 @@ public class IdleSwitch : MonoBehaviour
 		Regex regex = new Regex("daiji[0-9]_");
 		if (base.GetComponent<Animation>())
 		{
-			List<string> list = new List<string>();
-			List<string> list2 = new List<string>();
+			List<string> normalIdles = new List<string>();
+			List<string> mountIdles = new List<string>();
 			foreach (AnimationState animationState in base.GetComponent<Animation>())
 			{
 				string name = animationState.name;
@@ -86,7 +86,7 @@ public class IdleSwitch : MonoBehaviour
 					else
 					{
 						animationEvent.intParameter = 1;
-						list.Add(animationState.name);
+						normalIdles.Add(animationState.name);
 					}
 					if (!IdleSwitch.HasEvent(animationState.clip, animationEvent.functionName))
 					{
@@ -107,7 +107,7 @@ public class IdleSwitch : MonoBehaviour
 					else
 					{
 						animationEvent2.intParameter = 1;
-						list2.Add(animationState.name);
+						mountIdles.Add(animationState.name);
 					}
 					if (!IdleSwitch.HasEvent(animationState.clip, animationEvent2.functionName))
 					{
@@ -115,33 +115,33 @@ public class IdleSwitch : MonoBehaviour
 					}
 				}
 			}
-            this.strNormalOtherIdle = list.ToArray();
-            this.strMountOtherIdle = list2.ToArray();
+            this.strNormalOtherIdle = normalIdles.ToArray();
+            this.strMountOtherIdle = mountIdles.ToArray();
 			this.iNormalMaxValue = 0;
 			if (this.strNormalOtherIdle != null && this.strNormalOtherIdle.Length > 0)
 			{
-				List<int> list3 = new List<int>();
-				list3.Add(60);
+				List<int> normalValues = new List<int>();
+				normalValues.Add(60);
 				this.iNormalMaxValue += 60;
 				for (int j = 1; j < this.strNormalOtherIdle.Length; j++)
 				{
-					list3.Add(20);
+					normalValues.Add(20);
 					this.iNormalMaxValue += 20;
 				}
-				this.iNormalOtherIdle = list3.ToArray();
+				this.iNormalOtherIdle = normalValues.ToArray();
 			}
 			this.iMountMaxValue = 0;
 			if (this.strMountOtherIdle != null && this.strMountOtherIdle.Length > 0)
 			{
-				List<int> list4 = new List<int>();
-				list4.Add(60);
+				List<int> mountValues = new List<int>();
+				mountValues.Add(60);
 				this.iMountMaxValue += 60;
 				for (int k = 1; k < this.strMountOtherIdle.Length; k++)
 				{
-					list4.Add(20);
+					mountValues.Add(20);
 					this.iMountMaxValue += 20;
 				}
-				this.iMountOtherIdle = list4.ToArray();
+				this.iMountOtherIdle = mountValues.ToArray();
 			}
 		}
 	}
@@ -206,19 +206,19 @@ public class IdleSwitch : MonoBehaviour
 	{
 		if (otherAction != null && otherAction.Length > 0)
 		{
-			int num = maxValue;
-			int num2 = otherValue.Length - 1;
-			while (num2 > 0)
+			int left = maxValue;
+			int index = otherValue.Length - 1;
+			while (index > 0)
 			{
-				int num3 = UnityEngine.Random.Range(0, num);
-				if (num3 <= otherValue[num2])
+				int roll = UnityEngine.Random.Range(0, left);
+				if (roll <= otherValue[index])
 				{
 					break;
 				}
-				num -= otherValue[num2];
-				num2--;
+				left -= otherValue[index];
+				index--;
 			}
-			this.strNextIdle = otherAction[num2];
+			this.strNextIdle = otherAction[index];
 		}
 	}
 
