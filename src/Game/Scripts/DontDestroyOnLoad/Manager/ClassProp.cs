@@ -227,8 +227,6 @@ public class Props : BaseItem, IComparable
     /// <summary>
     /// 穿戴过装备 ，取消新获得装备角标，需求不一样了
     /// 
-    /// 20150202（这期不显示角标，下期显示角标）
-    /// 
     /// </summary>
     public bool hadEquipment;
 
