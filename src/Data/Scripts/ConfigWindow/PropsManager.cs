@@ -1043,6 +1043,12 @@ public class PropsManager
 		}
 		return prop;
 	}
+	// 道具离开背包: 从计数中减去(装备读档、卸下时不计数, 故可能没有)
+	private static void UncountProps(Props prop)
+	{
+		if (propsCount.ContainsKey(prop.iTempleteId))
+			propsCount[prop.iTempleteId] -= prop.iCurrStack;
+	}
 	public static void AddPropsWithoutCompute(ref List<Props> prop_list, Props prop)
 	{
 		if (prop == null)
@@ -1477,8 +1483,7 @@ public class PropsManager
 			{
 				if (toAddProps[j].iId == list[i].iId)
 				{
-                    if (propsCount.ContainsKey(list[i].iTempleteId))
-                        propsCount[list[i].iTempleteId] -= list[i].iCurrStack;
+                    UncountProps(list[i]);
                     toAddProps.RemoveAt(j);
                     hadHandled = true;
 					if (onDSProps != null)
@@ -1496,8 +1501,7 @@ public class PropsManager
 			{
 				if (myProps[j].iId == list[i].iId)
 				{
-					if (propsCount.ContainsKey(list[i].iTempleteId))
-						propsCount[list[i].iTempleteId] -= list[i].iCurrStack;
+					UncountProps(list[i]);
 					myProps.RemoveAt(j);
 					if (onDSProps != null)
 					{
@@ -1565,8 +1569,7 @@ public class PropsManager
 					if (toAddProps[i].Quality >= (int)EPropQuality.Gold)
 					{
 						toAddProps[i].isNewHarvest = false;
-						if (propsCount.ContainsKey(toAddProps[i].iTempleteId))
-							propsCount[toAddProps[i].iTempleteId] -= toAddProps[i].iCurrStack;
+						UncountProps(toAddProps[i]);
 						AddPropsWithoutCompute(ref myProps, toAddProps[i]);
 					}else
 					{
