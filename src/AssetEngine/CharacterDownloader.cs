@@ -200,8 +200,12 @@ namespace AssetEngine
 				return;
 			Transform bone = root.transform.Find(element.strCategory) ?? root.transform;
 			if (bone == root.transform)
+			{
 				RemoveChildren(bone, element.strAssetBundleName + "(Clone)");
-			RemoveChildren(bone, bone == root.transform ? element.strOldAsset + "(Clone)" : null);
+				RemoveChildren(bone, element.strOldAsset + "(Clone)");
+			}
+			else
+				RemoveChildren(bone, null);
 			GameObject model = null;
 			if (!string.IsNullOrEmpty(element.strAssetBundleName))
 			{
