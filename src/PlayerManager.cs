@@ -1126,7 +1126,8 @@ public class PlayerManager
 			attackSkill.iCostEnergy = currPlayer.hadSkills[0].Comsume;
 			attackSkill.fColdTime = currPlayer.hadSkills[0].fColdTime;
 			FightManager.Instance.GetSkillRange(attackSkill.iBaseSkillId, ref attackSkill.fMinAttackRange, ref attackSkill.fMaxAttackRange);
-			currPlayerUnit.ReplaceSkillData(attackSkill, 0);
+			if(currPlayerUnit != null)
+				currPlayerUnit.ReplaceSkillData(attackSkill, 0);
 			Control.skillManager.LoadSkillVisual(attackSkill.iBaseSkillId, EAssetReleaseOpportunity.EFreeScene);
 			
 			break;
@@ -1180,7 +1181,8 @@ public class PlayerManager
 				attackSkill.fColdTime = currPlayer.hadSkills[0].fColdTime;
 				FightManager.Instance.GetSkillRange(attackSkill.iBaseSkillId, ref attackSkill.fMinAttackRange,
 					ref attackSkill.fMaxAttackRange);
-				currPlayerUnit.ReplaceSkillData(attackSkill, 0);
+				if(currPlayerUnit != null)
+					currPlayerUnit.ReplaceSkillData(attackSkill, 0);
 				Control.skillManager.LoadSkillVisual(attackSkill.iBaseSkillId, EAssetReleaseOpportunity.EFreeScene);
 			}
 			break;
@@ -1542,7 +1544,8 @@ public class PlayerManager
 		
 		offset = curr_data.iWoodDefense - old_data.iWoodDefense;
 		player.WoodDefense += offset;
-		currPlayerFightAttr.iWoodDefense += offset;
+		if(currPlayerFightAttr != null)
+			currPlayerFightAttr.iWoodDefense += offset;
 
 		offset = curr_data.iSoilDefense - old_data.iSoilDefense;
 		player.SoilDefense+= offset;

@@ -406,11 +406,11 @@ public class Slide
 		mod =  Mathf.Abs(mod);
 		while(true)
 		{
-			value -= mod;
 			if(value < mod)
 			{
 				return value;
 			}
+			value -= mod;
 		}
 	}
 	
